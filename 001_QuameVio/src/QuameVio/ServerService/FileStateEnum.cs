@@ -1,0 +1,13 @@
+namespace QuameVio.ServerService
+{
+	public enum FileStateEnum
+	{
+		NotQueued,
+		Queued,
+		Downloading,
+		SavingLocally,
+		Ready,
+		UnverifiedLocal,
+		Processing
+	}
+}

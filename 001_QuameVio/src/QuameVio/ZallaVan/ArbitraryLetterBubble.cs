@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace QuameVio.ZallaVan
+{
+	/// <summary>
+	/// Adds nothing to LetterBubble; all behaviour is inherited.
+	/// </summary>
+	public class ArbitraryLetterBubble : LetterBubble
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Sony
+{
+    public class Advertising : MonoBehaviour
+    {
+        private AdLoadingPopup loadingPopup;
+        private QuameVio.ZallaVan.SaveService saveService;
+    }
+}
