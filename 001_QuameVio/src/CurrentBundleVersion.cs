@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class CurrentBundleVersion
+{
+	public static string version
+	{
+		get { return Application.version; }
+	}
+}

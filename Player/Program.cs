@@ -1,0 +1,150 @@
+// The start: plays Unity's part. Registers each scene's root objects, boots the engine stand-in on the
+// scene named on the command line (default Title) and runs the commands read from standard input.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+	public static class Program
+	{
+		// What each scene holds: the full names of its root components. A class not yet in the build
+		// leaves its scene empty.
+		static readonly Dictionary<string, string[]> SceneRoots = new Dictionary<string, string[]>
+		{
+			{ "Title", new[] { "QuameVio.ZallaVan.TitleScreenInitializer" } },
+			{ "WorldMap", new[] { "QuameVio.ZallaVan.WorldMapInitializer" } },
+			{ "Gameplay", new[] { "QuameVio.ZallaVan.GameInitializer" } },
+			{ "LevelEditor", new[] { "QuameVio.ZallaVan.LevelEditor.ZallaVanLevelEditor" } },
+			{ "EmptyScene", new string[0] },
+			{ "Minimap", new[] { "QuameVio.Minimap.MinimapView" } },
+		};
+
+		// Prefabs that the code loads from Resources: path -> root component.
+		static readonly Dictionary<string, string> Prefabs = new Dictionary<string, string>
+		{
+			{ "MinimapEventManager", "QuameVio.Minimap.MinimapEventManager" },
+		};
+
+		public static int Main(string[] args)
+		{
+			Assembly game = Assembly.Load("Game");
+			RegisterAll(game);
+			EngineHost.Boot(args.Length > 0 ? args[0] : "Title");
+			EngineHost.Step(1);
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				try { Run(line.Trim()); }
+				catch (Exception e) { Debug.LogException(e); }
+			}
+			EngineHost.Step(10);
+			EngineHost.Quit();
+			return 0;
+		}
+
+		public static void RegisterAll(Assembly game)
+		{
+			foreach (var scene in SceneRoots)
+				EngineHost.RegisterScene(scene.Key, scene.Value.Select(game.GetType).Where(t => t != null).ToArray());
+			foreach (var prefab in Prefabs)
+			{
+				Type type = game.GetType(prefab.Value);
+				if (type == null) continue;
+				string name = prefab.Key;
+				EngineHost.RegisterPrefab(name, () => new GameObject(name, type));
+			}
+		}
+
+		public static void Run(string line)
+		{
+			if (line.Length == 0 || line.StartsWith("#")) return;
+			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			switch (words[0])
+			{
+				case "frames": EngineHost.Step(int.Parse(words[1])); break;
+				case "click": Click(words[1]); EngineHost.Step(1); break;
+				case "key": InputFeed.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); EngineHost.Step(2); break;
+				case "touch": Drag(Point(words, 1), Point(words, 1)); break;
+				case "drag": Drag(Point(words, 1), Point(words, 3)); break;
+				case "type": Type(words[1], line.Substring(line.IndexOf(words[1], words[0].Length) + words[1].Length).Trim()); EngineHost.Step(1); break;
+				case "screen": Console.Write(Screen()); break;
+				case "scene": Console.WriteLine(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name); break;
+				default: Console.WriteLine("unknown command: " + words[0]); break;
+			}
+		}
+
+		static Vector2 Point(string[] words, int i)
+		{
+			return new Vector2(float.Parse(words[i], CultureInfo.InvariantCulture), float.Parse(words[i + 1], CultureInfo.InvariantCulture));
+		}
+
+		static void Drag(Vector2 from, Vector2 to)
+		{
+			InputFeed.PointerDown(from);
+			EngineHost.Step(1);
+			for (int i = 1; i <= 4; i++)
+			{
+				InputFeed.PointerMove(Vector2.Lerp(from, to, i / 4f));
+				EngineHost.Step(1);
+			}
+			InputFeed.PointerUp(to);
+			EngineHost.Step(2);
+		}
+
+		// The active object named NAME, or the one at the path A/B (its last names).
+		static GameObject Find(string name)
+		{
+			return EngineHost.AllObjects.FirstOrDefault(go => go && go.activeInHierarchy && PathEndsWith(go.transform, name));
+		}
+
+		static bool PathEndsWith(Transform t, string path)
+		{
+			string[] names = path.Split('/');
+			for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+				if (t == null || t.name != names[i]) return false;
+			return true;
+		}
+
+		static void Click(string name)
+		{
+			GameObject go = Find(name);
+			if (go == null) { Console.WriteLine("no active object named " + name); return; }
+			if (!InputFeed.Click(go)) Console.WriteLine(name + " takes no click");
+		}
+
+		static void Type(string name, string text)
+		{
+			GameObject go = Find(name);
+			if (go == null || !InputFeed.Type(go, text)) Console.WriteLine("no active input field named " + name);
+		}
+
+		// What the screen would show: the active objects as a tree, with their texts, sprites and toggles.
+		public static string Screen()
+		{
+			var sb = new System.Text.StringBuilder();
+			foreach (GameObject root in EngineHost.AllObjects.Where(go => go && go.transform.parent == null && go.activeInHierarchy))
+				Describe(root.transform, 0, sb);
+			return sb.ToString();
+		}
+
+		static void Describe(Transform t, int depth, System.Text.StringBuilder sb)
+		{
+			if (!t.gameObject.activeSelf) return;
+			sb.Append(new string(' ', depth * 2)).Append(t.name);
+			Text text = t.GetComponent<Text>();
+			if (text != null && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text).Append('"');
+			Image image = t.GetComponent<Image>();
+			if (image != null && image.sprite != null) sb.Append(" [").Append(image.sprite.name).Append(']');
+			Toggle toggle = t.GetComponent<Toggle>();
+			if (toggle != null) sb.Append(toggle.isOn ? " (on)" : " (off)");
+			if (t.GetComponent<Button>() != null) sb.Append(" <button>");
+			sb.AppendLine();
+			for (int i = 0; i < t.childCount; i++) Describe(t.GetChild(i), depth + 1, sb);
+		}
+	}
+}

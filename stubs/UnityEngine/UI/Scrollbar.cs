@@ -1,0 +1,47 @@
+// Stand-in for UnityEngine.UI.Scrollbar (Unity UI): value and size clamped 0..1 (stepped when numberOfSteps > 1), onValueChanged on change; no dragging.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Scrollbar : Selectable
+    {
+        [Serializable]
+        public class ScrollEvent : UnityEvent<float> { }
+
+        [NonSerialized] private RectTransform m_HandleRect;
+        [SerializeField] private float m_Value;
+        [SerializeField] private float m_Size = 0.2f;
+        [SerializeField] private int m_NumberOfSteps;
+        [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+        protected Scrollbar() { }
+
+        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
+        public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
+        public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value, true); } }
+        public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+
+        public float value
+        {
+            get
+            {
+                float val = m_Value;
+                if (m_NumberOfSteps > 1)
+                    val = Mathf.Round(val * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
+                return val;
+            }
+            set { Set(value, true); }
+        }
+
+        private void Set(float input, bool sendCallback)
+        {
+            float currentValue = m_Value;
+            m_Value = Mathf.Clamp01(input);
+            if (currentValue == value)
+                return;
+            if (sendCallback)
+                m_OnValueChanged.Invoke(value);
+        }
+    }
+}
