@@ -860,6 +860,8 @@ namespace UnityEngine
                 RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad);
             LoadSceneNow(idx, LoadSceneMode.Single, info);
             RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+            // As on a device, the application gains focus once it has started.
+            Broadcast(h => h.OnApplicationFocus, Bool(true));
         }
 
         internal static void Frame()
