@@ -28,6 +28,7 @@ namespace Player
 		static readonly Dictionary<string, string> Prefabs = new Dictionary<string, string>
 		{
 			{ "MinimapEventManager", "QuameVio.Minimap.MinimapEventManager" },
+			{ "PopupService", "QuameVio.Popups.NewPopupService" },
 		};
 
 		public static int Main(string[] args)
