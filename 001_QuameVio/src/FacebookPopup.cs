@@ -39,7 +39,7 @@ public class FacebookPopup : ConfirmCancelPopup {
     {
 
         // Fills the reward amount into the localized text, with thousands separators.
-        coinRewardNotice.fields[0] = "" + MiscUtils.AddCommasToNumber(GameConstants.ints["FACEBOOK_INCENTIVE_REWARD"]);
+        coinRewardNotice.fields[0] = "" + Utils.MiscUtils.AddCommasToNumber(GameConstants.ints["FACEBOOK_INCENTIVE_REWARD"]);
         coinRewardNotice.PushRefresh();
     }
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using QuameVio.BubbleShooter;
 using QuameVio.ZallaVan;
+using LevelLoader = QuameVio.BubbleShooter.LevelLoader;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using QuameVio;
+using QuameVio.ZallaVan;
 using UnityEngine;
 using Facebook.Unity;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ public static class TrackedBoosterTypeHelpers
 	/// <summary>
 	/// Costs come from GameConstants; an unmapped type logs an error and costs 0.
 	/// </summary>
-	public static int GetBoosterCost(TrackedBoosterType booster)
+	public static int GetBoosterCost(this TrackedBoosterType booster)
 	{
 		switch (booster)
 		{
@@ -32,12 +32,12 @@ public static class TrackedBoosterTypeHelpers
 		}
 	}
 
-	public static string GetBoosterInternalName(TrackedBoosterType booster)
+	public static string GetBoosterInternalName(this TrackedBoosterType booster)
 	{
 		return booster.ToString();
 	}
 
-	public static int GetPurchaseQuantity(TrackedBoosterType booster)
+	public static int GetPurchaseQuantity(this TrackedBoosterType booster)
 	{
 		return 1;
 	}

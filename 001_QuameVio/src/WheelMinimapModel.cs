@@ -7,6 +7,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using PopupService = QuameVio.BubbleShooter.PopupService;
+using LevelLoader = QuameVio.ZallaVan.LevelLoader;
+using static UnityEngine.Object;
 using QuameVio.Lannodex;
 
 /// <summary>

@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Random = UnityEngine.Random;
 using UnityEngine.Purchasing;
+using Product = UnityEngine.Purchasing.Product;
 using QuameVio.ZallaVan;
 
 namespace Sony

@@ -31,7 +31,7 @@ namespace QuameVio.BubbleShooter
 
             if (!poppedByNeighborsColor)
             {
-                SchedulePop(0.7f);
+                this.SchedulePop(0.7f);
             }
         }
 

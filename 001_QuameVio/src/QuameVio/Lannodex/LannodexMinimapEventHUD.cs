@@ -15,6 +15,7 @@ using QuameVio.Bubbles.ProbabilityBag;
 using UnityEngine.UI;
 using QuameVio.Frameworks.Localization;
 using QuameVio.Services.GalacticEvents;
+using QuameVio.ZallaVan;
 
 namespace QuameVio.Lannodex
 {

@@ -5,6 +5,7 @@ using System.IO;
 using Sony;
 using QuameVio.ServerService;
 using QuameVio.Utilites;
+using QuameVio.ZallaVan;
 using UnityEngine;
 
 using File = System.IO.File;

@@ -1189,7 +1189,7 @@ namespace QuameVio.Minimap
 
             if (m_starChestHudIcon.ShouldFlyStars())
             {
-                GameObject OriginGameObject = this.GetComponent<MinimapView>().GetLevelNode();
+                Transform OriginGameObject = this.GetComponent<MinimapView>().GetLevelNode();
                 m_starChestHudIcon.FlyStars(OriginGameObject);
             }
 

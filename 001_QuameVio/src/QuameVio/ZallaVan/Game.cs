@@ -828,7 +828,7 @@ namespace QuameVio.ZallaVan
 			PurchaseConfirmationPopup popup = this.popupService.GetPopup<PurchaseConfirmationPopup>("SolveThePuzzlePopup");
 			popup.ConfirmEvent += ScaledSolvePopupConfirmClicked;
 			popup.CancelEvent += ScaledSolvePopupCancelClicked;
-			popup.costLabel = MiscUtils.AddCommasToNumber(this.ScaledSolveCost().ToString());
+			popup.costLabel = Utils.MiscUtils.AddCommasToNumber(this.ScaledSolveCost().ToString());
 			this.popupService.OpenPopup(popup);
 			
 			Sony.Analytics.Basic_Event("ScaledSolvePopup_opened");
@@ -1192,7 +1192,7 @@ namespace QuameVio.ZallaVan
 				ZallaVanBonusModeBubbleShooter bubbleShooter = this.bubbleShooter as ZallaVanBonusModeBubbleShooter;
 				// The hint reveals a free letter, and the solve keyboard opens 2 s later in
 				// DelayedSolve so the reveal has time to play.
-				bubbleShooter.RevealLetter((char)bubbleShooter.wordBoard.GetFreeLetter(), true);
+				bubbleShooter.RevealLetter((char)bubbleShooter.wordBoard.GetFreeLetter('?'), true);
 				
 				CloseHintPopup();
 				StartCoroutine(DelayedSolve());

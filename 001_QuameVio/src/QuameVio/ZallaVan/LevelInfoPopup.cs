@@ -7,7 +7,6 @@ using System;
 using QuameVio.Frameworks.Localization;
 
 
-using QuameVio.ZallaVan.Utils;
 
 
 // NOTE: Disabling warnings about assigning a prefab reference to a member variable.

@@ -142,7 +142,7 @@ namespace QuameVio.ZallaVan
 					{
 						// Built-in fallback for a cohort is the base name with the cohort
 						// appended, e.g. level_5 plus B gives level_5B.
-						var lData = LevelLoader.Instance.LoadFromResources(assetName: fileName + levelGroup);
+						var lData = BubbleShooter.LevelLoader.Instance.LoadFromResources(assetName: fileName + levelGroup);
 						if (!(lData is LevelData))
 						{
 							levelData = null; // Attempt fallback.
@@ -160,7 +160,7 @@ namespace QuameVio.ZallaVan
 			if (levelData == null)
 			{
 				LogIt.Jones(text: "**** Using embedded level, did not find a downloaded one.");
-				var loadedLevel = LevelLoader.Instance.LoadFromResources(assetName: fileName);
+				var loadedLevel = BubbleShooter.LevelLoader.Instance.LoadFromResources(assetName: fileName);
 				if (!(loadedLevel is LevelData))
 				{
 					LogIt.Error(sender: this, text: "loadedELevel is not type LevelData.");
@@ -294,7 +294,7 @@ namespace QuameVio.ZallaVan
 			// loading level
 			finalFileNameToUse = finalFileNameToUse.Replace(oldValue: ".txt", newValue: string.Empty); // Does not manage file extensions - have to do it manually here.
 			finalFileNameToUse = finalFileNameToUse.Replace(oldValue: ".bytes", newValue: string.Empty);
-			var loadedLevel = LevelLoader.Instance.LoadFromDownloadManager(finalFileNameToUse);
+			var loadedLevel = BubbleShooter.LevelLoader.Instance.LoadFromDownloadManager(finalFileNameToUse);
 			if (loadedLevel != null)
 			{
 				if (!(loadedLevel is LevelData))
@@ -637,13 +637,13 @@ namespace QuameVio.ZallaVan
 			}
 
 			string spreadsheetString = null;
-			if (!ContentDownloadManagerOld.IsDownloaded(fileName: spreadsheetFilename))
+			if (!ContentDownloadManagerOld.IsDownloaded(filename: spreadsheetFilename))
 			{
 				DebugLogger.LogWarning(text: "**** " + spreadsheetFilename + " is not downloaded.");
 			}
 			else
 			{
-				spreadsheetString = ContentDownloadManagerOld.GetText(fileName: spreadsheetFilename);
+				spreadsheetString = ContentDownloadManagerOld.GetText(filename: spreadsheetFilename);
 			}
 
 			if (!string.IsNullOrEmpty(value: spreadsheetString) && ParseSpreadsheet(spreadsheetString: spreadsheetString))

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using QuameVio.ZallaVan.Utils;
 using QuameVio.BubbleShooter.SaveData;
 using QuameVio.BubbleShooter.Maps;
 using QuameVio.BubbleShooter;

@@ -1,6 +1,5 @@
 using System.Collections;
 using QuameVio.BubbleShooter;
-using QuameVio.UI.Animations;
 using Sony;
 using UnityEngine;
 

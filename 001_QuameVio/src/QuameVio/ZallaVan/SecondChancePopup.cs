@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.BubbleShooter;
 
 namespace QuameVio.ZallaVan
 {

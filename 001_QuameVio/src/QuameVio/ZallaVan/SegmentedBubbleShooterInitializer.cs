@@ -13,7 +13,7 @@ namespace QuameVio.ZallaVan
         /// </summary>
         private void Start()
         {
-            ILevelData levelData = LevelLoader.Instance.LoadFromResources("level_segmented");
+            ILevelData levelData = BubbleShooter.LevelLoader.Instance.LoadFromResources("level_segmented");
             bubbleShooter.Init();
             bubbleShooter.Load(levelData);
             bubbleShooter.StartGame();

@@ -133,12 +133,12 @@ namespace QuameVio.ZallaVan
 		{
 			base.OnIntroStart();
 
-			buttonRewardLabels[0].text = "x " + MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK1_AMOUNT"]);
-			buttonRewardLabels[1].text = "x " + MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK2_AMOUNT"]);
-			buttonRewardLabels[2].text = "x " + MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK3_AMOUNT"]);
-			buttonRewardLabels[3].text = "x " + MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK4_AMOUNT"]);
-			buttonRewardLabels[4].text = "x " + MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK5_AMOUNT"]);
-			buttonRewardLabels[5].text = "x " + MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK6_AMOUNT"]);
+			buttonRewardLabels[0].text = "x " + Utils.MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK1_AMOUNT"]);
+			buttonRewardLabels[1].text = "x " + Utils.MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK2_AMOUNT"]);
+			buttonRewardLabels[2].text = "x " + Utils.MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK3_AMOUNT"]);
+			buttonRewardLabels[3].text = "x " + Utils.MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK4_AMOUNT"]);
+			buttonRewardLabels[4].text = "x " + Utils.MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK5_AMOUNT"]);
+			buttonRewardLabels[5].text = "x " + Utils.MiscUtils.AddCommasToNumber(GameConstants.ints["COINPACK6_AMOUNT"]);
 
 			// Check for message center campaigns.
 			List<SwrveBaseCampaign> campaignDataList = SwrveComponent.Instance.SDK.GetMessageCenterCampaigns();

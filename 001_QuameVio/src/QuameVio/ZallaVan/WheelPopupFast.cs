@@ -340,7 +340,7 @@ namespace QuameVio.ZallaVan
 			int tempId;
 
             // The clap id is kept so OnOutroStart can stop the clap if it is still playing.
-            if (clapSfx && AudioManager.instance.PlaySoundEffect(clapSfx, isVolatile: true, soundEffectId: out tempId))
+            if (clapSfx && AudioManager.instance.PlaySoundEffect(clapSfx, out tempId))
 			{
 				clapSfxId = tempId;
 			}

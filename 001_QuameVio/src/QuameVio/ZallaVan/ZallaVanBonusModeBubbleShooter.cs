@@ -1320,7 +1320,7 @@ namespace QuameVio.ZallaVan
                         }
                         // Shuffling here, before any bubble is visited, is what makes the letters
                         // random; bubbles still consume them in list order.
-                        MiscUtils.ShuffleList<RandomLetterInfo>(tempRandomLetterList);
+                        Utils.MiscUtils.ShuffleList(tempRandomLetterList);
                         randomLetterBubblesDictionary.Add(j, tempRandomLetterList);
                         // One cursor per kept group, starting at -1 so the first pre-increment
                         // reads entry 0. The cursor list is indexed by group index, so the two

@@ -1593,7 +1593,7 @@ namespace QuameVio.ZallaVan
 						}
 
 						// Randomize 'em
-						MiscUtils.ShuffleList<RandomLetterInfo>(randomLetters);
+						Utils.MiscUtils.ShuffleList(randomLetters);
 
 						// Put that bucket of letters in the master dictionary of letter buckets
 						randomLetterInfoBuckets.Add(i, randomLetters);

@@ -1346,7 +1346,7 @@ namespace QuameVio.ZallaVan {
 							}
 						}
 						//shuffle the list
-						MiscUtils.ShuffleList(shuffledLetters);
+						Utils.MiscUtils.ShuffleList(shuffledLetters);
 						//add to the dictionary
 						shuffledLetterLists.Add(i, shuffledLetters);
 						//initialize this dictionary of ints to be used to keep track of 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using QuameVio.Analytics;
+using QuameVio.Frameworks.Analytics;
 using QuameVio.ServerService;
 using UnityEngine;
 

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IIconDatabase
+{
+	Sprite GetIcon(string iconId);
+}

@@ -1,0 +1,4 @@
+public interface IMinimapHudView
+{
+	void OpenNoHeartsPopup();
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Download queue priority; a higher value is downloaded first.
+/// </summary>
+public enum Priority
+{
+	Low,
+	Normal,
+	High
+}

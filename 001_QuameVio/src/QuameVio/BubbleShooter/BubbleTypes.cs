@@ -1,0 +1,7 @@
+namespace QuameVio.BubbleShooter
+{
+	public enum BubbleTypes
+	{
+		NORMAL = 1,
+	}
+}

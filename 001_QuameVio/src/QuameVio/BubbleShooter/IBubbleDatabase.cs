@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace QuameVio.BubbleShooter
+{
+	public interface IBubbleDatabase
+	{
+		GameObject GetBubblePrefab(int bubbleType);
+	}
+}

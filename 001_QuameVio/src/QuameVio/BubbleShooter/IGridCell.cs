@@ -1,0 +1,7 @@
+namespace QuameVio.BubbleShooter
+{
+	public interface IGridCell
+	{
+		VectorHex Position { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace QuameVio.BubbleShooter
+{
+	public interface IHandleTurnStart
+	{
+		void OnTurnStart();
+	}
+}

@@ -1,0 +1,7 @@
+namespace QuameVio.BubbleShooter.LevelEditor
+{
+	public interface ILevelEditor
+	{
+		IBubbleDatabase bubbleDatabase { get; }
+	}
+}

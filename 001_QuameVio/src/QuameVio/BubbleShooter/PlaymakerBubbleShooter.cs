@@ -1,0 +1,162 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace QuameVio.BubbleShooter
+{
+	/// <summary>
+	/// A shooter whose game flow is the turn loop a PlayMaker state machine runs in the editor
+	/// version: intro, then turns until the level is won or lost. A turn starts, the player shoots,
+	/// the board settles (no bubble scheduled to pop, popping, dropping or jiggling) and the turn
+	/// ends; a turn end checks for a win, then for a loss, else starts the next turn. A turn ended
+	/// by the game itself (EndTurn called elsewhere) is followed the same way.
+	/// </summary>
+	public abstract class PlaymakerBubbleShooter : BubbleShooter
+	{
+		private bool m_loopStarted;
+		private bool m_shotPending;
+		private bool m_turnEnding;
+
+		public override void StartGame()
+		{
+			if (m_loopStarted)
+			{
+				return;
+			}
+			m_loopStarted = true;
+
+			bubbleLauncher.BubbleThrownEvent += OnLoopBubbleThrown;
+			TurnEndEvent += OnLoopTurnEnd;
+			SecondChanceEvent += OnLoopSecondChance;
+			StartCoroutine(IntroThenFirstTurn());
+		}
+
+		protected override void OnDestroy()
+		{
+			if (m_loopStarted)
+			{
+				if (bubbleLauncher)
+				{
+					bubbleLauncher.BubbleThrownEvent -= OnLoopBubbleThrown;
+				}
+				TurnEndEvent -= OnLoopTurnEnd;
+				SecondChanceEvent -= OnLoopSecondChance;
+			}
+			base.OnDestroy();
+		}
+
+		private IEnumerator IntroThenFirstTurn()
+		{
+			// One frame first, so whoever called StartGame can subscribe to the intro events.
+			yield return null;
+
+			bool introDone = false;
+			Action onIntro = () => introDone = true;
+			IntroEvent += onIntro;
+			Intro();
+			while (!introDone)
+			{
+				yield return null;
+			}
+			IntroEvent -= onIntro;
+
+			if (!isGameOver)
+			{
+				StartTurn();
+			}
+		}
+
+		private void OnLoopBubbleThrown(IBubble bubble)
+		{
+			if (isGameOver || m_shotPending)
+			{
+				return;
+			}
+			m_shotPending = true;
+			StartCoroutine(EndTurnWhenSettled());
+		}
+
+		private IEnumerator EndTurnWhenSettled()
+		{
+			do
+			{
+				yield return null;
+			}
+			while (!IsSettled());
+
+			m_shotPending = false;
+			if (!isGameOver && !m_turnEnding)
+			{
+				EndTurn();
+			}
+		}
+
+		private void OnLoopTurnEnd()
+		{
+			if (m_turnEnding)
+			{
+				return;
+			}
+			StartCoroutine(NextTurnOrGameOver());
+		}
+
+		private IEnumerator NextTurnOrGameOver()
+		{
+			m_turnEnding = true;
+			while (!IsSettled())
+			{
+				yield return null;
+			}
+			m_turnEnding = false;
+
+			if (isGameOver)
+			{
+				yield break;
+			}
+			yield return StartCoroutine(AfterTurnSequence());
+		}
+
+		/// <summary>
+		/// Runs once the board has settled after a turn: win, else loss, else the next turn.
+		/// </summary>
+		protected virtual IEnumerator AfterTurnSequence()
+		{
+			if (IsGameWon())
+			{
+				EndGame(true);
+			}
+			else if (IsGameLost())
+			{
+				EndGame(false);
+			}
+			else
+			{
+				StartTurn();
+			}
+			yield break;
+		}
+
+		protected void EndGame(bool won)
+		{
+			isGameOver = true;
+			if (won)
+			{
+				Win();
+			}
+			else
+			{
+				Lose();
+			}
+		}
+
+		private void OnLoopSecondChance()
+		{
+			StartTurn();
+		}
+
+		private bool IsSettled()
+		{
+			return !bubbleLauncher.shooting && !areThereBubblesScheduledToPop && !areBubblesPopping && !areBubblesDropping && !isJiggling;
+		}
+	}
+}

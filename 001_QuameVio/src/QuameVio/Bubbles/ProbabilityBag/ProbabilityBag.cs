@@ -1,0 +1,5 @@
+// Namespace QuameVio.Bubbles.ProbabilityBag: imported by LannodexMinimapEventHUD, which uses
+// none of its members, so it is declared empty.
+namespace QuameVio.Bubbles.ProbabilityBag
+{
+}

@@ -1,0 +1,8 @@
+namespace QuameVio.Minimap
+{
+	public interface IPrizeWindowViewModel
+	{
+		bool IsPrizeWindowVisible { get; }
+		void TogglePrizeWindow();
+	}
+}

@@ -1,0 +1,7 @@
+namespace QuameVio.ServerService
+{
+	public interface IDownloadManager
+	{
+		string GetLocalPath(string filenameWithExtension);
+	}
+}

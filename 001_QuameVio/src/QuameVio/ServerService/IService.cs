@@ -1,0 +1,6 @@
+namespace QuameVio.ServerService
+{
+	public interface IService
+	{
+	}
+}

@@ -1,0 +1,5 @@
+// Namespace QuameVio.TicTacToe: imported by LannodexMinimapEventHUD, which uses
+// none of its members, so it is declared empty.
+namespace QuameVio.TicTacToe
+{
+}

@@ -1,0 +1,7 @@
+namespace QuameVio.Windowing
+{
+	public interface IPopupView<T> where T : IViewModel
+	{
+		T ViewModel { get; set; }
+	}
+}

@@ -1,0 +1,6 @@
+namespace QuameVio.Windowing
+{
+	public interface IViewModel
+	{
+	}
+}

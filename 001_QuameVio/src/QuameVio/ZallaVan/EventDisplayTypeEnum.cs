@@ -1,0 +1,11 @@
+namespace QuameVio.ZallaVan
+{
+	// What an entry of the map's event tab shows.
+	public enum EventDisplayTypeEnum
+	{
+		Empty,
+		ComingSoon,
+		CruiseShip,
+		UnlimitedHearts
+	}
+}

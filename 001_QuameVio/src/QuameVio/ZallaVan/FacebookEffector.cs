@@ -1,0 +1,11 @@
+namespace QuameVio.ZallaVan
+{
+	public enum FacebookEffector
+	{
+		ATTEMPT_LOGIN,
+		LOGIN,
+		LOGOUT,
+		INVITE,
+		SHARE
+	}
+}

@@ -1,0 +1,8 @@
+namespace QuameVio.ZallaVan
+{
+	public enum LetterType
+	{
+		Vowel,
+		Consonant
+	}
+}

@@ -1,0 +1,9 @@
+namespace QuameVio.ZallaVan
+{
+	public enum MissionDifficultyEnum
+	{
+		Easy,
+		Medium,
+		Hard
+	}
+}

@@ -1,0 +1,11 @@
+namespace Sony
+{
+	public enum CruiseShipEffector
+	{
+		STARTED,
+		PROGRESS,
+		WON,
+		FAILED,
+		REWARDED
+	}
+}

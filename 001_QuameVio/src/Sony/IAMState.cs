@@ -1,0 +1,9 @@
+namespace Sony
+{
+	public enum IAMState
+	{
+		IDLE,
+		CHECKING,
+		DISPLAYED
+	}
+}

@@ -1,0 +1,12 @@
+namespace Sony
+{
+	public enum StoreEffector
+	{
+		STORE_OPEN,
+		STORE_CLOSE,
+		PURCHASE_ATTEMPT,
+		PURCHASE_COMPLETE,
+		PURCHASE_CANCEL,
+		PURCHASE_FAIL
+	}
+}

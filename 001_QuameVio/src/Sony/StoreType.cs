@@ -1,0 +1,7 @@
+namespace Sony
+{
+	public enum StoreType
+	{
+		COINS
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class SpriteWithId
+{
+	public string Id;
+	public Sprite Sprite;
+}

@@ -1,0 +1,176 @@
+// Stand-in for UnityEngine.Purchasing.UnityPurchasing and the store behind it (Unity IAP): initializes with the configured products; every purchase is declined unless a test called StandInStore.SucceedNextPurchase().
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace UnityEngine.Purchasing
+{
+    public static class UnityPurchasing
+    {
+        public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
+        {
+            if (listener == null) throw new ArgumentNullException("listener");
+            if (builder == null) throw new ArgumentNullException("builder");
+            var definitions = new List<ProductDefinition>(builder.products);
+            StandInStore.NextFrame(delegate
+            {
+                if (definitions.Count == 0)
+                {
+                    listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+                    return;
+                }
+                var controller = new StandInStoreController(listener);
+                foreach (var d in definitions) controller.AddProduct(d);
+                listener.OnInitialized(controller, controller);
+            });
+        }
+    }
+
+    // The test's switch and the frame queue of the stand-in store.
+    public static class StandInStore
+    {
+        static bool s_SucceedNext;
+        static int s_TransactionCount;
+        static List<Action> s_Queue = new List<Action>();
+        static bool s_Hooked;
+
+        public static void SucceedNextPurchase() { s_SucceedNext = true; }
+
+        internal static bool TakeSuccess()
+        {
+            bool ok = s_SucceedNext;
+            s_SucceedNext = false;
+            return ok;
+        }
+
+        internal static string NextTransactionId() { return "GPA.STANDIN-" + (++s_TransactionCount).ToString("D4"); }
+
+        internal static void NextFrame(Action action)
+        {
+            if (!s_Hooked)
+            {
+                s_Hooked = true;
+                EngineHost.FrameStarted += RunQueue;
+            }
+            s_Queue.Add(action);
+        }
+
+        static void RunQueue()
+        {
+            if (s_Queue.Count == 0) return;
+            var due = s_Queue;
+            s_Queue = new List<Action>();
+            foreach (var action in due)
+            {
+                try { action(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+    }
+
+    internal class StandInStoreController : IStoreController, IExtensionProvider, IAppleExtensions
+    {
+        readonly IStoreListener m_Listener;
+        readonly ProductCollection m_Products = new ProductCollection();
+        readonly HashSet<Product> m_Pending = new HashSet<Product>();
+        Product m_InProgress;
+
+        public StandInStoreController(IStoreListener listener) { m_Listener = listener; }
+
+        public ProductCollection products { get { return m_Products; } }
+
+        internal void AddProduct(ProductDefinition d)
+        {
+            if (m_Products.WithID(d.id) != null) return;
+            m_Products.Add(new Product(d, new ProductMetadata("", d.id, "", "", 0m)));
+        }
+
+        public T GetExtension<T>() where T : IStoreExtension
+        {
+            if (this is T) return (T)(object)this;
+            throw new ArgumentException("No extension of type " + typeof(T));
+        }
+
+        public void InitiatePurchase(string productId)
+        {
+            var product = m_Products.WithID(productId);
+            if (product == null)
+            {
+                product = new Product(new ProductDefinition(productId, ProductType.Consumable), new ProductMetadata("", "", "", "", 0m));
+                product.availableToPurchase = false;
+                StandInStore.NextFrame(() => m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable));
+                return;
+            }
+            InitiatePurchase(product);
+        }
+
+        public void InitiatePurchase(Product product)
+        {
+            if (product == null) throw new ArgumentNullException("product");
+            if (m_InProgress != null)
+            {
+                StandInStore.NextFrame(() => m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
+                return;
+            }
+            m_InProgress = product;
+            bool paid = StandInStore.TakeSuccess();
+            StandInStore.NextFrame(delegate
+            {
+                m_InProgress = null;
+                if (!paid)
+                {
+                    m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                    return;
+                }
+                product.transactionID = StandInStore.NextTransactionId();
+                product.receipt = Receipt(product);
+                m_Pending.Add(product);
+                if (m_Listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
+                    m_Pending.Remove(product);
+            });
+        }
+
+        // Unity IAP's unified receipt for Google Play; the signature is empty (nothing here can sign it).
+        static string Receipt(Product product)
+        {
+            var purchase = new Dictionary<string, object>
+            {
+                { "orderId", product.transactionID },
+                { "packageName", Application.identifier },
+                { "productId", product.definition.storeSpecificId },
+                { "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() },
+                { "purchaseState", 0 },
+                { "purchaseToken", product.transactionID.ToLowerInvariant() }
+            };
+            var payload = new Dictionary<string, object>
+            {
+                { "json", JsonConvert.SerializeObject(purchase) },
+                { "signature", "" }
+            };
+            var receipt = new Dictionary<string, object>
+            {
+                { "Store", "GooglePlay" },
+                { "TransactionID", product.transactionID },
+                { "Payload", JsonConvert.SerializeObject(payload) }
+            };
+            return JsonConvert.SerializeObject(receipt);
+        }
+
+        public void ConfirmPendingPurchase(Product product)
+        {
+            if (product == null || !m_Pending.Remove(product))
+                Debug.LogWarning("Unable to confirm purchase: it is not pending");
+        }
+
+        public void FetchAdditionalProducts(HashSet<ProductDefinition> definitions, Action successCallback, Action<InitializationFailureReason> failCallback)
+        {
+            if (definitions == null || definitions.Count == 0)
+            {
+                StandInStore.NextFrame(() => { if (failCallback != null) failCallback(InitializationFailureReason.NoProductsAvailable); });
+                return;
+            }
+            foreach (var d in definitions) AddProduct(d);
+            StandInStore.NextFrame(() => { if (successCallback != null) successCallback(); });
+        }
+    }
+}
