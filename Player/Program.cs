@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,29 +11,9 @@ namespace Player
 {
 	public static class Program
 	{
-		// What each scene holds: the full names of its root components. A class not yet in the build
-		// leaves its scene empty.
-		static readonly Dictionary<string, string[]> SceneRoots = new Dictionary<string, string[]>
-		{
-			{ "Title", new[] { "QuameVio.ZallaVan.TitleScreenInitializer" } },
-			{ "WorldMap", new[] { "QuameVio.ZallaVan.WorldMapInitializer" } },
-			{ "Gameplay", new[] { "QuameVio.ZallaVan.GameInitializer" } },
-			{ "LevelEditor", new[] { "QuameVio.ZallaVan.LevelEditor.ZallaVanLevelEditor" } },
-			{ "EmptyScene", new string[0] },
-			{ "Minimap", new[] { "QuameVio.Minimap.MinimapView" } },
-		};
-
-		// Prefabs that the code loads from Resources: path -> root component.
-		static readonly Dictionary<string, string> Prefabs = new Dictionary<string, string>
-		{
-			{ "MinimapEventManager", "QuameVio.Minimap.MinimapEventManager" },
-			{ "PopupService", "QuameVio.Popups.NewPopupService" },
-		};
-
 		public static int Main(string[] args)
 		{
-			Assembly game = Assembly.Load("Game");
-			RegisterAll(game);
+			SceneTable.RegisterAll();
 			EngineHost.Boot(args.Length > 0 ? args[0] : "Title");
 			EngineHost.Step(1);
 			string line;
@@ -46,19 +25,6 @@ namespace Player
 			EngineHost.Step(10);
 			EngineHost.Quit();
 			return 0;
-		}
-
-		public static void RegisterAll(Assembly game)
-		{
-			foreach (var scene in SceneRoots)
-				EngineHost.RegisterScene(scene.Key, scene.Value.Select(game.GetType).Where(t => t != null).ToArray());
-			foreach (var prefab in Prefabs)
-			{
-				Type type = game.GetType(prefab.Value);
-				if (type == null) continue;
-				string name = prefab.Key;
-				EngineHost.RegisterPrefab(name, () => new GameObject(name, type));
-			}
 		}
 
 		public static void Run(string line)

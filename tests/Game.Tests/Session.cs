@@ -21,7 +21,7 @@ namespace Game.Tests
 		public static void Start(string scene = "Title")
 		{
 			EngineHost.Reset();
-			Player.Program.RegisterAll(System.Reflection.Assembly.Load("Game"));
+			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
 			EngineHost.Step(1);
 		}

@@ -58,6 +58,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, double>> s_pendingDestroy = new List<KeyValuePair<Object, double>>();
         static readonly List<GameObject> s_deferred = new List<GameObject>();
         internal static readonly List<KeyValuePair<string, Type[]>> s_registered = new List<KeyValuePair<string, Type[]>>();
+        internal static readonly Dictionary<string, Action<GameObject[]>> s_sceneSetups = new Dictionary<string, Action<GameObject[]>>();
         static readonly Dictionary<int, SceneInfo> s_sceneInfos = new Dictionary<int, SceneInfo>();
         internal static readonly List<object> s_pendingLoads = new List<object>();
         static readonly Dictionary<string, Func<GameObject>> s_prefabBuilders = new Dictionary<string, Func<GameObject>>();
@@ -697,6 +698,7 @@ namespace UnityEngine
                     if ((object)c != null) made.Add(c);
                 }
                 Wiring.WireScene(made, info.handle);
+                if (s_sceneSetups.TryGetValue(reg.Key, out var setup)) setup(made.Select(c => c.gameObject).ToArray());
             }
             catch (Exception e) { Debug.LogException(e); }
             finally { s_buildingScene = prevBuilding; }
@@ -943,7 +945,7 @@ namespace UnityEngine
             foreach (var p in s_prefabs.Values) DestroyRec(p);
             s_live.Clear(); s_roots.Clear(); s_components.Clear(); s_coroutines.Clear(); s_invokes.Clear();
             s_deferred.Clear(); s_defer = 0; s_assetDepth = 0; s_buildingScene = 0;
-            s_registered.Clear(); s_sceneInfos.Clear(); s_activeScene = 0; s_ddol = 0;
+            s_registered.Clear(); s_sceneSetups.Clear(); s_sceneInfos.Clear(); s_activeScene = 0; s_ddol = 0;
             s_prefabBuilders.Clear(); s_prefabs.Clear();
             s_booted = false; s_anyLoaded = false; s_inFrame = false;
             Time.ResetAll();

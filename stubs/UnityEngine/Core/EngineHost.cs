@@ -31,6 +31,14 @@ namespace UnityEngine
             Engine.s_registered.Add(new KeyValuePair<string, Type[]>(name, roots));
         }
 
+        // As above; setup then sets what the scene file holds beyond the wiring (inspector values, extra objects), before Awake runs.
+        public static void RegisterScene(string name, Action<GameObject[]> setup, params Type[] rootComponents)
+        {
+            RegisterScene(name, rootComponents);
+            if (setup != null) Engine.s_sceneSetups[name] = setup;
+            else Engine.s_sceneSetups.Remove(name);
+        }
+
         // The build runs once, on the first Resources.Load of the path; its result is the template that callers Instantiate.
         public static void RegisterPrefab(string resourcesPath, Func<GameObject> build) => Engine.RegisterPrefab(resourcesPath, build);
 
