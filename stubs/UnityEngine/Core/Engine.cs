@@ -698,7 +698,12 @@ namespace UnityEngine
                     if ((object)c != null) made.Add(c);
                 }
                 Wiring.WireScene(made, info.handle);
-                if (s_sceneSetups.TryGetValue(reg.Key, out var setup)) setup(made.Select(c => c.gameObject).ToArray());
+                if (s_sceneSetups.TryGetValue(reg.Key, out var setup))
+                {
+                    setup(made.Select(c => c.gameObject).ToArray());
+                    // Objects the setup added are wired too; fields it set stay as set.
+                    Wiring.WireScene(SceneRoots(info.handle).SelectMany(go => go.m_components).ToList(), info.handle);
+                }
             }
             catch (Exception e) { Debug.LogException(e); }
             finally { s_buildingScene = prevBuilding; }

@@ -31,7 +31,7 @@ namespace UnityEngine
             Engine.s_registered.Add(new KeyValuePair<string, Type[]>(name, roots));
         }
 
-        // As above; setup then sets what the scene file holds beyond the wiring (inspector values, extra objects), before Awake runs.
+        // As above; setup then sets what the scene file holds beyond the wiring (inspector values, extra objects, wired in turn), before Awake runs.
         public static void RegisterScene(string name, Action<GameObject[]> setup, params Type[] rootComponents)
         {
             RegisterScene(name, rootComponents);
