@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.ZallaVan;
 
@@ -24,7 +25,7 @@ public class LevelSettings
     {
         colorWeights = new List<ColorWeightPair>();
         // One weight entry per BubbleColorMask value, in the enum's declaration order.
-        foreach (BubbleColorMask bubblecolors in Enum.GetValues(typeof(BubbleColorMask)))
+        foreach (BubbleColorMask bubblecolors in Enum.GetValues(typeof(BubbleColorMask)).Cast<BubbleColorMask>().Distinct())
         {
             ColorWeightPair colorWeight = new ColorWeightPair(bubblecolors);
             colorWeights.Add(colorWeight);

@@ -4,14 +4,28 @@ using SwrveUnity;
 
 public class SwrveComponent : MonoBehaviour
 {
-    public static SwrveComponent Instance;
+    static SwrveComponent instance;
+
+    // As Swrve's: the scene's SwrveComponent, found on first use (callers may run before its Awake).
+    public static SwrveComponent Instance
+    {
+        get
+        {
+            if (!instance)
+            {
+                SwrveComponent[] found = FindObjectsOfType<SwrveComponent>();
+                if (found.Length > 0) instance = found[0];
+            }
+            return instance;
+        }
+    }
 
     public SwrveConfig Config = new SwrveConfig();
-    public SwrveSDK SDK;
+    public SwrveSDK SDK = new SwrveSDK();
 
     protected virtual void Awake()
     {
-        if (Instance == null) Instance = this;
+        if (!instance) instance = this;
         if (SDK == null) SDK = new SwrveSDK();
     }
 
@@ -23,6 +37,6 @@ public class SwrveComponent : MonoBehaviour
 
     protected virtual void OnDestroy()
     {
-        if (Instance == this) Instance = null;
+        if (instance == this) instance = null;
     }
 }

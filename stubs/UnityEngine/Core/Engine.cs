@@ -700,9 +700,11 @@ namespace UnityEngine
                 Wiring.WireScene(made, info.handle);
                 if (s_sceneSetups.TryGetValue(reg.Key, out var setup))
                 {
+                    var before = new HashSet<Component>(SceneRoots(info.handle).SelectMany(go => go.GetComponentsInChildren<Component>(true)));
                     setup(made.Select(c => c.gameObject).ToArray());
-                    // Objects the setup added are wired too; fields it set stay as set.
-                    Wiring.WireScene(SceneRoots(info.handle).SelectMany(go => go.m_components).ToList(), info.handle);
+                    // Objects the setup added (roots or children) are wired too; fields it set stay as set.
+                    var added = SceneRoots(info.handle).SelectMany(go => go.GetComponentsInChildren<Component>(true)).Where(c => !before.Contains(c));
+                    Wiring.WireScene(SceneRoots(info.handle).SelectMany(go => go.m_components).Concat(added).ToList(), info.handle);
                 }
             }
             catch (Exception e) { Debug.LogException(e); }

@@ -314,7 +314,7 @@ namespace UnityEngine
             var info = MakeInfo(CurrentState, m_StateEnterTime);
             foreach (var e in m_Behaviours.ToArray())
                 if (e.stateName == null || e.stateName == CurrentState)
-                    e.behaviour.OnStateUpdate(this, info, 0);
+                    Call(() => e.behaviour.OnStateUpdate(this, info, 0));
         }
 
         void ChangeState(string target)
@@ -323,7 +323,7 @@ namespace UnityEngine
             string old = CurrentState;
             foreach (var e in m_Behaviours.ToArray())
                 if (e.stateName == null || e.stateName == old)
-                    e.behaviour.OnStateExit(this, oldInfo, 0);
+                    Call(() => e.behaviour.OnStateExit(this, oldInfo, 0));
             EnterState(target);
         }
 
@@ -336,7 +336,14 @@ namespace UnityEngine
             var info = MakeInfo(target, m_StateEnterTime);
             foreach (var e in m_Behaviours.ToArray())
                 if (e.stateName == null || e.stateName == target)
-                    e.behaviour.OnStateEnter(this, info, 0);
+                    Call(() => e.behaviour.OnStateEnter(this, info, 0));
+        }
+
+        // As in Unity, an exception in a behaviour is logged and the state machine goes on.
+        static void Call(Action callback)
+        {
+            try { callback(); }
+            catch (Exception e) { Debug.LogException(e); }
         }
     }
 

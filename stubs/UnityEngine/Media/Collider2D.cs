@@ -17,7 +17,7 @@ namespace UnityEngine
                 if (s_Known.Add(c)) s_All.Add(c);
         }
 
-        // Every live, enabled collider on an active object, in creation order.
+        // Every live, enabled collider on an active object of a scene (not on a prefab asset), in creation order.
         internal static List<Collider2D> Active()
         {
             var result = new List<Collider2D>();
@@ -32,7 +32,7 @@ namespace UnityEngine
                     }
                 }
                 foreach (var c in s_All)
-                    if (c.isActiveAndEnabled) result.Add(c);
+                    if (c.isActiveAndEnabled && !c.gameObject.m_isAsset) result.Add(c);
             }
             return result;
         }

@@ -9,7 +9,9 @@ namespace QuameVio.BubbleShooter
 	/// version: intro, then turns until the level is won or lost. A turn starts, the player shoots,
 	/// the board settles (no bubble scheduled to pop, popping, dropping or jiggling) and the turn
 	/// ends; a turn end checks for a win, then for a loss, else starts the next turn. A turn ended
-	/// by the game itself (EndTurn called elsewhere) is followed the same way.
+	/// by the game itself (EndTurn called elsewhere) is followed the same way. Before each turn the
+	/// queue is filled up to the active and the next shot, as the shots left allow, and shooting is
+	/// enabled until the turn's shot is thrown.
 	/// </summary>
 	public abstract class PlaymakerBubbleShooter : BubbleShooter
 	{
@@ -62,6 +64,7 @@ namespace QuameVio.BubbleShooter
 
 			if (!isGameOver)
 			{
+				FillQueue();
 				StartTurn();
 			}
 		}
@@ -73,6 +76,7 @@ namespace QuameVio.BubbleShooter
 				return;
 			}
 			m_shotPending = true;
+			bubbleLauncher.shootingEnabled = false;
 			StartCoroutine(EndTurnWhenSettled());
 		}
 
@@ -131,9 +135,27 @@ namespace QuameVio.BubbleShooter
 			}
 			else
 			{
+				FillQueue();
 				StartTurn();
 			}
 			yield break;
+		}
+
+		/// <summary>
+		/// Tops the queue up to two shots (fewer when fewer are left), puts them on their spawn
+		/// points, as SecondChanceSequence does, and lets the launcher shoot.
+		/// </summary>
+		private void FillQueue()
+		{
+			while (bubbleQueue.bubbles.Length < 2 && bubbleQueue.bubbles.Length < bubbleQueue.bubbleCount)
+			{
+				if (!bubbleQueue.GenerateNextBubble(false))
+				{
+					break;
+				}
+			}
+			bubbleQueue.Reposition();
+			bubbleLauncher.shootingEnabled = true;
 		}
 
 		protected void EndGame(bool won)
@@ -151,6 +173,7 @@ namespace QuameVio.BubbleShooter
 
 		private void OnLoopSecondChance()
 		{
+			FillQueue();
 			StartTurn();
 		}
 

@@ -1,0 +1,408 @@
+// The gameplay prefabs and assets that the Unity project holds and the Gameplay scene references: the
+// bubble database with its bubble prefabs and their art, the board, the launcher (queue, thrower, aim
+// line, shot counter), the word board, the shooter and the HUD. Physics layers as the code casts them:
+// 8 border (the board's ceiling), 9 queue (the launcher), 11 wall, 12 bubble.
+using System;
+using System.Collections.Generic;
+using QuameVio.BubbleShooter;
+using QuameVio.ZallaVan;
+using SmoothMoves;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+	public static class Bubbles
+	{
+		const string Folder = "Gameplay/";
+		const string IsOn = "IsOn";
+		const int BorderLayer = 8, QueueLayer = 9, WallLayer = 11, BubbleLayer = 12;
+
+		// Bubble type ids the code names: BubbleTypes.NORMAL and the shooters' RANDOM_LETTER_BUBBLE.
+		public const int NormalBubble = 1;
+		public const int RandomLetterBubble = 1009;
+
+		// The board's size and place on the screen: an orthographic camera at the origin whose width
+		// holds the 11 columns, with the board's top row below the word board.
+		public const float CameraSize = 10.24f;
+		const float CellRadius = 0.5f;
+		const int Columns = 11;
+		const float BoardTop = 6.5f;
+		const float LauncherY = -7f;
+
+		static readonly BubbleColorMask[] s_colors =
+		{
+			BubbleColorMask.Red, BubbleColorMask.Yellow, BubbleColorMask.Green, BubbleColorMask.Purple, BubbleColorMask.Teal, BubbleColorMask.Blue
+		};
+
+		static readonly string[] s_colorNames = { "Red", "Yellow", "Green", "Purple", "Teal", "Blue" };
+
+		static readonly Color[] s_unityColors = { Color.red, Color.yellow, Color.green, new Color(0.5f, 0f, 0.5f), Color.cyan, Color.blue };
+
+		static BubbleDatabase s_database;
+		static WheelWedgeDatabase s_wedges;
+		static BoosterDatabase s_boosters;
+
+		// Registers the prefab paths once per engine run (again after EngineHost.Reset).
+		public static void Register()
+		{
+			if (Resources.Load<GameObject>(Folder + "Board") != null) return;
+			s_database = null;
+			s_wedges = null;
+			s_boosters = null;
+			foreach (string color in s_colorNames)
+			{
+				string c = color;
+				EngineHost.RegisterPrefab(Folder + "Art/" + c, () => Art(c, false));
+				EngineHost.RegisterPrefab(Folder + "LetterArt/" + c, () => Art(c, true));
+			}
+			EngineHost.RegisterPrefab(Folder + "LetterEffect", LetterEffect);
+			EngineHost.RegisterPrefab(Folder + "CenterToBoardEffect", () => new GameObject("CenterToBoardEffect", typeof(ParticleTarget2)));
+			EngineHost.RegisterPrefab(Folder + "AimLineCircle", () => new GameObject("AimLineCircle", typeof(SpriteRenderer), typeof(AimLineCircle)));
+			EngineHost.RegisterPrefab(Folder + "ImpactArt", () => new GameObject("ImpactArt", typeof(SpriteRenderer), typeof(BubbleArtPoolable)));
+			EngineHost.RegisterPrefab(Folder + "ColoredBubble", () => Bubble("ColoredBubble", typeof(ZallaVanColoredBubble), "Art/"));
+			EngineHost.RegisterPrefab(Folder + "LetterBubble", () => Bubble("LetterBubble", typeof(RandomLetterBubble), "LetterArt/"));
+			EngineHost.RegisterPrefab(Folder + "Board", Board);
+			EngineHost.RegisterPrefab(Folder + "BubbleLauncher", Launcher);
+			EngineHost.RegisterPrefab(Folder + "Thrower", () => BoneRig("Thrower"));
+			EngineHost.RegisterPrefab(Folder + "Buddy", () => BoneRig("Buddy"));
+			EngineHost.RegisterPrefab(Folder + "WordBoard", WordBoard);
+			EngineHost.RegisterPrefab(Folder + "ScoreText", () => ScoreText("ScoreText"));
+			EngineHost.RegisterPrefab(Folder + "BigScoreText", () => ScoreText("BigScoreText"));
+			EngineHost.RegisterPrefab(Folder + "ZallaVanBubbleShooter", Shooter);
+			EngineHost.RegisterPrefab(Folder + "GameplayHud", Hud);
+			DefineThrowerClips();
+		}
+
+		public static GameObject Load(string name)
+		{
+			Register();
+			return Resources.Load<GameObject>(Folder + name);
+		}
+
+		// The thrower's and the buddy's clips with their lengths; each throw raises "Fire" halfway,
+		// which releases the bubble held in the thrower's hand.
+		static void DefineThrowerClips()
+		{
+			var fire = new KeyValuePair<float, string>(0.25f, "Fire");
+			foreach (string clip in new[] { "throw_left", "throw_middle", "throw_right", "throw_left_endangered", "throw_center_endangered", "throw_right_endangered" })
+				BoneAnimation.DefineClip(clip, 0.5f, WrapMode.Once, fire);
+			foreach (string clip in new[] { "idle", "endangered_idle" })
+				BoneAnimation.DefineClip(clip, 1f, WrapMode.Loop);
+		}
+
+		// The BubbleDatabase asset: each bubble type id of the level files and its prefab.
+		public static BubbleDatabase Database()
+		{
+			Register();
+			if (s_database != null) return s_database;
+			s_database = ScriptableObject.CreateInstance<BubbleDatabase>();
+			s_database.name = "BubbleDatabase";
+			s_database.bubbles.Add(new BubbleDatabase.Entry { bubbleType = NormalBubble, prefab = Load("ColoredBubble") });
+			s_database.bubbles.Add(new BubbleDatabase.Entry { bubbleType = RandomLetterBubble, prefab = Load("LetterBubble") });
+			return s_database;
+		}
+
+		// The wheel's wedges (the intro, super and purchased wheels share one list) and the booster
+		// list, which holds no booster prefabs.
+		public static WheelWedgeDatabase Wedges()
+		{
+			if (s_wedges != null) return s_wedges;
+			s_wedges = ScriptableObject.CreateInstance<WheelWedgeDatabase>();
+			s_wedges.name = "WheelWedgeDatabase";
+			var wedges = new List<WheelWedgeData>();
+			foreach (BoosterType type in new[] { BoosterType.plus2, BoosterType.plus3, BoosterType.combo, BoosterType.aimLine, BoosterType.freeVowel, BoosterType.freeConsonant })
+				wedges.Add(new WheelWedgeData { boosterType = type, weightIndex = 1f });
+			SceneTable.Set(s_wedges, "m_wedgeData", wedges.ToArray());
+			SceneTable.Set(s_wedges, "m_specialWedgeData", new WheelWedgeData[0]);
+			return s_wedges;
+		}
+
+		public static BoosterDatabase Boosters()
+		{
+			if (s_boosters != null) return s_boosters;
+			s_boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
+			s_boosters.name = "BoosterDatabase";
+			SceneTable.Set(s_boosters, "m_boosterInfo", new BoosterInfo[0]);
+			return s_boosters;
+		}
+
+		// A bubble's art for one colour; a letter bubble's art also shows its letter.
+		static GameObject Art(string color, bool letter)
+		{
+			GameObject go = new GameObject(color, typeof(SpriteRenderer), typeof(BubbleArtPoolable));
+			if (letter) go.AddComponent<LetterBubbleArt>();
+			return go;
+		}
+
+		// The letter that flies from a popped letter bubble to its tiles on the word board.
+		static GameObject LetterEffect()
+		{
+			GameObject go = new GameObject("LetterEffect", typeof(LetterEffect2));
+			go.GetComponent<LetterEffect2>().centerToBoardEffectPrefab = Load("CenterToBoardEffect");
+			return go;
+		}
+
+		static GameObject Bubble(string name, Type type, string artFolder)
+		{
+			GameObject go = new GameObject(name, typeof(CircleCollider2D), type);
+			go.layer = BubbleLayer;
+			go.GetComponent<CircleCollider2D>().radius = CellRadius;
+			Transform placement = new GameObject("artPlacement").transform;
+			placement.SetParent(go.transform, false);
+			ColoredBubble bubble = (ColoredBubble)go.GetComponent(type);
+			bubble.artPlacement = placement;
+			var pairs = new List<ColorGameObjectPlacement>();
+			for (int i = 0; i < s_colors.Length; i++)
+				pairs.Add(new ColorGameObjectPlacement(s_colors[i], Load(artFolder + s_colorNames[i]), placement));
+			SceneTable.Set(bubble, "artPrefabPairs", pairs.ToArray());
+			SceneTable.Set(bubble, "randomBubbleArtPrefab", Load(artFolder + s_colorNames[0]));
+			if (bubble is ZallaVanColoredBubble)
+				SceneTable.Set(bubble, "newPopSfx", new List<AudioClip> { AudioClip.Create("pop", 1, 1, 44100, false) });
+			if (bubble is LetterBubble letterBubble)
+				letterBubble.letterEffect2Prefab = Load("LetterEffect");
+			return go;
+		}
+
+		// The board: bubbles hang in its container from the top row down; the ceiling above row 0 is
+		// the border the aim stops at, and a wall on each side bounces the shot.
+		static GameObject Board()
+		{
+			GameObject go = new GameObject("Board", typeof(Board));
+			go.transform.position = new Vector3(-Columns * CellRadius - 0.25f, BoardTop, 0f);
+			float width = Columns * 2f * CellRadius + CellRadius;
+			Transform container = new GameObject("bubbleContainer").transform;
+			container.SetParent(go.transform, false);
+			GameObject ceiling = new GameObject("ceiling", typeof(BoxCollider2D));
+			ceiling.layer = BorderLayer;
+			ceiling.transform.SetParent(container, false);
+			BoxCollider2D ceilingBox = ceiling.GetComponent<BoxCollider2D>();
+			ceilingBox.offset = new Vector2(width / 2f, 2f * CellRadius);
+			ceilingBox.size = new Vector2(width + 2f, 2f * CellRadius);
+			new GameObject("ceilingArt", typeof(MeshRenderer)).transform.SetParent(ceiling.transform, false);
+			Wall(go.transform, "leftWall", -0.5f);
+			Wall(go.transform, "rightWall", width + 0.5f);
+			Board board = go.GetComponent<Board>();
+			SceneTable.Set(board, "m_bubbleContainer", container);
+			SceneTable.Set(board, "m_ceiling", ceiling.transform);
+			return go;
+		}
+
+		static void Wall(Transform board, string name, float x)
+		{
+			GameObject wall = new GameObject(name, typeof(BoxCollider2D));
+			wall.layer = WallLayer;
+			wall.transform.SetParent(board, false);
+			wall.transform.localPosition = new Vector3(x, -10f, 0f);
+			wall.GetComponent<BoxCollider2D>().size = new Vector2(1f, 60f);
+		}
+
+		// A SmoothMoves character: the clips come from DefineClip; the thrower holds the bubble in its
+		// "hand" bone until the throw fires.
+		static GameObject BoneRig(string name)
+		{
+			GameObject go = new GameObject(name, typeof(BoneAnimation));
+			new GameObject("hand").transform.SetParent(go.transform, false);
+			return go;
+		}
+
+		// The launcher: the queue with its spawn points and swap collider, the firework launcher for
+		// the shots left at a win, the thrower and the buddy, the aim line and the shot counter.
+		static GameObject Launcher()
+		{
+			GameObject go = new GameObject("BubbleLauncher", typeof(BoxCollider2D), typeof(ZallaVanBubbleLauncher), typeof(BubbleQueue),
+				typeof(BubbleFireworkLauncher), typeof(VannaShooter), typeof(BuddyLoader));
+			go.layer = QueueLayer;
+			go.transform.position = new Vector3(0f, LauncherY, 0f);
+			go.GetComponent<BoxCollider2D>().size = new Vector2(3f, 2f);
+
+			SceneTable.Set(go.GetComponent<BubbleFireworkLauncher>(), "vfxOnParameter", "On");
+
+			BubbleQueue queue = go.GetComponent<BubbleQueue>();
+			queue.bubbleDatabase = Database();
+			queue.firstBubbleSpawnPoint = Point(go.transform, "firstBubbleSpawnPoint", 0f, 0f);
+			queue.secondBubbleSpawnPoint = Point(go.transform, "secondBubbleSpawnPoint", -1.5f, -0.5f);
+			queue.newBubbleSpawnPoint = Point(go.transform, "newBubbleSpawnPoint", -2.5f, -0.5f);
+			queue.bubbleFireworkSpawnPoint = Point(go.transform, "bubbleFireworkSpawnPoint", 0f, 0.5f);
+
+			VannaShooter thrower = go.GetComponent<VannaShooter>();
+			SceneTable.Set(thrower, "vannasHandName", "hand");
+			SceneTable.Set(thrower, "boneAnimationPrefab", Load("Thrower").GetComponent<BoneAnimation>());
+			SceneTable.Set(thrower, "animationPlacement", Point(go.transform, "thrower", 1.5f, 0f));
+			SceneTable.Set(thrower, "winClipName", "Win");
+			SceneTable.Set(thrower, "loseClipNames", new List<string> { "Lose" });
+
+			var buddies = new List<Buddy>();
+			foreach (string buddyName in new[] { BuddyManager.dogName, BuddyManager.catName })
+			{
+				Transform placement = Point(go.transform, buddyName, 3f, -0.5f);
+				BuddyAnimation animation = placement.gameObject.AddComponent<BuddyAnimation>();
+				SceneTable.Set(animation, "idleClips", new[] { new WeightAnimationPair { weight = 1f, clipName = "idle" } });
+				SceneTable.Set(animation, "swapClipName", "swap");
+				SceneTable.Set(animation, "excitedClipName", "excited");
+				SceneTable.Set(animation, "winClipName", "win");
+				SceneTable.Set(animation, "loseClipName", "lose");
+				buddies.Add(new Buddy { buddyName = buddyName, boneAnimationPrefab = Load("Buddy").GetComponent<BoneAnimation>(), animationPlacement = placement, buddyAnimation = animation });
+			}
+			SceneTable.Set(go.GetComponent<BuddyLoader>(), "buddyArray", buddies.ToArray());
+
+			GameObject aim = new GameObject("aimLine", typeof(ZallaVanAimline), typeof(NormalAimLine));
+			aim.transform.SetParent(go.transform, false);
+			ZallaVanAimline aimLine = aim.GetComponent<ZallaVanAimline>();
+			var colorPairs = new List<ColorUnityColorPair> { new ColorUnityColorPair(BubbleColorMask.None, Color.white) };
+			for (int i = 0; i < s_colors.Length; i++) colorPairs.Add(new ColorUnityColorPair(s_colors[i], s_unityColors[i]));
+			SceneTable.Set(aimLine, "m_colorPairsArray", colorPairs.ToArray());
+			aimLine.normalAimLine = aim.GetComponent<NormalAimLine>();
+			aimLine.normalAimLine.circlePrefab = Load("AimLineCircle");
+			GameObject impact = new GameObject("impact", typeof(SingleBubbleImpactAimline));
+			impact.transform.SetParent(aim.transform, false);
+			SceneTable.Set(aimLine, "m_impactAimlinesDefault", impact.GetComponent<SingleBubbleImpactAimline>());
+			SceneTable.Set(impact.GetComponent<SingleBubbleImpactAimline>(), "m_impactEmptyArtwork", Load("ImpactArt").GetComponent<BubbleArtPoolable>());
+			SceneTable.Set(go.GetComponent<ZallaVanBubbleLauncher>(), "aimLine", aimLine);
+
+			GameObject counter = new GameObject("BubbleCounter", typeof(BubbleCounterLabel), typeof(Animator));
+			counter.transform.SetParent(go.transform, false);
+			counter.transform.localPosition = new Vector3(0f, -1.2f, 0f);
+			GameObject countText = new GameObject("countText", typeof(Text));
+			countText.transform.SetParent(counter.transform, false);
+			GameObject infinity = new GameObject("infinitySymbol");
+			infinity.transform.SetParent(counter.transform, false);
+			infinity.SetActive(false);
+			SceneTable.Set(counter.GetComponent<BubbleCounterLabel>(), "countText", countText.GetComponent<Text>());
+			SceneTable.Set(counter.GetComponent<BubbleCounterLabel>(), "infinitySymbol", infinity);
+			SceneTable.Set(counter.GetComponent<BubbleCounterLabel>(), "bubbleCountAnimator", counter.GetComponent<Animator>());
+			SceneTable.Set(counter.GetComponent<BubbleCounterLabel>(), "countParameter", "count");
+
+			Popup(go.transform, "LauncherPopup");
+			return go;
+		}
+
+		static Transform Point(Transform parent, string name, float x, float y)
+		{
+			Transform t = new GameObject(name).transform;
+			t.SetParent(parent, false);
+			t.localPosition = new Vector3(x, y, 0f);
+			return t;
+		}
+
+		// An AnimatorPopup on its own object, run by an Animator whose "IsOn" bool enters the states
+		// that AnimatorPopupIntro/Outro watch.
+		static AnimatorPopup Popup(Transform parent, string name)
+		{
+			GameObject go = new GameObject(name, typeof(Animator), typeof(CanvasGroup), typeof(AnimatorPopup));
+			if (parent != null) go.transform.SetParent(parent, false);
+			return SetUpPopup(go.GetComponent<AnimatorPopup>());
+		}
+
+		static AnimatorPopup SetUpPopup(AnimatorPopup popup)
+		{
+			Animator animator = popup.GetComponent<Animator>();
+			animator.AddBehaviour(ScriptableObject.CreateInstance<AnimatorPopupIntro>(), IsOn + "=true");
+			animator.AddBehaviour(ScriptableObject.CreateInstance<AnimatorPopupOutro>(), IsOn + "=false");
+			SceneTable.Set(popup, "animator", animator);
+			SceneTable.Set(popup, "isOnParameter", IsOn);
+			SceneTable.Set(popup, "canvasGroup", popup.GetComponent<CanvasGroup>());
+			return popup;
+		}
+
+		// The word board: the clue, and the puzzle grid of 4 rows of 14 letter blocks that the answer
+		// is laid onto.
+		static GameObject WordBoard()
+		{
+			GameObject go = new GameObject("WordBoard", typeof(Animator), typeof(CanvasGroup), typeof(AnimatorPopup), typeof(Canvas), typeof(WordBoard));
+			go.transform.position = new Vector3(0f, 8.5f, 0f);
+			AnimatorPopup popup = SetUpPopup(go.GetComponent<AnimatorPopup>());
+			WordBoard board = go.GetComponent<WordBoard>();
+			SceneTable.Set(board, "m_animatorPopup", popup);
+			SceneTable.Set(board, "m_wordBoardAnimator", go.GetComponent<Animator>());
+			SceneTable.Set(board, "letterCanvas", go.GetComponent<Canvas>());
+			GameObject hint = new GameObject("hintText", typeof(Text));
+			hint.transform.SetParent(go.transform, false);
+			SceneTable.Set(board, "hintText", hint.GetComponent<Text>());
+			var roots = new Transform[3];
+			for (int i = 0; i < roots.Length; i++) roots[i] = Point(go.transform, "root" + i, 0f, 0f);
+			SceneTable.Set(board, "m_roots", roots);
+			for (int row = 0; row < 4; row++)
+			{
+				Transform line = Point(go.transform, "row" + row, 0f, -0.8f * row);
+				for (int col = 0; col < 14; col++)
+				{
+					GameObject block = new GameObject("tile" + (row * 14 + col), typeof(LetterBlock));
+					block.transform.SetParent(line, false);
+					block.transform.localPosition = new Vector3(-5.2f + 0.8f * col, 0f, 0f);
+					new GameObject("back", typeof(SpriteRenderer)).transform.SetParent(block.transform, false);
+					new GameObject("letter", typeof(Text)).transform.SetParent(block.transform, false);
+				}
+			}
+			return go;
+		}
+
+		// A score that rises from a pop: its text and the Animator it plays on.
+		static GameObject ScoreText(string name)
+		{
+			GameObject go = new GameObject(name, typeof(Animator), typeof(ScoreTextEffect));
+			new GameObject("text", typeof(Text)).transform.SetParent(go.transform, false);
+			SceneTable.Set(go.GetComponent<ScoreTextEffect>(), "playParameter", "Play");
+			return go;
+		}
+
+		// The shooter of regular levels with the prefabs and assets it builds the level from.
+		static GameObject Shooter()
+		{
+			GameObject go = new GameObject("ZallaVanBubbleShooter", typeof(ZallaVanBubbleShooter));
+			ZallaVanBubbleShooter shooter = go.GetComponent<ZallaVanBubbleShooter>();
+			SceneTable.Set(shooter, "bubbleDatabase", Database());
+			SceneTable.Set(shooter, "boardPrefab", Load("Board").GetComponent<Board>());
+			SceneTable.Set(shooter, "bubbleLauncherPrefab", Load("BubbleLauncher").GetComponent<BubbleLauncher>());
+			SceneTable.Set(shooter, "wordBoardPrefab", Load("WordBoard").GetComponent<WordBoard>());
+			SceneTable.Set(shooter, "scoreTextEffectPrefab", Load("ScoreText"));
+			SceneTable.Set(shooter, "bigGoodScoreTextEffectPrefab", Load("BigScoreText"));
+			SceneTable.Set(shooter, "bigBadScoreTextEffectPrefab", Load("BigScoreText"));
+
+			GameObject boosters = new GameObject("boosterManager", typeof(BoosterManager));
+			boosters.transform.SetParent(go.transform, false);
+			SceneTable.Set(boosters.GetComponent<BoosterManager>(), "m_boosterDatabase", Boosters());
+			SceneTable.Set(shooter, "m_boosterManager", boosters.GetComponent<BoosterManager>());
+
+			GameObject wheel = new GameObject("wheelRandomizer", typeof(WheelRandomizer));
+			wheel.transform.SetParent(go.transform, false);
+			WheelRandomizer randomizer = wheel.GetComponent<WheelRandomizer>();
+			SceneTable.Set(randomizer, "m_boosterManager", boosters.GetComponent<BoosterManager>());
+			SceneTable.Set(randomizer, "m_superWheelWedgeDatabase", Wedges());
+			SceneTable.Set(randomizer, "m_iapWheelWedgeDatabase", Wedges());
+			SceneTable.Set(shooter, "m_wheelRandomizer", randomizer);
+			return go;
+		}
+
+		// The HUD: score meter and score, pause and booster buttons.
+		static GameObject Hud()
+		{
+			GameObject go = new GameObject("GameplayHud", typeof(Canvas), typeof(CanvasGroup), typeof(ZallaVanGameplayHud));
+			ZallaVanGameplayHud hud = go.GetComponent<ZallaVanGameplayHud>();
+			hud.canvas = go.GetComponent<Canvas>();
+			hud.canvasGroup = go.GetComponent<CanvasGroup>();
+			hud.animatorPopup = Popup(go.transform, "hudPopup");
+			GameObject meter = new GameObject("scoreMeter", typeof(ScoreMeter));
+			meter.transform.SetParent(go.transform, false);
+			SceneTable.Set(hud, "scoreMeterObject", meter);
+			GameObject score = new GameObject("score", typeof(Text), typeof(UITextInteger));
+			score.transform.SetParent(go.transform, false);
+			SceneTable.Set(score.GetComponent<UITextInteger>(), "text", score.GetComponent<Text>());
+			SceneTable.Set(hud, "scoreTextObject", score);
+			SceneTable.Set(hud, "m_buyMoreBubblesButton", LabelledButton(go.transform, "buyMoreBubblesButton", hud, "m_buyMoreBubblesCount"));
+			SceneTable.Set(hud, "m_boosterCheatButton", LabelledButton(go.transform, "boosterCheatButton", hud, "m_boosterCheatButtonText"));
+			return go;
+		}
+
+		// A button with its label as a child.
+		static Button LabelledButton(Transform parent, string name, Component owner, string labelField)
+		{
+			GameObject button = new GameObject(name, typeof(Image), typeof(Button));
+			button.transform.SetParent(parent, false);
+			GameObject label = new GameObject("label", typeof(Text));
+			label.transform.SetParent(button.transform, false);
+			SceneTable.Set(owner, labelField, label.GetComponent<Text>());
+			return button.GetComponent<Button>();
+		}
+	}
+}

@@ -1,0 +1,217 @@
+// The popup prefabs that the two popup services load from Resources, and the services' configs, as
+// the prefab and scene files would hold them. Each popup is its class on an object that also holds
+// the Animator it runs on (its "IsOn" bool enters the states that AnimatorPopupIntro/Outro watch) and
+// the CanvasGroup it blocks input with; the wiring adds the children its serialized fields name.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Localization;
+using QuameVio.Lannodex;
+using QuameVio.Minimap;
+using QuameVio.Popups;
+using QuameVio.ZallaVan;
+using UnityEngine;
+using UnityEngine.UI;
+using ClosePopup = QuameVio.BubbleShooter.ClosePopup;
+using ConfirmPopup = QuameVio.BubbleShooter.ConfirmPopup;
+using ConfirmCancelPopup = QuameVio.BubbleShooter.ConfirmCancelPopup;
+using PopupService = QuameVio.BubbleShooter.PopupService;
+
+namespace Player
+{
+	public static class Popups
+	{
+		const string Folder = "Popups/";
+		const string IsOn = "IsOn";
+		const string DimPopup = Folder + "DimPopup";
+
+		// Each key the code opens, and the class its callers ask for.
+		static readonly Dictionary<string, Type> s_popups = new Dictionary<string, Type>
+		{
+			{ "AboutPopup", typeof(AboutPopup) },
+			{ "AddBubblesPopup", typeof(PurchaseConfirmationPopup) },
+			{ "AskForLivesPopup", typeof(SendOrRequestLivesPopup) },
+			{ "AskFriendsPopup", typeof(ConfirmCancelPopup) },
+			{ "BonusModeHintPopup", typeof(BonusModeHintPopup) },
+			{ "BonusSolvePopup", typeof(ConfirmCancelPopup) },
+			{ "BoosterFTUE", typeof(ConfirmPopup) },
+			{ "BoosterFTUEGiftPopup", typeof(BoosterFTUEGiftPopup) },
+			{ "BuyHeartsPopup", typeof(BuyHeartsPopup) },
+			{ "BuySpinComfirmPopup", typeof(ConfirmCancelPopup) },
+			{ "BuySpinPopup", typeof(PurchaseConfirmationPopup) },
+			{ "CollectionFTUE", typeof(CollectionFTUEPopup) },
+			{ "CollectionPopup", typeof(CollectionPopup) },
+			{ "CollectionRewardFTUE", typeof(CollectionCompletePopup) },
+			{ "ConnectingPopup", typeof(AnimatorPopup) },
+			{ "ConnectionFailedPopup", typeof(ConfirmPopup) },
+			{ "CurrencyStorePopup", typeof(TempCurrencyStorePopup) },
+			{ "DailyGiftWheelPopup", typeof(DailyWheelPopup) },
+			{ "DailySpinTutorialPopup", typeof(ConfirmPopup) },
+			{ "DebugMenuPopup", typeof(DebugPopup) },
+			{ "EventTabFTUE", typeof(CloseWithPointerPopup) },
+			{ "ExpandingStorePopup", typeof(ExpandingStorePopup) },
+			{ "FacebookPopup", typeof(FacebookPopup) },
+			{ "FreeCoinsPopup", typeof(PurchaseSuccessfulPopup) },
+			{ "GuessALetterKeyboard", typeof(GuessALetterKeyboard) },
+			{ "InboxPopup", typeof(InboxPopup) },
+			{ "LannodexMinimapEventCollectPrizePopup", typeof(LannodexMinimapEventCollectPrizePopup) },
+			{ "LannodexMinimapEventFTUEPopup", typeof(MinimapMetaFtuePopup) },
+			{ "LannodexMinimapEventTimeRunningOutPopup", typeof(MinimapMetaTimeRunningOutPopup) },
+			{ "LevelInfoPopup", typeof(LevelInfoPopup) },
+			{ "LosePopup", typeof(SoClosePopup) },
+			{ "LowBubblesFTUEPopup", typeof(ConfirmPopup) },
+			{ "MinimapMetaEventEnded", typeof(ClosePopup) },
+			{ "MinimapMetaFtuePopup", typeof(MinimapMetaFtuePopup) },
+			{ "MinimapMetaTimeRunningOutPopup", typeof(MinimapMetaTimeRunningOutPopup) },
+			{ "MultiRewardPopup", typeof(MultiRewardPopup) },
+			{ "NewWorldPopup", typeof(NewWorldPopup) },
+			{ "NoConnectionPopup", typeof(ConfirmPopup) },
+			{ "PausePopup", typeof(PausePopup) },
+			{ "PurchaseFailPopup", typeof(ConfirmPopup) },
+			{ "PurchaseInitiatedPopup", typeof(ConfirmPopup) },
+			{ "PurchaseSuccessfulPopup", typeof(PurchaseSuccessfulPopup) },
+			{ "PushNotificationPopup", typeof(PushNotificationPopup) },
+			{ "RequestSentPopup", typeof(ConfirmPopup) },
+			{ "RescueStellaPopup", typeof(ConfirmCancelPopup) },
+			{ "ReturnToMapPopup", typeof(ConfirmCancelPopup) },
+			{ "ReturnToMapPopupLoseHeart", typeof(ConfirmCancelPopup) },
+			{ "RewardPopup", typeof(RewardChestPopup) },
+			{ "SecondChancePopup", typeof(SecondChancePopup) },
+			{ "SendLivesPopup", typeof(SendOrRequestLivesPopup) },
+			{ "SettingsPopup", typeof(SettingsPopup) },
+			{ "SolveThePuzzleKeyboard", typeof(SolveThePuzzleKeyboard) },
+			{ "SolveThePuzzlePopup", typeof(PurchaseConfirmationPopup) },
+			{ "StarChestFTUE", typeof(CloseWithPointerPopup) },
+			{ "StarChestFTUEPopUp", typeof(ClosePopup) },
+			{ "StarRewardChestPopup", typeof(StarChestRewardPopup) },
+			{ "StellaAvailablePopup", typeof(ConfirmCancelPopup) },
+			{ "StellaRescuedPopup", typeof(ConfirmCancelPopup) },
+			{ "TreasureHuntFTUE", typeof(ConfirmPopup) },
+			{ "TreasureRewardPopup", typeof(TreasureRewardPopup) },
+			{ "TreasureWinPopup", typeof(WinPopup) },
+			{ "TreasureWinPopupMissions", typeof(WinPopup) },
+			{ "TutorialPopup", typeof(TutorialTooltipPopup) },
+			{ "UnlimitedHeartsPopup", typeof(ConfirmCancelPopup) },
+			{ "VowelStorePopup", typeof(TempVowelStorePopup) },
+			{ "WheelPopup", typeof(WheelPopup) },
+			{ "WheelPopupFast", typeof(WheelPopupFast) },
+			{ "WinPopup", typeof(WinPopup) },
+			{ "WinPopupMissions", typeof(WinPopup) },
+		};
+
+		public static void Register()
+		{
+			foreach (KeyValuePair<string, Type> kv in s_popups)
+			{
+				string key = kv.Key;
+				Type type = kv.Value;
+				EngineHost.RegisterPrefab(Folder + key, () => Popup(key, type));
+			}
+			EngineHost.RegisterPrefab(DimPopup, () => Popup("DimPopup", typeof(AnimatorPopup)));
+			EngineHost.RegisterPrefab("PopupService", NewService);
+		}
+
+		// Every popup service the scene holds (the wiring makes it a child of the scene's
+		// initializer). Called from the scene's Setup.
+		public static void Configure(GameObject[] roots)
+		{
+			foreach (GameObject root in roots)
+				foreach (PopupService service in root.GetComponentsInChildren<PopupService>(true))
+					Configure(service);
+		}
+
+		// A popup service's popup list and its dim popup.
+		public static void Configure(PopupService service)
+		{
+			JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>(Folder + "PopupServiceConfig").text, service);
+			SceneTable.Set(service, "dimPopupPrefab", Resources.Load<GameObject>(DimPopup));
+		}
+
+		// Arrays a popup's code fills by index: their children, as many as the code reads.
+		static readonly Dictionary<Type, Action<Component>> s_extras = new Dictionary<Type, Action<Component>>
+		{
+			{ typeof(TempCurrencyStorePopup), p => { Texts(p, "buttonRewardLabels", 6); Texts(p, "buttonPriceLabels", 6); ButtonObject(p, "checkSaleButton"); } },
+			{ typeof(TempVowelStorePopup), p => Texts(p, "costLabels", 5) },
+		};
+
+		static void Texts(Component popup, string field, int count)
+		{
+			Text[] texts = new Text[count];
+			for (int i = 0; i < count; i++)
+			{
+				GameObject child = new GameObject(field + i, typeof(RectTransform), typeof(Text));
+				child.transform.SetParent(popup.transform, false);
+				texts[i] = child.GetComponent<Text>();
+			}
+			SceneTable.Set(popup, field, texts);
+		}
+
+		static void ButtonObject(Component popup, string field)
+		{
+			GameObject child = new GameObject(field, typeof(RectTransform), typeof(Image), typeof(Button));
+			child.transform.SetParent(popup.transform, false);
+			SceneTable.Set(popup, field, child);
+		}
+
+		static GameObject Popup(string name, Type type)
+		{
+			GameObject go = new GameObject(name, typeof(RectTransform), typeof(Animator), typeof(CanvasGroup), type);
+			Animator animator = go.GetComponent<Animator>();
+			animator.AddBehaviour(ScriptableObject.CreateInstance<AnimatorPopupIntro>(), IsOn + "=true");
+			animator.AddBehaviour(ScriptableObject.CreateInstance<AnimatorPopupOutro>(), IsOn + "=false");
+			Component popup = go.GetComponent(type);
+			SceneTable.Set(popup, "animator", animator);
+			SceneTable.Set(popup, "isOnParameter", IsOn);
+			SceneTable.Set(popup, "canvasGroup", go.GetComponent<CanvasGroup>());
+			Action<Component> extra;
+			if (s_extras.TryGetValue(type, out extra)) extra(popup);
+			Fields(popup);
+			return go;
+		}
+
+		// What a prefab file gives the popup's serialized fields beyond the wiring: popups inside it
+		// are popups too, text localizers sit on the Text they fill, animator parameter names are
+		// set, and lists and arrays are empty rather than null.
+		static void Fields(Component popup)
+		{
+			for (Type t = popup.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					bool serialized = f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField), false);
+					if (!serialized || f.GetValue(popup) != null) continue;
+					if (typeof(AnimatorPopup).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+					{
+						GameObject child = Popup(f.Name, f.FieldType);
+						child.transform.SetParent(popup.transform, false);
+						f.SetValue(popup, child.GetComponent(f.FieldType));
+					}
+					else if (f.FieldType == typeof(string) && f.Name.EndsWith("Parameter", StringComparison.Ordinal))
+						f.SetValue(popup, char.ToUpperInvariant(f.Name[0]) + f.Name.Substring(1, f.Name.Length - "Parameter".Length - 1));
+					else if (f.FieldType == typeof(TextWithFieldLocalizer) || f.FieldType == typeof(UITextLocalizer))
+					{
+						GameObject child = new GameObject(f.Name, typeof(RectTransform), typeof(Text), f.FieldType);
+						child.transform.SetParent(popup.transform, false);
+						f.SetValue(popup, child.GetComponent(f.FieldType));
+					}
+					else if (f.FieldType.IsArray)
+						f.SetValue(popup, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+					else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+						f.SetValue(popup, Activator.CreateInstance(f.FieldType));
+				}
+		}
+
+		// Resources/PopupService: the NewPopupService with its popup list (the PopupSettings asset
+		// mirrors its fields), its scrim and its loading indicator.
+		static GameObject NewService()
+		{
+			GameObject go = new GameObject("PopupService", typeof(NewPopupService));
+			NewPopupService service = go.GetComponent<NewPopupService>();
+			PopupSettings settings = Resources.Load<PopupSettings>(Folder + "PopupSettings");
+			SceneTable.Set(service, "m_popupConfigs", new List<QuameVio.Popups.PopupConfig>(settings.m_popupConfigs));
+			SceneTable.Set(service, "m_dimPopupPrefab", Resources.Load<GameObject>(DimPopup));
+			SceneTable.Set(service, "m_loadingIndicatorObject", new GameObject("LoadingIndicator", typeof(Animator)));
+			return go;
+		}
+	}
+}
