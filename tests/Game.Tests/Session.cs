@@ -26,6 +26,16 @@ namespace Game.Tests
 			EngineHost.Step(1);
 		}
 
+		// A first start on this machine: no saved data.
+		public static void StartFresh(string scene)
+		{
+			EngineHost.Reset();
+			if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+			Player.SceneTable.RegisterAll();
+			EngineHost.Boot(scene);
+			EngineHost.Step(1);
+		}
+
 		public static string Run(params string[] lines)
 		{
 			TextWriter old = Console.Out;

@@ -1,0 +1,81 @@
+using System.Linq;
+using QuameVio.BubbleShooter;
+using QuameVio.ZallaVan;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The scenes as a player reaches them through the Player's commands.
+	public class SceneTests
+	{
+		static string Scene()
+		{
+			return SceneManager.GetActiveScene().name;
+		}
+
+		static int Bubbles()
+		{
+			return Object.FindObjectsOfType<ColoredBubble>().Count(b => b.transform.parent != null);
+		}
+
+		[Fact]
+		public void TitlePlayButtonTakesANewPlayerIntoTheFirstLevel()
+		{
+			Session.StartFresh("Title");
+			Session.Run("frames 120");
+			Assert.Contains("littlePlayButton", Player.Program.Screen());
+			Session.Run("click littlePlayButton", "frames 60");
+			Assert.Equal("Gameplay", Scene());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void WorldMapLevelButtonOpensItsInfoAndStartsTheLevel()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 120", "click Level1", "frames 60");
+			Assert.Contains("\"LEVEL 1\"", Player.Program.Screen());
+			Session.Run("click LevelInfoPopup(Clone)/confirmButton", "frames 120");
+			Assert.Equal("Gameplay", Scene());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void SettingsPopupOpensAndClosesOnTheMap()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 60", "click settingsButton", "frames 30");
+			Assert.Contains("SettingsPopup(Clone)", Player.Program.Screen());
+			Session.Run("click SettingsPopup(Clone)/closeButton", "frames 30");
+			Assert.DoesNotContain("SettingsPopup(Clone)", Player.Program.Screen());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void AShotPopsAColourGroupAndCountsDown()
+		{
+			Session.StartFresh("Gameplay");
+			Session.Run("frames 400");
+			int before = Bubbles();
+			string shots = Object.FindObjectOfType<BubbleCounterLabel>().GetComponentInChildren<Text>().text;
+			Session.Run("drag 540 1000 212 1325", "frames 240");
+			Assert.True(Bubbles() < before - 2, "bubbles " + before + " -> " + Bubbles());
+			Assert.Equal(int.Parse(shots) - 1, int.Parse(Object.FindObjectOfType<BubbleCounterLabel>().GetComponentInChildren<Text>().text));
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void LevelEditorPaintsTheChosenBubble()
+		{
+			Session.StartFresh("LevelEditor");
+			Session.Run("frames 60");
+			int before = Bubbles();
+			Session.Run("click obstaclesPanel/Blue", "touch 540 992", "frames 10");
+			Assert.Equal(before + 1, Bubbles());
+			EngineHost.Quit();
+		}
+	}
+}
