@@ -77,5 +77,18 @@ namespace Game.Tests
 			Assert.Equal(before + 1, Bubbles());
 			EngineHost.Quit();
 		}
+
+		[Fact]
+		public void MinimapPrizeWindowOpensOnItsButtonAndClosesOnATapOutside()
+		{
+			Session.StartFresh("Minimap");
+			Session.Run("frames 60");
+			QuameVio.Minimap.PrizeWindowViewModel prizes = Object.FindObjectOfType<QuameVio.Minimap.PrizeWindowViewModel>();
+			Session.Run("click PrizeButton", "frames 2");
+			Assert.True(prizes.IsPrizeWindowVisible);
+			Session.Run("touch 5 5", "frames 2");
+			Assert.False(prizes.IsPrizeWindowVisible);
+			EngineHost.Quit();
+		}
 	}
 }
