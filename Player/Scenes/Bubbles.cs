@@ -1,7 +1,8 @@
 // The gameplay prefabs and assets that the Unity project holds and the Gameplay scene references: the
 // bubble database with its bubble prefabs and their art, the board, the launcher (queue, thrower, aim
-// line, shot counter), the word board, the shooter and the HUD. Physics layers as the code casts them:
-// 8 border (the board's ceiling), 9 queue (the launcher), 11 wall, 12 bubble.
+// line, shot counter), the word board, the shooter and the HUD, the boosters and the wheel's wedges.
+// Physics layers as the code casts them: 8 border (the board's ceiling), 9 queue (the launcher),
+// 11 wall, 12 bubble.
 using System;
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
@@ -71,6 +72,13 @@ namespace Player
 			EngineHost.RegisterPrefab(Folder + "BigScoreText", () => ScoreText("BigScoreText"));
 			EngineHost.RegisterPrefab(Folder + "ZallaVanBubbleShooter", Shooter);
 			EngineHost.RegisterPrefab(Folder + "GameplayHud", Hud);
+			foreach (BoosterType type in s_boosterTypes)
+			{
+				BoosterType t = type;
+				EngineHost.RegisterPrefab(Folder + "Boosters/" + t, () => Booster(t));
+			}
+			EngineHost.RegisterPrefab(Folder + "SuperSwapEffect", () => new GameObject("SuperSwapEffect", typeof(ParticleSystem), typeof(ParticleEffectPoolable)));
+			EngineHost.RegisterPrefab(Folder + "WheelWedge", () => new GameObject("WheelWedge", typeof(RectTransform), typeof(Image)));
 			DefineThrowerClips();
 		}
 
@@ -103,28 +111,107 @@ namespace Player
 			return s_database;
 		}
 
-		// The wheel's wedges (the intro, super and purchased wheels share one list) and the booster
-		// list, which holds no booster prefabs.
+		// The wheel's wedges (the intro, super and purchased wheels share one list): boosters that
+		// apply to the bubble types and letters the level holds. No combo or plus3 wedge: the wheels
+		// turn those into a pick from the special wedges (special bubbles), and there are none.
 		public static WheelWedgeDatabase Wedges()
 		{
 			if (s_wedges != null) return s_wedges;
 			s_wedges = ScriptableObject.CreateInstance<WheelWedgeDatabase>();
 			s_wedges.name = "WheelWedgeDatabase";
 			var wedges = new List<WheelWedgeData>();
-			foreach (BoosterType type in new[] { BoosterType.plus2, BoosterType.plus3, BoosterType.combo, BoosterType.aimLine, BoosterType.freeVowel, BoosterType.freeConsonant })
-				wedges.Add(new WheelWedgeData { boosterType = type, weightIndex = 1f });
+			foreach (BoosterType type in new[] { BoosterType.plus2, BoosterType.freeVowel, BoosterType.plus4, BoosterType.aimLine, BoosterType.plus5, BoosterType.freeConsonant })
+				wedges.Add(new WheelWedgeData { boosterType = type, texture = Sprite(type.ToString()), weightIndex = 1f });
 			SceneTable.Set(s_wedges, "m_wedgeData", wedges.ToArray());
 			SceneTable.Set(s_wedges, "m_specialWedgeData", new WheelWedgeData[0]);
 			return s_wedges;
 		}
 
+		// The booster list: one prefab per booster the wheels grant, by the class that does its
+		// work. A plus booster counts its number off in queue refills; it gives no special bubble.
 		public static BoosterDatabase Boosters()
 		{
+			Register();
 			if (s_boosters != null) return s_boosters;
 			s_boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
 			s_boosters.name = "BoosterDatabase";
-			SceneTable.Set(s_boosters, "m_boosterInfo", new BoosterInfo[0]);
+			var infos = new List<BoosterInfo>();
+			foreach (BoosterType type in s_boosterTypes)
+			{
+				BoosterInfo info = new BoosterInfo();
+				SceneTable.Set(info, "m_boosterPrefab", Load("Boosters/" + type).GetComponent<BaseBooster>());
+				SceneTable.Set(info, "m_boosterImage", Sprite(type.ToString()));
+				SceneTable.Set(info, "m_nameId", "Booster - " + type);
+				SceneTable.Set(info, "m_descriptionId", "Booster - " + type + " - Description");
+				infos.Add(info);
+			}
+			SceneTable.Set(s_boosters, "m_boosterInfo", infos.ToArray());
 			return s_boosters;
+		}
+
+		static readonly BoosterType[] s_boosterTypes =
+		{
+			BoosterType.aimLine, BoosterType.freeVowel, BoosterType.freeConsonant, BoosterType.plus2, BoosterType.plus3, BoosterType.plus4,
+			BoosterType.plus5, BoosterType.plus6, BoosterType.plus7, BoosterType.plus8, BoosterType.plus9, BoosterType.plus10
+		};
+
+		static GameObject Booster(BoosterType type)
+		{
+			GameObject go = new GameObject(type.ToString());
+			BaseBooster booster;
+			if (type == BoosterType.aimLine)
+				booster = go.AddComponent<AimLineBooster>();
+			else if (type == BoosterType.freeVowel || type == BoosterType.freeConsonant)
+			{
+				booster = go.AddComponent<LetterBooster>();
+				SceneTable.Set(booster, "m_letterType", type == BoosterType.freeVowel ? LetterType.Vowel : LetterType.Consonant);
+			}
+			else
+			{
+				PlusBubbleBooster plus = go.AddComponent<PlusBubbleBooster>();
+				plus.additionalBubble = int.Parse(type.ToString().Substring("plus".Length));
+				booster = plus;
+			}
+			SceneTable.Set(booster, "m_boosterType", type);
+			return go;
+		}
+
+		// The booster store's list; no popup the game opens sells boosters from it.
+		public static BoosterStoreDatabase BoosterStore()
+		{
+			BoosterStoreDatabase store = ScriptableObject.CreateInstance<BoosterStoreDatabase>();
+			store.name = "BoosterStoreDatabase";
+			SceneTable.Set(store, "m_boosterType", new BoosterType[0]);
+			return store;
+		}
+
+		// What the wheel popups (WheelPopup, WheelPopupFast) hold beyond the wiring: the booster
+		// list, the wedge each loaded wedge copies (an Image), the spin's ease, the texts its
+		// localizers fill, the fly-to image, and an outro clip: the prize flies to the board while
+		// the wheel closes, before the popup service turns it off.
+		public static void SetUpWheel(Component popup)
+		{
+			AnimationClip outro = new AnimationClip { name = "IsOn=false", length = 0.5f };
+			popup.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { outro } };
+			SceneTable.Set(popup, "m_boosterDatabase", Boosters());
+			SceneTable.Set(popup, "m_wheelWedgePrefab", Load("WheelWedge"));
+			SceneTable.Set(popup, "curve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+			foreach (string label in new[] { "wheelLabel", "wedgeTitle", "wedgeDescription" })
+			{
+				GameObject text = new GameObject(label, typeof(RectTransform), typeof(Text), typeof(ZallaVanLocalizer));
+				text.transform.SetParent(popup.transform, false);
+				SceneTable.Set(popup, label, text.GetComponent<ZallaVanLocalizer>());
+			}
+			GameObject flyTo = new GameObject("flyTo", typeof(RectTransform), typeof(Image), typeof(FlyToThenEffect));
+			flyTo.transform.SetParent(popup.transform, false);
+			SceneTable.Set(popup, "flyTo", flyTo.GetComponent<FlyToThenEffect>());
+		}
+
+		static Sprite Sprite(string name)
+		{
+			Sprite sprite = UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+			sprite.name = name;
+			return sprite;
 		}
 
 		// A bubble's art for one colour; a letter bubble's art also shows its letter.
@@ -358,10 +445,12 @@ namespace Player
 			SceneTable.Set(shooter, "scoreTextEffectPrefab", Load("ScoreText"));
 			SceneTable.Set(shooter, "bigGoodScoreTextEffectPrefab", Load("BigScoreText"));
 			SceneTable.Set(shooter, "bigBadScoreTextEffectPrefab", Load("BigScoreText"));
+			SceneTable.Set(shooter, "m_onBoardSuperSwapEffectPrefab", Load("SuperSwapEffect").GetComponent<ParticleEffectPoolable>());
 
 			GameObject boosters = new GameObject("boosterManager", typeof(BoosterManager));
 			boosters.transform.SetParent(go.transform, false);
 			SceneTable.Set(boosters.GetComponent<BoosterManager>(), "m_boosterDatabase", Boosters());
+			SceneTable.Set(boosters.GetComponent<BoosterManager>(), "m_boosterStoreDatabase", BoosterStore());
 			SceneTable.Set(shooter, "m_boosterManager", boosters.GetComponent<BoosterManager>());
 
 			GameObject wheel = new GameObject("wheelRandomizer", typeof(WheelRandomizer));

@@ -133,18 +133,142 @@ namespace Player
 		{
 			{ typeof(TempCurrencyStorePopup), p => { Texts(p, "buttonRewardLabels", 6); Texts(p, "buttonPriceLabels", 6); ButtonObject(p, "checkSaleButton"); } },
 			{ typeof(TempVowelStorePopup), p => Texts(p, "costLabels", 5) },
+			{ typeof(PurchaseSuccessfulPopup), p => { Children<Image>(p, "boosters", 8); Children<Image>(p, "bonusBoosters", 6); } },
+			{ typeof(CollectionPopup), Collection },
+			{ typeof(WheelPopup), Wheel },
+			{ typeof(WheelPopupFast), Wheel },
+			{ typeof(DailyWheelPopup), DailyWheel },
+			{ typeof(PushNotificationPopup), PushNotification },
 		};
 
 		static void Texts(Component popup, string field, int count)
 		{
-			Text[] texts = new Text[count];
+			Children<Text>(popup, field, count);
+		}
+
+		static T[] Children<T>(Component popup, string field, int count) where T : Component
+		{
+			T[] items = new T[count];
 			for (int i = 0; i < count; i++)
 			{
-				GameObject child = new GameObject(field + i, typeof(RectTransform), typeof(Text));
+				GameObject child = new GameObject(field + i, typeof(RectTransform), typeof(T));
 				child.transform.SetParent(popup.transform, false);
-				texts[i] = child.GetComponent<Text>();
+				items[i] = child.GetComponent<T>();
 			}
-			SceneTable.Set(popup, field, texts);
+			SceneTable.Set(popup, field, items);
+			return items;
+		}
+
+		static GameObject Obj(Transform parent, string name)
+		{
+			GameObject child = new GameObject(name, typeof(RectTransform));
+			child.transform.SetParent(parent, false);
+			return child;
+		}
+
+		static T Part<T>(Transform parent, string name) where T : Component
+		{
+			return Obj(parent, name).AddComponent<T>();
+		}
+
+		// The collection popup: the treasure database asset, one page per world (each with one
+		// item slot per treasure of its world) laid side by side a screen's width apart on the snap
+		// carousel's panel, and its close button.
+		const float PageWidth = 1080f;
+
+		static void Collection(Component popup)
+		{
+			TreasureHuntItemDatabase treasures = Resources.Load<TreasureHuntItemDatabase>("TreasureHuntItemDatabase");
+			SceneTable.Set(popup, "m_itemDatabase", treasures);
+			SceneTable.Set(popup, "closeButtons", new List<Button> { Part<Button>(popup.transform, "closeButtons0") });
+
+			ScrollRectSnap_CS snap = Part<ScrollRectSnap_CS>(popup.transform, "scrollSnap");
+			snap.panel = (RectTransform)Part<Image>(snap.transform, "panel").transform;
+			snap.center = (RectTransform)Part<Image>(snap.transform, "center").transform;
+			snap.eventTrigger = snap.panel.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+			SceneTable.Set(snap, "leftButton", Part<Button>(snap.transform, "leftButton"));
+			SceneTable.Set(snap, "rightButton", Part<Button>(snap.transform, "rightButton"));
+			SceneTable.Set(popup, "scrollSnap", snap);
+
+			int worlds = LocalLevelDatabase.instance.WorldCount();
+			var pages = new List<CollectionPage>();
+			snap.gridElements = new RectTransform[worlds];
+			for (int w = 0; w < worlds; w++)
+			{
+				RectTransform element = (RectTransform)Part<Image>(snap.panel, "page" + (w + 1)).transform;
+				element.anchoredPosition = new Vector2(w * PageWidth, 0f);
+				snap.gridElements[w] = element;
+				var page = new CollectionPage
+				{
+					title = LocalLevelDatabase.instance.GetWorldSettings(w).worldName,
+					titleText = Part<Text>(element, "titleText"),
+					itemImages = new List<Image>(),
+					progressBar = Part<Image>(element, "progressBar"),
+					progressText = Part<Text>(element, "progressText"),
+					suitcaseImage = Part<Image>(element, "suitcaseImage"),
+					collectButton = Part<Button>(element, "collectButton"),
+					descritionText = Part<Text>(element, "descritionText"),
+					heartSlot2 = Part<Image>(element, "heartSlot2"),
+					heartSlot3 = Part<Image>(element, "heartSlot3"),
+				};
+				page.suitcaseAnimator = page.suitcaseImage.gameObject.AddComponent<Animator>();
+				page.completeGO = Obj(element, "completeGO");
+				page.normalGO = Obj(element, "normalGO");
+				for (int i = 0; i < treasures.GetTreasures(w).Length; i++)
+					page.itemImages.Add(Part<Image>(element, "item" + (i + 1)));
+				pages.Add(page);
+			}
+			SceneTable.Set(popup, "collectionPages", pages);
+		}
+
+		// The in-game wheels: what Bubbles gives every wheel (booster list, wedge, spin ease, fly-to
+		// image) and the spin button, which runs on its own animator.
+		static void Wheel(Component popup)
+		{
+			Bubbles.SetUpWheel(popup);
+			Button spin = Part<Button>(popup.transform, "spinButton");
+			spin.gameObject.AddComponent<Animator>();
+			SceneTable.Set(popup, "spinButton", spin);
+		}
+
+		// The daily gift wheel: its wedge list asset, the spin's ease, and the wedge each loaded
+		// wedge copies, with a normal and a rainbow face, each with its label and one icon per
+		// reward slot that DailyWheelWedge.SetBooster shows.
+		static void DailyWheel(Component popup)
+		{
+			SceneTable.Set(popup, "m_dailyGiftWheelDatabase", Resources.Load<DailyWheelWedgeDatabase>(Folder + "DailyWheelWedgeDatabase"));
+			((DailyWheelPopup)popup).curve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+			GameObject wedge = new GameObject("wheelWedge", typeof(RectTransform), typeof(Image));
+			DailyWheelWedge faces = wedge.AddComponent<DailyWheelWedge>();
+			faces.normalParent = Obj(wedge.transform, "normalParent");
+			faces.rainbowParent = Obj(wedge.transform, "rainbowParent");
+			faces.rainbowParent.SetActive(false);
+			faces.normalText = Part<Text>(faces.normalParent.transform, "normalText");
+			faces.rainbowText = Part<Text>(faces.rainbowParent.transform, "rainbowText");
+			faces.boosters = new Image[DailyWedgeSlots];
+			faces.rainbowBoosters = new Image[DailyWedgeSlots];
+			for (int i = 0; i < DailyWedgeSlots; i++)
+			{
+				faces.boosters[i] = Part<Image>(faces.normalParent.transform, "booster" + i);
+				faces.rainbowBoosters[i] = Part<Image>(faces.rainbowParent.transform, "booster" + i);
+			}
+			SceneTable.Set(popup, "m_wheelWedgePrefab", wedge);
+		}
+
+		const int DailyWedgeSlots = 8;
+
+		// The push popup: the coin reward and the deeplink message each in a section of its own
+		// (the popup hides the section it doesn't use), and the accept button's label.
+		static void PushNotification(Component popup)
+		{
+			GameObject reward = Obj(popup.transform, "rewardSection");
+			SceneTable.Set(popup, "rewardMessageLbl", Part<Text>(reward.transform, "rewardMessageLbl"));
+			SceneTable.Set(popup, "coinsAmountLabel", Part<Text>(reward.transform, "coinsAmountLabel"));
+			GameObject deeplink = Obj(popup.transform, "deeplinkSection");
+			SceneTable.Set(popup, "deeplinkMessageLbl", Part<Text>(deeplink.transform, "deeplinkMessageLbl"));
+			Button accept = Part<Button>(popup.transform, "acceptButton");
+			Part<Text>(accept.transform, "label");
+			SceneTable.Set(popup, "acceptButton", accept);
 		}
 
 		static void ButtonObject(Component popup, string field)

@@ -90,5 +90,22 @@ namespace Game.Tests
 			Assert.False(prizes.IsPrizeWindowVisible);
 			EngineHost.Quit();
 		}
+
+		[Fact]
+		public void WinningTheFirstLevelShowsTheWinPopupAndIsSavedForTheNextStart()
+		{
+			Session.StartFresh("Gameplay");
+			Session.Run("frames 400", "drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240", "drag 540 1000 938 1325", "frames 900",
+				"click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300");
+			Assert.Contains("WinPopup(Clone)", Player.Program.Screen());
+			Session.Run("click WinPopup(Clone)/confirmButton", "frames 300");
+			Assert.Equal("WorldMap", Scene());
+			EngineHost.Quit();
+
+			Session.Start("WorldMap");
+			Session.Run("frames 60");
+			Assert.Equal(0, SaveService.instance.playerData.highestLevelCompletedIndex);
+			EngineHost.Quit();
+		}
 	}
 }

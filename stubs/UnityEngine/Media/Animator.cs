@@ -7,8 +7,9 @@ namespace UnityEngine
     // A state machine without a graph. Each change of a trigger, bool or int parameter (and each
     // Play/CrossFade) enters a state on the Animator's next update: a trigger "T" enters state "T",
     // a bool "B" enters "B=true" or "B=false", an int "I" enters "I=3", Play("S") enters "S".
-    // A state is finished as soon as it is entered (normalizedTime >= 1); one update later it is
-    // left for defaultState. StateMachineBehaviours added with AddBehaviour get OnStateEnter /
+    // A state is finished as soon as it is entered (normalizedTime >= 1), or once its clip has
+    // played when the controller has a clip of the state's name; one update later it is left for
+    // defaultState. StateMachineBehaviours added with AddBehaviour get OnStateEnter /
     // OnStateUpdate / OnStateExit for their state (or for every state when stateName is null).
     public class Animator : Behaviour
     {
@@ -274,7 +275,7 @@ namespace UnityEngine
             AnimationClip clip = FindClip(state);
             float length = clip != null && clip.length > 0f ? clip.length : 1f;
             float elapsed = (Time.time - enterTime) * Math.Abs(speed);
-            float normalized = Math.Max(1f, elapsed / length);
+            float normalized = clip != null && clip.length > 0f ? elapsed / length : Math.Max(1f, elapsed / length);
             return new AnimatorStateInfo(state, BaseLayerName + "." + state, normalized, length, speed,
                 clip != null && clip.wrapMode == WrapMode.Loop);
         }
@@ -294,7 +295,7 @@ namespace UnityEngine
         {
             m_Updates++;
             if (m_State == null) EnterState(m_DefaultState);
-            if (m_State != m_DefaultState && m_StateEnterUpdate < m_Updates) ChangeState(m_DefaultState);
+            if (m_State != m_DefaultState && m_StateEnterUpdate < m_Updates && MakeInfo(m_State, m_StateEnterTime).normalizedTime >= 1f) ChangeState(m_DefaultState);
             while (m_Pending.Count > 0)
             {
                 string ev = m_Pending[0];

@@ -134,6 +134,12 @@ namespace QuameVio.BubbleShooter
 		#endregion
 
 		#region Initialization
+		// A board that its caller never Init()s (the level editor's ghost copy) is ready too.
+		private void Awake()
+		{
+			Init();
+		}
+
 		public virtual void Init()
 		{
 			if (m_bubbleContainer == null)
@@ -602,6 +608,12 @@ namespace QuameVio.BubbleShooter
 			bubbleTransform.localPosition = GetLocalPosition(VectorHex.FromColumnRowCoordinates(col, row));
 			bubbleTransform.localRotation = Quaternion.identity;
 			bubbleTransform.localScale = Vector3.one;
+			// A bubble fired from the queue (layer 9, BubbleQueue) joins the board's bubble layer,
+			// the one the launcher's aim casts against (12, BubbleLauncher).
+			if (bubble.gameObject.layer == 9)
+			{
+				bubble.gameObject.layer = 12;
+			}
 		}
 
 		private void RaiseBoardSizeChanged()

@@ -4,8 +4,10 @@ using UnityEngine;
 namespace QuameVio.BubbleShooter
 {
 	/// <summary>
-	/// Undo and redo for the level editor's board: a snapshot holds the board's size and the saved
-	/// data of every bubble; going back or forward rebuilds the board from it.
+	/// Undo and redo for the level editor's board. The editor calls TakeSnapshot after each change
+	/// (a finished stroke, a paste), so the history is a list of board states: undo goes back to the
+	/// state recorded before the current one, redo forward again. A snapshot holds the board's size
+	/// and the saved data of every bubble; going back or forward rebuilds the board from it.
 	/// </summary>
 	public class BoardTimeLord
 	{
@@ -26,19 +28,27 @@ namespace QuameVio.BubbleShooter
 		private readonly IBubbleDatabase m_bubbleDatabase;
 		private readonly Stack<Snapshot> m_past = new Stack<Snapshot>();
 		private readonly Stack<Snapshot> m_future = new Stack<Snapshot>();
+		// The state last recorded, the one undo steps back from; null after Reset until the next
+		// TakeSnapshot.
+		private Snapshot m_current;
 
 		public BoardTimeLord(IBoard board, IBubbleDatabase bubbleDatabase)
 		{
 			m_board = board;
 			m_bubbleDatabase = bubbleDatabase;
+			m_current = Capture();
 		}
 
 		/// <summary>
-		/// Records the board as it is now, before a change; the redo history is dropped.
+		/// Records the board as it is now, after a change; the redo history is dropped.
 		/// </summary>
 		public void TakeSnapshot()
 		{
-			m_past.Push(Capture());
+			if (m_current != null)
+			{
+				m_past.Push(m_current);
+			}
+			m_current = Capture();
 			m_future.Clear();
 		}
 
@@ -48,8 +58,9 @@ namespace QuameVio.BubbleShooter
 			{
 				return;
 			}
-			m_future.Push(Capture());
-			Restore(m_past.Pop());
+			m_future.Push(m_current);
+			m_current = m_past.Pop();
+			Restore(m_current);
 		}
 
 		public void Redo()
@@ -58,14 +69,19 @@ namespace QuameVio.BubbleShooter
 			{
 				return;
 			}
-			m_past.Push(Capture());
-			Restore(m_future.Pop());
+			m_past.Push(m_current);
+			m_current = m_future.Pop();
+			Restore(m_current);
 		}
 
+		/// <summary>
+		/// Forgets the history, e.g. before another level is loaded.
+		/// </summary>
 		public void Reset()
 		{
 			m_past.Clear();
 			m_future.Clear();
+			m_current = null;
 		}
 
 		private Snapshot Capture()
