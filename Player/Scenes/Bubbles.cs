@@ -1,6 +1,7 @@
 // The gameplay prefabs and assets that the Unity project holds and the Gameplay scene references: the
 // bubble database with its bubble prefabs and their art, the board, the launcher (queue, thrower, aim
-// line, shot counter), the word board, the shooter and the HUD, the boosters and the wheel's wedges.
+// line, shot counter), the word board, the shooter and the HUD, the boosters and the wheel's wedges,
+// the guess-a-letter step and the letter keys of the two keyboards.
 // Physics layers as the code casts them: 8 border (the board's ceiling), 9 queue (the launcher),
 // 11 wall, 12 bubble.
 using System;
@@ -58,6 +59,9 @@ namespace Player
 				EngineHost.RegisterPrefab(Folder + "LetterArt/" + c, () => Art(c, true));
 			}
 			EngineHost.RegisterPrefab(Folder + "LetterEffect", LetterEffect);
+			EngineHost.RegisterPrefab(Folder + "LetterPopEffect", () => PopEffect("LetterPopEffect", false));
+			EngineHost.RegisterPrefab(Folder + "WrongLetterEffect", () => PopEffect("WrongLetterEffect", true));
+			EngineHost.RegisterPrefab(Folder + "GuessALetter", GuessALetterStep);
 			EngineHost.RegisterPrefab(Folder + "CenterToBoardEffect", () => new GameObject("CenterToBoardEffect", typeof(ParticleTarget2)));
 			EngineHost.RegisterPrefab(Folder + "AimLineCircle", () => new GameObject("AimLineCircle", typeof(SpriteRenderer), typeof(AimLineCircle)));
 			EngineHost.RegisterPrefab(Folder + "ImpactArt", () => new GameObject("ImpactArt", typeof(SpriteRenderer), typeof(BubbleArtPoolable)));
@@ -222,12 +226,88 @@ namespace Player
 			return go;
 		}
 
-		// The letter that flies from a popped letter bubble to its tiles on the word board.
+		// The letter that flies from a popped letter bubble (or a guessed letter) to its tiles on the
+		// word board, then pops.
 		static GameObject LetterEffect()
 		{
 			GameObject go = new GameObject("LetterEffect", typeof(LetterEffect2));
 			go.GetComponent<LetterEffect2>().centerToBoardEffectPrefab = Load("CenterToBoardEffect");
+			go.GetComponent<LetterEffect2>().popEffectPrefab = Load("LetterPopEffect");
 			return go;
+		}
+
+		// The guess-a-letter step: the letter that flies to the board on a hit, and the letter that
+		// pops in place on a miss (a particle effect that returns itself to the pool).
+		static GameObject GuessALetterStep()
+		{
+			GameObject go = new GameObject("GuessALetter", typeof(GuessALetter));
+			SceneTable.Set(go.GetComponent<GuessALetter>(), "m_letterEffect2Prefab", Load("LetterEffect"));
+			SceneTable.Set(go.GetComponent<GuessALetter>(), "m_wrongLetterPopEffectPrefab", Load("WrongLetterEffect"));
+			return go;
+		}
+
+		static GameObject PopEffect(string name, bool withLetter)
+		{
+			GameObject go = new GameObject(name, typeof(ParticleSystem), typeof(ParticleEffectPoolable));
+			ParticleEffectPoolable effect = go.GetComponent<ParticleEffectPoolable>();
+			effect.autoDestroy = true;
+			effect.poolOnDestroy = true;
+			if (withLetter) new GameObject("letter", typeof(Text)).transform.SetParent(go.transform, false);
+			return go;
+		}
+
+		// The keyboards (popup prefabs GuessALetterKeyboard and SolveThePuzzleKeyboard): 26 letter
+		// keys A..Z in index order, the index GuessALetter and SolveThePuzzle turn back into the
+		// letter; a guess key also has its correct and incorrect marks. The solve keyboard's
+		// backspace, solve and cancel buttons are its serialized Button fields.
+		public static void SetUpGuessKeyboard(Component popup)
+		{
+			Keys<GuessALetterKeyboardButton>(popup);
+		}
+
+		public static void SetUpSolveKeyboard(Component popup)
+		{
+			if (!Keys<ZallaVanKeyboardButton>(popup)) return;
+			foreach (string name in new[] { "backspaceButton", "solveButton", "cancelButton" })
+			{
+				GameObject button = new GameObject(name, typeof(RectTransform), typeof(Image), typeof(Button));
+				button.transform.SetParent(popup.transform, false);
+				SceneTable.Set(popup, "m_" + name, button.GetComponent<Button>());
+			}
+		}
+
+		static bool Keys<T>(Component popup) where T : ZallaVanKeyboardButton
+		{
+			if (SceneTable.Get<Button[]>(popup, "m_buttons").Length > 0) return false;
+			Button[] keys = new Button[26];
+			for (int i = 0; i < keys.Length; i++)
+			{
+				string letter = ((char)('A' + i)).ToString();
+				GameObject key = new GameObject(letter, typeof(RectTransform), typeof(Image), typeof(T));
+				key.transform.SetParent(popup.transform, false);
+				key.transform.localPosition = new Vector3(-450f + 90f * (i % 10), -100f * (i / 10), 0f);
+				GameObject label = new GameObject("label", typeof(RectTransform), typeof(Text));
+				label.transform.SetParent(key.transform, false);
+				label.GetComponent<Text>().text = letter;
+				T button = key.GetComponent<T>();
+				SceneTable.Set(button, "m_character", letter[0]);
+				if (button is GuessALetterKeyboardButton)
+				{
+					SceneTable.Set(button, "m_correctOverlay", Overlay(key.transform, "correctOverlay"));
+					SceneTable.Set(button, "m_incorrectOverlay", Overlay(key.transform, "incorrectOverlay"));
+				}
+				keys[i] = button;
+			}
+			SceneTable.Set(popup, "m_buttons", keys);
+			return true;
+		}
+
+		static GameObject Overlay(Transform key, string name)
+		{
+			GameObject overlay = new GameObject(name, typeof(RectTransform), typeof(Image));
+			overlay.transform.SetParent(key, false);
+			overlay.SetActive(false);
+			return overlay;
 		}
 
 		static GameObject Bubble(string name, Type type, string artFolder)
@@ -446,6 +526,7 @@ namespace Player
 			SceneTable.Set(shooter, "bigGoodScoreTextEffectPrefab", Load("BigScoreText"));
 			SceneTable.Set(shooter, "bigBadScoreTextEffectPrefab", Load("BigScoreText"));
 			SceneTable.Set(shooter, "m_onBoardSuperSwapEffectPrefab", Load("SuperSwapEffect").GetComponent<ParticleEffectPoolable>());
+			SceneTable.Set(shooter, "m_guessALetterPrefab", Load("GuessALetter").GetComponent<GuessALetter>());
 
 			GameObject boosters = new GameObject("boosterManager", typeof(BoosterManager));
 			boosters.transform.SetParent(go.transform, false);

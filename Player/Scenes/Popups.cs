@@ -139,6 +139,10 @@ namespace Player
 			{ typeof(WheelPopupFast), Wheel },
 			{ typeof(DailyWheelPopup), DailyWheel },
 			{ typeof(PushNotificationPopup), PushNotification },
+			{ typeof(ExpandingStorePopup), ExpandingStore },
+			{ typeof(LevelInfoPopup), LevelInfo },
+			{ typeof(GuessALetterKeyboard), Bubbles.SetUpGuessKeyboard },
+			{ typeof(SolveThePuzzleKeyboard), Bubbles.SetUpSolveKeyboard },
 		};
 
 		static void Texts(Component popup, string field, int count)
@@ -269,6 +273,55 @@ namespace Player
 			Button accept = Part<Button>(popup.transform, "acceptButton");
 			Part<Text>(accept.transform, "label");
 			SceneTable.Set(popup, "acceptButton", accept);
+		}
+
+		// The coin store: its store database asset, and the item prefab it copies once per pack,
+		// with its flag animator, labels and buy button, one coin icon per pack size and the five
+		// booster icons SetBooster shows.
+		static void ExpandingStore(Component popup)
+		{
+			SceneTable.Set(popup, "storeData", Resources.Load<StoreDatabase>(Folder + "StoreDatabase"));
+			GameObject item = new GameObject("storeItem", typeof(RectTransform), typeof(ExpandingStoreItem));
+			ExpandingStoreItem store = item.GetComponent<ExpandingStoreItem>();
+			SceneTable.Set(store, "flagging", Part<Animator>(item.transform, "flagging"));
+			SceneTable.Set(store, "coinAmount", Part<Text>(item.transform, "coinAmount"));
+			SceneTable.Set(store, "purchaseButton", Part<Button>(item.transform, "purchaseButton"));
+			SceneTable.Set(store, "hardCurrencyCost", Part<Text>(item.transform, "hardCurrencyCost"));
+			SceneTable.Set(store, "boosterItemQuantity", Part<Text>(item.transform, "boosterItemQuantity"));
+			Image[] coins = new Image[CoinIcons];
+			for (int i = 0; i < coins.Length; i++) coins[i] = Part<Image>(item.transform, "coinIcon" + i);
+			SceneTable.Set(store, "coinIcons", coins);
+			Image[] boosters = new Image[BoosterIcons];
+			for (int i = 0; i < boosters.Length; i++) boosters[i] = Part<Image>(item.transform, "boosterItemImage" + i);
+			SceneTable.Set(store, "boosterItemImages", boosters);
+			SceneTable.Set(popup, "storeItem", store);
+		}
+
+		const int CoinIcons = 6;
+		const int BoosterIcons = 5;
+
+		// The pre-level popup's booster toggles, one per pre-game booster: the selection toggle and
+		// its "on" background, the owned count (its text inside the count badge) and the buy
+		// button with its cost.
+		static void LevelInfo(Component popup)
+		{
+			TrackedBoosterType[] types = { TrackedBoosterType.Pregame_MegaSpin, TrackedBoosterType.Pregame_PlusBubbles, TrackedBoosterType.Pregame_SpellCheck };
+			BoosterButton[] buttons = new BoosterButton[types.Length];
+			for (int i = 0; i < types.Length; i++)
+			{
+				BoosterButton button = Part<BoosterButton>(popup.transform, "boosterButton_" + types[i]);
+				SceneTable.Set(button, "m_boosterType", types[i]);
+				SceneTable.Set(button, "m_selectionButton", Part<Toggle>(button.transform, "m_selectionButton"));
+				SceneTable.Set(button, "m_bkgOn", Obj(button.transform, "m_bkgOn"));
+				GameObject quantity = Obj(button.transform, "m_quantityObj");
+				SceneTable.Set(button, "m_quantityObj", quantity);
+				SceneTable.Set(button, "m_quantityText", Part<Text>(quantity.transform, "m_quantityText"));
+				Button purchase = Part<Button>(button.transform, "m_purchaseButton");
+				SceneTable.Set(button, "m_purchaseButton", purchase);
+				SceneTable.Set(button, "m_costText", Part<Text>(purchase.transform, "m_costText"));
+				buttons[i] = button;
+			}
+			SceneTable.Set(popup, "m_boosterButtons", buttons);
 		}
 
 		static void ButtonObject(Component popup, string field)

@@ -107,5 +107,14 @@ namespace Game.Tests
 			Assert.Equal(0, SaveService.instance.playerData.highestLevelCompletedIndex);
 			EngineHost.Quit();
 		}
+
+		[Fact]
+		public void AFreeConsonantFromTheSuperWheelRevealsTheGuessedLetter()
+		{
+			// With this seed the super wheel lands on a free consonant.
+			string output = Session.Play("Gameplay", "1", new string[0], "frames 400", "drag 540 1000 212 1325", "frames 240", "click m_superButton/button", "frames 660",
+				"click GuessALetterKeyboard(Clone)/L", "frames 310", "screen");
+			Assert.Contains("guessed_letter_correct", output);
+		}
 	}
 }

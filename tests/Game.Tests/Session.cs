@@ -36,6 +36,31 @@ namespace Game.Tests
 			EngineHost.Step(1);
 		}
 
+		// The Player as its own process, with a fresh data folder holding the given files.
+		public static string Play(string scene, string seed, string[] files, params string[] lines)
+		{
+			string data = Path.Combine(DataDir, "play");
+			if (Directory.Exists(data)) Directory.Delete(data, true);
+			Directory.CreateDirectory(data);
+			for (int i = 0; i + 1 < files.Length; i += 2) File.WriteAllText(Path.Combine(data, files[i]), files[i + 1]);
+			var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + scene)
+			{
+				RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
+			};
+			start.Environment["GAME_DATA_DIR"] = data;
+			start.Environment["GAME_SEED"] = seed;
+			start.Environment["GAME_SERVER"] = Environment.GetEnvironmentVariable("GAME_SERVER") ?? "";
+			using (var player = System.Diagnostics.Process.Start(start))
+			{
+				player.StandardInput.Write(string.Join("\n", lines) + "\n");
+				player.StandardInput.Close();
+				string output = player.StandardOutput.ReadToEnd();
+				player.WaitForExit();
+				Assert.Equal(0, player.ExitCode);
+				return output;
+			}
+		}
+
 		public static string Run(params string[] lines)
 		{
 			TextWriter old = Console.Out;

@@ -956,6 +956,7 @@ namespace UnityEngine
             s_prefabBuilders.Clear(); s_prefabs.Clear();
             s_booted = false; s_anyLoaded = false; s_inFrame = false;
             Time.ResetAll();
+            Random.InitState(Random.SeedFromEnvironment());
             PlayerPrefs.ClearCache();
             Resources.ClearCache();
             Application.s_quitRequested = false;

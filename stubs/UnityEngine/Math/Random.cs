@@ -15,7 +15,7 @@ namespace UnityEngine
             InitState(SeedFromEnvironment());
         }
 
-        static int SeedFromEnvironment()
+        internal static int SeedFromEnvironment()
         {
             string env = Environment.GetEnvironmentVariable("GAME_SEED");
             if (string.IsNullOrEmpty(env)) return DefaultSeed;
