@@ -1,7 +1,6 @@
 // The start: plays Unity's part. Registers each scene's root objects, boots the engine stand-in on the
 // scene named on the command line (default Title) and runs the commands read from standard input.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;

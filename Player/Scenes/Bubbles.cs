@@ -24,6 +24,17 @@ namespace Player
 		public const int NormalBubble = 1;
 		public const int RandomLetterBubble = 1009;
 
+		// The special bubbles' type ids in the level files (the level designer's choice; the code
+		// names only 1 and 1009) and the class that does each one's work.
+		static readonly KeyValuePair<int, Type>[] s_specialBubbles =
+		{
+			new KeyValuePair<int, Type>(2, typeof(BombBubble)), new KeyValuePair<int, Type>(3, typeof(RainbowBubble)),
+			new KeyValuePair<int, Type>(4, typeof(WildcardBubble)), new KeyValuePair<int, Type>(5, typeof(CoverBubble)),
+			new KeyValuePair<int, Type>(7, typeof(SpikeBubble)), new KeyValuePair<int, Type>(9, typeof(FoamBubble)),
+			new KeyValuePair<int, Type>(10, typeof(SmokeBubble)), new KeyValuePair<int, Type>(11, typeof(ZallaVanVanishingBubble)),
+			new KeyValuePair<int, Type>(13, typeof(PlusBubble)),
+		};
+
 		// The board's size and place on the screen: an orthographic camera at the origin whose width
 		// holds the 11 columns, with the board's top row below the word board.
 		public const float CameraSize = 10.24f;
@@ -67,6 +78,11 @@ namespace Player
 			EngineHost.RegisterPrefab(Folder + "ImpactArt", () => new GameObject("ImpactArt", typeof(SpriteRenderer), typeof(BubbleArtPoolable)));
 			EngineHost.RegisterPrefab(Folder + "ColoredBubble", () => Bubble("ColoredBubble", typeof(ZallaVanColoredBubble), "Art/"));
 			EngineHost.RegisterPrefab(Folder + "LetterBubble", () => Bubble("LetterBubble", typeof(RandomLetterBubble), "LetterArt/"));
+			foreach (KeyValuePair<int, Type> special in s_specialBubbles)
+			{
+				Type t = special.Value;
+				EngineHost.RegisterPrefab(Folder + "Special/" + t.Name, () => SpecialBubble(t));
+			}
 			EngineHost.RegisterPrefab(Folder + "Board", Board);
 			EngineHost.RegisterPrefab(Folder + "BubbleLauncher", Launcher);
 			EngineHost.RegisterPrefab(Folder + "Thrower", () => BoneRig("Thrower"));
@@ -74,7 +90,9 @@ namespace Player
 			EngineHost.RegisterPrefab(Folder + "WordBoard", WordBoard);
 			EngineHost.RegisterPrefab(Folder + "ScoreText", () => ScoreText("ScoreText"));
 			EngineHost.RegisterPrefab(Folder + "BigScoreText", () => ScoreText("BigScoreText"));
-			EngineHost.RegisterPrefab(Folder + "ZallaVanBubbleShooter", Shooter);
+			EngineHost.RegisterPrefab(Folder + "ZallaVanBubbleShooter", () => Shooter(typeof(ZallaVanBubbleShooter)));
+			EngineHost.RegisterPrefab(Folder + "ZallaVanScrollingBubbleShooter", () => Shooter(typeof(ZallaVanScrollingBubbleShooter)));
+			EngineHost.RegisterPrefab(Folder + "ZallaVanBonusModeBubbleShooter", () => Shooter(typeof(ZallaVanBonusModeBubbleShooter)));
 			EngineHost.RegisterPrefab(Folder + "GameplayHud", Hud);
 			foreach (BoosterType type in s_boosterTypes)
 			{
@@ -112,6 +130,8 @@ namespace Player
 			s_database.name = "BubbleDatabase";
 			s_database.bubbles.Add(new BubbleDatabase.Entry { bubbleType = NormalBubble, prefab = Load("ColoredBubble") });
 			s_database.bubbles.Add(new BubbleDatabase.Entry { bubbleType = RandomLetterBubble, prefab = Load("LetterBubble") });
+			foreach (KeyValuePair<int, Type> special in s_specialBubbles)
+				s_database.bubbles.Add(new BubbleDatabase.Entry { bubbleType = special.Key, prefab = Load("Special/" + special.Value.Name) });
 			return s_database;
 		}
 
@@ -331,6 +351,40 @@ namespace Player
 			return go;
 		}
 
+		// A special bubble: its collider on the bubble layer, the placement its art goes under and
+		// its art (blank, named after the bubble; smoke's runs on an Animator); the coloured ones
+		// (vanishing) and the wildcard take one art per colour (the wildcard's own art while it has
+		// no colour yet), the wildcard also a colour-change effect per colour.
+		static GameObject SpecialBubble(Type type)
+		{
+			if (typeof(ColoredBubble).IsAssignableFrom(type)) return Bubble(type.Name, type, "Art/");
+			GameObject go = new GameObject(type.Name, typeof(CircleCollider2D), type);
+			go.layer = BubbleLayer;
+			go.GetComponent<CircleCollider2D>().radius = CellRadius;
+			Transform placement = new GameObject("artPlacement").transform;
+			placement.SetParent(go.transform, false);
+			BaseBubble bubble = (BaseBubble)go.GetComponent(type);
+			bubble.artPlacement = placement;
+			GameObject art = Art(type.Name, false);
+			if (bubble is SmokeBubble) art.AddComponent<Animator>();
+			foreach (string field in new[] { "artPrefab", "m_artPrefab" })
+				if (type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
+					SceneTable.Set(bubble, field, art);
+			if (bubble is WildcardBubble)
+			{
+				var arts = new List<ColorGameObjectPlacement> { new ColorGameObjectPlacement(BubbleColorMask.None, art, placement) };
+				var effects = new List<ColorGameObjectPair>();
+				for (int i = 0; i < s_colors.Length; i++)
+				{
+					arts.Add(new ColorGameObjectPlacement(s_colors[i], Load("Art/" + s_colorNames[i]), placement));
+					effects.Add(new ColorGameObjectPair(s_colors[i], Load("SuperSwapEffect")));
+				}
+				SceneTable.Set(bubble, "artPrefabPairs", arts.ToArray());
+				SceneTable.Set(bubble, "changeColorEffectPrefabPairs", effects.ToArray());
+			}
+			return go;
+		}
+
 		// The board: bubbles hang in its container from the top row down; the ceiling above row 0 is
 		// the border the aim stops at, and a wall on each side bounces the shot.
 		static GameObject Board()
@@ -513,11 +567,32 @@ namespace Player
 			return go;
 		}
 
-		// The shooter of regular levels with the prefabs and assets it builds the level from.
-		static GameObject Shooter()
+		// The game prefabs of the Gameplay scene, one per game mode (GameInitializer picks one by the
+		// level's mode): each with the shooter of its mode and the HUD.
+		public static void SetUpGames(GameInitializer initializer)
 		{
-			GameObject go = new GameObject("ZallaVanBubbleShooter", typeof(ZallaVanBubbleShooter));
-			ZallaVanBubbleShooter shooter = go.GetComponent<ZallaVanBubbleShooter>();
+			var shooters = new Dictionary<string, string>
+			{
+				{ "gamePrefab", "ZallaVanBubbleShooter" }, { "treasureHuntGamePrefab", "ZallaVanBubbleShooter" },
+				{ "scrollingGamePrefab", "ZallaVanScrollingBubbleShooter" }, { "treasureHuntScrollingGamePrefab", "ZallaVanScrollingBubbleShooter" },
+				{ "bonusModeGamePrefab", "ZallaVanBonusModeBubbleShooter" }, { "treasureHuntBonusModeGamePrefab", "ZallaVanBonusModeBubbleShooter" },
+			};
+			foreach (KeyValuePair<string, string> pair in shooters)
+			{
+				RegularGame game = SceneTable.Get<RegularGame>(initializer, pair.Key);
+				SceneTable.Set(game, "bubbleShooterPrefab", Load(pair.Value).GetComponent<QuameVio.BubbleShooter.BubbleShooter>());
+				SceneTable.Set(game, "hudPrefab", Load("GameplayHud").GetComponent<ZallaVanGameplayHud>());
+			}
+		}
+
+		// The shooter of a game mode (regular, scrolling, bonus) with the prefabs and assets it
+		// builds the level from; the bonus shooter takes its phrase from the phrase database.
+		static GameObject Shooter(Type type)
+		{
+			GameObject go = new GameObject(type.Name, type);
+			Component shooter = go.GetComponent(type);
+			if (shooter is ZallaVanBonusModeBubbleShooter)
+				SceneTable.Set(shooter, "m_phraseDatabase", Resources.Load<PhraseDatabase>("PhraseDatabase"));
 			SceneTable.Set(shooter, "bubbleDatabase", Database());
 			SceneTable.Set(shooter, "boardPrefab", Load("Board").GetComponent<Board>());
 			SceneTable.Set(shooter, "bubbleLauncherPrefab", Load("BubbleLauncher").GetComponent<BubbleLauncher>());

@@ -1,10 +1,13 @@
 // The Gameplay scene's inspector values beyond what the wiring sets: the main camera the shooter aims
 // through, the game prefab's shooter and HUD (Bubbles.cs), the level manager's level database, the
-// tutorial lists and the popup services' configs. The level played is the one GameInitializer reads
-// from the level configuration (BaseGameInitializer.levelIndexKey), level 1 when none was set.
+// tutorial (its overlay popups and its list of level tutorials) and the popup services' configs. The
+// level played is the one GameInitializer reads from the level configuration
+// (BaseGameInitializer.levelIndexKey), level 1 when none was set.
+using System.Collections.Generic;
 using QuameVio.BubbleShooter;
 using QuameVio.ZallaVan;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -22,15 +25,159 @@ namespace Player
 			levelManager.localLevelDatabase = LocalLevelDatabase.instance;
 			SceneTable.Set(initializer, "treasureItemDatabase", Resources.Load<TreasureHuntItemDatabase>("TreasureHuntItemDatabase"));
 
-			Tutorial tutorial = SceneTable.Get<Tutorial>(initializer, "tutorial");
-			SceneTable.Set(tutorial, "tutorialList", new LevelTutorialPair[0]);
-			SceneTable.Set(tutorial, "tutorialListA", new LevelTutorialPair[0]);
+			SetUpTutorial(initializer, SceneTable.Get<Tutorial>(initializer, "tutorial"));
 
-			RegularGame game = SceneTable.Get<RegularGame>(initializer, "gamePrefab");
-			SceneTable.Set(game, "bubbleShooterPrefab", Bubbles.Load("ZallaVanBubbleShooter").GetComponent<ZallaVanBubbleShooter>());
-			SceneTable.Set(game, "hudPrefab", Bubbles.Load("GameplayHud").GetComponent<ZallaVanGameplayHud>());
+			Bubbles.SetUpGames(initializer);
 
 			Popups.Configure(roots);
+		}
+
+		// ---------- the tutorial ----------
+		const string TutorialFolder = "Tutorial/";
+		const string IsOn = "IsOn";
+
+		// The Tutorial object's overlays, each a popup on its own animator (the wiring leaves the
+		// animator on a child and finds one popup for all three AnimatorPopup fields): the dim scrim
+		// (an Image, scrimSolid sets its raycastTarget), the tooltip (its localizer on the Text it
+		// fills, its button), the arrow, the aiming hand and the three-panel popup with its content
+		// attachment. The initializer's connecting popup, which the wiring took from these, is a
+		// popup of its own. Then the level tutorials, the same in both cohorts' lists.
+		static void SetUpTutorial(GameInitializer initializer, Tutorial tutorial)
+		{
+			var wired = new HashSet<GameObject>();
+			foreach (string field in new[] { "dim", "tutorialTooltip", "tutorialArrow", "aimingAnimation", "threePanelPopup" })
+			{
+				Component c = SceneTable.Get<Component>(tutorial, field);
+				if (c != null && c.transform.parent == tutorial.transform) wired.Add(c.gameObject);
+			}
+			AnimatorPopup connecting = SceneTable.Get<AnimatorPopup>(initializer, "connectingPopup");
+			if (connecting == null || wired.Contains(connecting.gameObject))
+				SceneTable.Set(initializer, "connectingPopup", Overlay<AnimatorPopup>(initializer.transform, "connectingPopup"));
+			foreach (GameObject go in wired) Object.DestroyImmediate(go);
+
+			tutorial.dim = Overlay<AnimatorPopup>(tutorial.transform, "dim");
+			tutorial.dim.gameObject.AddComponent<Image>();
+
+			TutorialTooltipPopup tooltip = Overlay<TutorialTooltipPopup>(tutorial.transform, "tutorialTooltip");
+			tooltip.gameObject.AddComponent<Image>();
+			GameObject label = new GameObject("localizer", typeof(RectTransform), typeof(Text), typeof(ZallaVanLocalizer));
+			label.transform.SetParent(tooltip.transform, false);
+			SceneTable.Set(tooltip, "localizer", label.GetComponent<ZallaVanLocalizer>());
+			GameObject buttonObject = new GameObject("buttonObject", typeof(RectTransform));
+			buttonObject.transform.SetParent(tooltip.transform, false);
+			SceneTable.Set(tooltip, "buttonObject", buttonObject);
+			GameObject close = new GameObject("closeButton", typeof(RectTransform), typeof(Image), typeof(Button));
+			close.transform.SetParent(buttonObject.transform, false);
+			SceneTable.Set(tooltip, "closeButton", close.GetComponent<Button>());
+			tutorial.tutorialTooltip = tooltip;
+
+			tutorial.tutorialArrow = Overlay<AnimatorPopup>(tutorial.transform, "tutorialArrow");
+			tutorial.tutorialArrow.gameObject.AddComponent<Image>();
+			tutorial.aimingAnimation = Overlay<AnimatorPopup>(tutorial.transform, "aimingAnimation");
+			tutorial.aimingAnimation.gameObject.AddComponent<Image>();
+
+			ThreePanelTutorialPopup threePanel = Overlay<ThreePanelTutorialPopup>(tutorial.transform, "threePanelPopup");
+			threePanel.gameObject.AddComponent<Image>();
+			GameObject attachment = new GameObject("contentAttachment", typeof(RectTransform));
+			attachment.transform.SetParent(threePanel.transform, false);
+			threePanel.contentAttachment = attachment.transform;
+			GameObject panelClose = new GameObject("closeButton", typeof(RectTransform), typeof(Image), typeof(Button));
+			panelClose.transform.SetParent(threePanel.transform, false);
+			SceneTable.Set(threePanel, "closeButton", panelClose.GetComponent<Button>());
+			tutorial.threePanelPopup = threePanel;
+
+			RegisterTutorials();
+			var list = new List<LevelTutorialPair>();
+			foreach (KeyValuePair<int, string> kv in s_levelTutorials)
+			{
+				BaseTutorialController prefab = Resources.Load<GameObject>(TutorialFolder + kv.Value).GetComponent<BaseTutorialController>();
+				// No three-panel content: the wiring's empty template would open it, and only
+				// TutorialLevel4's lesson shows that popup.
+				prefab.threePanelContentPrefab = null;
+				list.Add(new LevelTutorialPair { level = kv.Key, tutorialPrefab = prefab });
+			}
+			SceneTable.Set(tutorial, "tutorialList", list.ToArray());
+			SceneTable.Set(tutorial, "tutorialListA", list.ToArray());
+		}
+
+		// A popup as the popup prefabs are made (Popups.cs): the class on an object with the
+		// Animator whose "IsOn" bool enters the states AnimatorPopupIntro/Outro watch, and the
+		// CanvasGroup it blocks input with.
+		static T Overlay<T>(Transform parent, string name) where T : AnimatorPopup
+		{
+			GameObject go = new GameObject(name, typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
+			go.transform.SetParent(parent, false);
+			Animator animator = go.GetComponent<Animator>();
+			animator.AddBehaviour(ScriptableObject.CreateInstance<AnimatorPopupIntro>(), IsOn + "=true");
+			animator.AddBehaviour(ScriptableObject.CreateInstance<AnimatorPopupOutro>(), IsOn + "=false");
+			T popup = go.AddComponent<T>();
+			SceneTable.Set(popup, "animator", animator);
+			SceneTable.Set(popup, "isOnParameter", IsOn);
+			SceneTable.Set(popup, "canvasGroup", go.GetComponent<CanvasGroup>());
+			return popup;
+		}
+
+		// Which tutorial prefab each level runs (the level, counted from 1, as LevelTutorialPair.level).
+		static readonly SortedDictionary<int, string> s_levelTutorials = new SortedDictionary<int, string>
+		{
+			{ 1, "TutorialLevel1" },
+			{ 2, "TutorialLevel2" },
+			{ 3, "TutorialLevel3" },
+		};
+
+		// The tutorial prefabs: each controller with its tooltip texts (Localization.csv keys), the
+		// hint it shows over the dim and where its arrow points (canvas units from the screen's
+		// centre, the Player's 1080x1920 screen: the launcher below, the board above). The vowel
+		// button stays locked, as the HUD keeps it before level 6.
+		static void RegisterTutorials()
+		{
+			if (Resources.Load<GameObject>(TutorialFolder + "TapToThrowHint") != null) return;
+			EngineHost.RegisterPrefab(TutorialFolder + "TapToThrowHint", () => Hint("TapToThrowHint"));
+			EngineHost.RegisterPrefab(TutorialFolder + "MatchThreeHint", () => Hint("MatchThreeHint"));
+			EngineHost.RegisterPrefab(TutorialFolder + "WallBounceHint", () => Hint("WallBounceHint"));
+			EngineHost.RegisterPrefab(TutorialFolder + "BankShotHint", () => Hint("BankShotHint"));
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel1", () =>
+			{
+				TutorialLevel1 t = Controller<TutorialLevel1>("TutorialLevel1");
+				t.speechBubbleText1 = "Tutorial_Level1_TapToThrow";
+				t.prefab1 = HintTransform("TapToThrowHint");
+				t.speechBubbleText2 = "Tutorial_Level1_MatchThree";
+				t.prefab2 = HintTransform("MatchThreeHint");
+				t.arrowPosition = new Vector2(70f, 365f);
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel2", () =>
+			{
+				TutorialLevel2 t = Controller<TutorialLevel2>("TutorialLevel2");
+				t.speechBubbleText1 = "Tutorial_Level2_WallBounce";
+				t.prefab1 = HintTransform("WallBounceHint");
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel3", () =>
+			{
+				TutorialLevel3 t = Controller<TutorialLevel3>("TutorialLevel3");
+				t.speechBubbleText1 = "Tutorial_Level3_BankShot";
+				t.prefab1 = HintTransform("BankShotHint");
+				t.arrowPos = new Vector2(-470f, 200f);
+				return t.gameObject;
+			});
+		}
+
+		static T Controller<T>(string name) where T : BaseTutorialController
+		{
+			T t = new GameObject(name, typeof(T)).GetComponent<T>();
+			t.disableVowelPurchase = true;
+			return t;
+		}
+
+		static GameObject Hint(string name)
+		{
+			return new GameObject(name, typeof(RectTransform), typeof(Image));
+		}
+
+		static Transform HintTransform(string name)
+		{
+			return Resources.Load<GameObject>(TutorialFolder + name).transform;
 		}
 	}
 }

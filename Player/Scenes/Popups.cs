@@ -141,6 +141,8 @@ namespace Player
 			{ typeof(PushNotificationPopup), PushNotification },
 			{ typeof(ExpandingStorePopup), ExpandingStore },
 			{ typeof(LevelInfoPopup), LevelInfo },
+			{ typeof(StarChestRewardPopup), StarChestReward },
+			{ typeof(InboxPopup), Inbox },
 			{ typeof(GuessALetterKeyboard), Bubbles.SetUpGuessKeyboard },
 			{ typeof(SolveThePuzzleKeyboard), Bubbles.SetUpSolveKeyboard },
 		};
@@ -324,6 +326,62 @@ namespace Player
 			SceneTable.Set(popup, "m_boosterButtons", buttons);
 		}
 
+		// The star chest popup: one icon per reward kind on each side (the six that SetRewards
+		// indexes), the coin reward with its icon and amount, and the close button with its image
+		// and label, both of which fade in when the chest is tapped.
+		static void StarChestReward(Component popup)
+		{
+			Children<Image>(popup, "m_boosterLeft", RewardIcons);
+			Children<Image>(popup, "m_boosterRight", RewardIcons);
+			Label(popup, "m_coinPrizeLabelUi", "Star Chest Popup - Coin Prize");
+			Label(popup, "m_leftPrizeLabelUi", "Star Chest Popup - Booster Prize");
+			Label(popup, "m_rightPrizeLabelUi", "Star Chest Popup - Booster Prize");
+			GameObject currency = Obj(popup.transform, "m_currencyReward");
+			Part<Image>(currency.transform, "coinIcon");
+			Part<Text>(currency.transform, "coinAmount");
+			SceneTable.Set(popup, "m_currencyReward", currency);
+			Button close = Part<Button>(popup.transform, "closeButton");
+			close.gameObject.AddComponent<Image>();
+			Part<Text>(close.transform, "label");
+			SceneTable.Set(popup, "closeButton", close);
+		}
+
+		const int RewardIcons = 6;
+
+		// The inbox: the row prefabs it copies for a friend's life and a friend's request, each with
+		// the friend's picture, the selection toggle with its "on" mark, the exit animator and the
+		// message that names the friend.
+		static void Inbox(Component popup)
+		{
+			SceneTable.Set(popup, "m_giftMessagePrefab", InboxItem<GiftInboxPopupItem>("Inbox Popup - Gift"));
+			SceneTable.Set(popup, "m_requestMessagePrefab", InboxItem<GiftRequestInboxPopupItem>("Inbox Popup - Request"));
+		}
+
+		static T InboxItem<T>(string messageId) where T : InboxPopupItem
+		{
+			GameObject item = new GameObject(typeof(T).Name, typeof(RectTransform), typeof(Animator), typeof(T));
+			T row = item.GetComponent<T>();
+			SceneTable.Set(row, "m_animator", item.GetComponent<Animator>());
+			SceneTable.Set(row, "m_rawImage", Part<RawImage>(item.transform, "m_rawImage"));
+			Toggle toggle = Part<Toggle>(item.transform, "m_toggle");
+			SceneTable.Set(row, "m_toggle", toggle);
+			GameObject selected = Obj(toggle.transform, "m_toggleSelectedObj");
+			selected.SetActive(false);
+			SceneTable.Set(row, "m_toggleSelectedObj", selected);
+			Label(row, "m_messageLocalizer", messageId);
+			return row;
+		}
+
+		// A text localizer field with the text id the prefab gives it.
+		static void Label(Component owner, string field, string id)
+		{
+			GameObject child = new GameObject(field, typeof(RectTransform), typeof(Text), typeof(TextWithFieldLocalizer));
+			child.transform.SetParent(owner.transform, false);
+			TextWithFieldLocalizer label = child.GetComponent<TextWithFieldLocalizer>();
+			label.id = id;
+			SceneTable.Set(owner, field, label);
+		}
+
 		static void ButtonObject(Component popup, string field)
 		{
 			GameObject child = new GameObject(field, typeof(RectTransform), typeof(Image), typeof(Button));
@@ -331,7 +389,7 @@ namespace Player
 			SceneTable.Set(popup, field, child);
 		}
 
-		static GameObject Popup(string name, Type type)
+		public static GameObject Popup(string name, Type type)
 		{
 			GameObject go = new GameObject(name, typeof(RectTransform), typeof(Animator), typeof(CanvasGroup), type);
 			Animator animator = go.GetComponent<Animator>();

@@ -52,6 +52,13 @@ namespace Player
 			SceneTable.Set(controller, "m_inviteFriendsText", invite.AddComponent<TextWithFieldLocalizer>());
 
 			SceneTable.Set(controller, "m_eventTabController", EventTab());
+			SceneTable.Set(controller, "m_starCollectionIcon", StarChest(hud.transform));
+
+			// The connecting overlay shown while the gifts and friends are fetched: a popup of its
+			// own on the HUD, run by its animator's IsOn bool.
+			GameObject connecting = Popups.Popup("connectingPopup", typeof(QuameVio.BubbleShooter.AnimatorPopup));
+			connecting.transform.SetParent(hud.transform, false);
+			SceneTable.Set(controller, "connectingPopup", connecting.GetComponent<QuameVio.BubbleShooter.AnimatorPopup>());
 
 			Popups.Configure(SceneTable.Get<QuameVio.BubbleShooter.PopupService>(init, "popupService"));
 		}
@@ -77,6 +84,52 @@ namespace Player
 			SceneTable.Set(panel, "m_missionPrefab", MissionEntry(templates.transform, "MissionDisplayObject"));
 			SceneTable.Set(panel, "m_missionCompletePrefab", MissionEntry(templates.transform, "MissionCompleteDisplayObject"));
 			return tab;
+		}
+
+		// The star chest: the HUD meter with its chest, the star burst it copies on the level node (its
+		// three stars, each with the clip whose animation event starts that star's flight) and the
+		// flying star it copies, both kept under an inactive holder as the icon's prefabs; and the
+		// scene's reward system with its reward database asset.
+		static StarChestHudIcon StarChest(Transform hud)
+		{
+			StarChestHudIcon icon = Child(hud, "starChestHudIcon").AddComponent<StarChestHudIcon>();
+			SceneTable.Set(icon, "m_chestOpenTime", ChestOpenTime);
+			GameObject templates = Child(icon.transform, "templates");
+			templates.SetActive(false);
+			StarAnimationParent burst = Child(templates.transform, "StarAnimationParent").AddComponent<StarAnimationParent>();
+			burst.star1 = Star(burst.transform, "star1");
+			burst.star2 = Star(burst.transform, "star2");
+			burst.star3 = Star(burst.transform, "star3");
+			SceneTable.Set(icon, "m_starAnimationParent", burst);
+			GameObject flyingStar = Child(templates.transform, "flyingStar");
+			flyingStar.AddComponent<Image>();
+			SceneTable.Set(icon, "m_starCollectionObject", flyingStar);
+
+			StarChestRewardSystem rewards = new GameObject("StarChestRewardSystem").AddComponent<StarChestRewardSystem>();
+			rewards.database = Resources.Load<StarChestRewardDatabase>("StarChestRewardDatabase");
+			return icon;
+		}
+
+		const float ChestOpenTime = 0.5f;
+
+		static Animator Star(Transform parent, string name)
+		{
+			GameObject star = Child(parent, name);
+			star.AddComponent<Image>();
+			Animator animator = star.AddComponent<Animator>();
+			animator.AddBehaviour(ScriptableObject.CreateInstance<StarFlightEvent>(), animator.defaultState);
+			return animator;
+		}
+
+		// The star clip's animation event: once the star shows (its animator enters its clip), its
+		// flight to the meter starts.
+		class StarFlightEvent : StateMachineBehaviour
+		{
+			public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+			{
+				StarAnimationParent burst = animator.GetComponentInParent<StarAnimationParent>();
+				burst.OnStartFlyTo(animator == burst.star1 ? 1 : animator == burst.star2 ? 2 : 3);
+			}
 		}
 
 		static MissionDisplayObject MissionEntry(Transform parent, string name)
