@@ -11,13 +11,12 @@ namespace Game.Tests
 	{
 		public ServiceTests()
 		{
-			// Online as far as the game can tell; nothing listens there, so requests fail at once.
-			Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");
+			Session.Online(true);
 		}
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("GAME_SERVER", null);
+			Session.Online(false);
 		}
 
 		[Fact]

@@ -18,6 +18,13 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable("GAME_SERVER", null);
 		}
 
+		// Online as far as the game can tell: a server address on this machine where nothing listens,
+		// so requests fail at once.
+		public static void Online(bool online)
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER", online ? "http://127.0.0.1:9" : null);
+		}
+
 		public static void Start(string scene = "Title")
 		{
 			EngineHost.Reset();

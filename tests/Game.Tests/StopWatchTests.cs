@@ -51,6 +51,7 @@ namespace Game.Tests
 		public void StoredEndInTheFutureMarksTheTimerAndRaisesOnMuckingFound()
 		{
 			string future = DateTimeOffset.Now.AddHours(2).ToString("o");
+			Directory.CreateDirectory(Session.DataDir);
 			File.WriteAllText(DataFile, "{\"watches\":[{\"key\":\"clock\",\"startString\":\"" + future + "\",\"endString\":\"" + future + "\",\"gameActive\":3,\"gameTotal\":4,\"isMucked\":false}]}");
 			string found = null;
 			StopWatch.OnMuckingFound = key => found = key;
