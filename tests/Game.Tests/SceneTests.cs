@@ -116,5 +116,16 @@ namespace Game.Tests
 				"click GuessALetterKeyboard(Clone)/L", "frames 310", "screen");
 			Assert.Contains("guessed_letter_correct", output);
 		}
+
+		[Fact]
+		public void TheFirstLevelTutorialShowsItsHintUntilTheFirstShot()
+		{
+			Session.StartFresh("Gameplay");
+			Session.Run("frames 330");
+			Assert.Contains("TapToThrowHint(Clone)", Player.Program.Screen());
+			Session.Run("drag 540 1000 212 1325", "frames 60");
+			Assert.DoesNotContain("TapToThrowHint(Clone)", Player.Program.Screen());
+			EngineHost.Quit();
+		}
 	}
 }
