@@ -135,6 +135,7 @@ namespace Player
 			{ typeof(TempVowelStorePopup), p => Texts(p, "costLabels", 5) },
 			{ typeof(PurchaseSuccessfulPopup), p => { Children<Image>(p, "boosters", 8); Children<Image>(p, "bonusBoosters", 6); } },
 			{ typeof(CollectionPopup), Collection },
+			{ typeof(WinPopup), WinMissions },
 			{ typeof(WheelPopup), Wheel },
 			{ typeof(WheelPopupFast), Wheel },
 			{ typeof(DailyWheelPopup), DailyWheel },
@@ -225,6 +226,18 @@ namespace Player
 				pages.Add(page);
 			}
 			SceneTable.Set(popup, "collectionPages", pages);
+		}
+
+		// The win popup's mission card template (copied into the mission tab), kept in an inactive
+		// holder inside the popup, with its reward and icon art lists empty.
+		static void WinMissions(Component popup)
+		{
+			GameObject templates = Obj(popup.transform, "templates");
+			templates.SetActive(false);
+			MissionDisplayObject card = Obj(templates.transform, "MissionDisplayObject").AddComponent<MissionDisplayObject>();
+			SceneTable.Set(card, "m_rewardArtwork", new List<MissionDisplayObject.RewardArtwork>());
+			SceneTable.Set(card, "m_missionIconArtwork", new List<MissionDisplayObject.MissionIconArtwork>());
+			SceneTable.Set(popup, "m_missionSpawnPrefab", card);
 		}
 
 		// The in-game wheels: what Bubbles gives every wheel (booster list, wedge, spin ease, fly-to

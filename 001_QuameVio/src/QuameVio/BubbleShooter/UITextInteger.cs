@@ -48,7 +48,8 @@ namespace QuameVio.BubbleShooter
 			{
 				return;
 			}
-			m_countTime += Time.deltaTime;
+			// Unscaled: the win popups count up while the shooter has slowed time almost to a stop.
+			m_countTime += Time.unscaledDeltaTime;
 			float t = countDuration > 0f ? Mathf.Clamp01(m_countTime / countDuration) : 1f;
 			Show(Mathf.Lerp(m_countFrom, m_amount, t));
 		}
