@@ -87,17 +87,22 @@ namespace Player
 			tutorial.threePanelPopup = threePanel;
 
 			RegisterTutorials();
+			SceneTable.Set(tutorial, "tutorialList", TutorialList(s_levelTutorials));
+			SceneTable.Set(tutorial, "tutorialListA", TutorialList(s_levelTutorialsA));
+		}
+
+		static LevelTutorialPair[] TutorialList(SortedDictionary<int, string> levels)
+		{
 			var list = new List<LevelTutorialPair>();
-			foreach (KeyValuePair<int, string> kv in s_levelTutorials)
+			foreach (KeyValuePair<int, string> kv in levels)
 			{
 				BaseTutorialController prefab = Resources.Load<GameObject>(TutorialFolder + kv.Value).GetComponent<BaseTutorialController>();
-				// No three-panel content: the wiring's empty template would open it, and only
-				// TutorialLevel4's lesson shows that popup.
-				prefab.threePanelContentPrefab = null;
+				// No three-panel content but TutorialLevel4's: the wiring's empty template would
+				// open it, and only that lesson shows the popup.
+				if (!(prefab is TutorialLevel4)) prefab.threePanelContentPrefab = null;
 				list.Add(new LevelTutorialPair { level = kv.Key, tutorialPrefab = prefab });
 			}
-			SceneTable.Set(tutorial, "tutorialList", list.ToArray());
-			SceneTable.Set(tutorial, "tutorialListA", list.ToArray());
+			return list.ToArray();
 		}
 
 		// A popup as the popup prefabs are made (Popups.cs): the class on an object with the
@@ -123,6 +128,30 @@ namespace Player
 			{ 1, "TutorialLevel1" },
 			{ 2, "TutorialLevel2" },
 			{ 3, "TutorialLevel3" },
+			{ 4, "TutorialLevel4" },
+			{ 5, "TutorialLevel5" },
+			{ 6, "TutorialLevel6" },
+			{ 7, "TutorialLevel7" },
+			{ 8, "TutorialLevel8" },
+			{ 15, "TutorialLevel15" },
+		};
+
+		// The tutorial test's cohort A (TUTORIAL_COHORT "A"): the same levels, with the other take
+		// on four lessons where the code names no level: the half-full spin meter (level 4, the
+		// spin meter's lesson), the super button copy (level 6, the spin lesson), the vowel button
+		// copy (level 7, where the HUD first shows the vowel button) and the solve button copy
+		// (level 8, the solve lesson).
+		static readonly SortedDictionary<int, string> s_levelTutorialsA = new SortedDictionary<int, string>
+		{
+			{ 1, "TutorialLevel1" },
+			{ 2, "TutorialLevel2" },
+			{ 3, "TutorialLevel3" },
+			{ 4, "TutorialLevelConditionalWheel" },
+			{ 5, "TutorialLevel5" },
+			{ 6, "TutorialLevelMegaSpin" },
+			{ 7, "TutorialLevelBuyVowel" },
+			{ 8, "TutorialLevelScaledSolve" },
+			{ 15, "TutorialLevel15" },
 		};
 
 		// The tutorial prefabs: each controller with its tooltip texts (Localization.csv keys), the
@@ -161,6 +190,95 @@ namespace Player
 				t.arrowPos = new Vector2(-470f, 200f);
 				return t.gameObject;
 			});
+			EngineHost.RegisterPrefab(TutorialFolder + "SpinMeterPanels", () => Hint("SpinMeterPanels"));
+			EngineHost.RegisterPrefab(TutorialFolder + "SwapHint", () => Hint("SwapHint"));
+			EngineHost.RegisterPrefab(TutorialFolder + "FakeBubbleLauncherFTUE", FakeLauncher);
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel4", () =>
+			{
+				TutorialLevel4 t = Controller<TutorialLevel4>("TutorialLevel4");
+				t.threePanelContentPrefab = Resources.Load<GameObject>(TutorialFolder + "SpinMeterPanels");
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel5", () =>
+			{
+				TutorialLevel5 t = Controller<TutorialLevel5>("TutorialLevel5");
+				t.speechBubbleText1 = "Tutorial_Level5_Swap";
+				t.prefab1 = HintTransform("SwapHint");
+				t.fakeLauncherPrefab = Resources.Load<GameObject>(TutorialFolder + "FakeBubbleLauncherFTUE").GetComponent<FakeBubbleLauncherFTUE>();
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel6", () =>
+			{
+				TutorialLevel6 t = Controller<TutorialLevel6>("TutorialLevel6");
+				t.speechBubbleText1 = "Tutorial_Level6_Spin";
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel7", () =>
+			{
+				TutorialLevel7 t = Controller<TutorialLevel7>("TutorialLevel7");
+				t.disableVowelPurchase = false;
+				t.speechBubbleText1 = "Tutorial_Level7_Vowel";
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel8", () =>
+			{
+				TutorialLevel8 t = Controller<TutorialLevel8>("TutorialLevel8");
+				t.disableVowelPurchase = false;
+				SceneTable.Set(t, "m_speechBubbleText1", "Tutorial_Level8_Solve");
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevel15", () =>
+			{
+				TutorialLevel15 t = Controller<TutorialLevel15>("TutorialLevel15");
+				t.disableVowelPurchase = false;
+				t.speechBubbleText1 = "Tutorial_Level15_Spin";
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevelConditionalWheel", () =>
+			{
+				TutorialLevelConditionalWheel t = Controller<TutorialLevelConditionalWheel>("TutorialLevelConditionalWheel");
+				t.speechBubbleTextHalfFull = "Tutorial_SpinMeter_HalfFull";
+				t.speechBubbleText2 = "Tutorial_SpinMeter_Throw";
+				t.arrowPos = new Vector2(0f, -20f);
+				t.fakeLauncherPrefab = Resources.Load<GameObject>(TutorialFolder + "FakeBubbleLauncherFTUE").GetComponent<FakeBubbleLauncherFTUE>();
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevelMegaSpin", () =>
+			{
+				TutorialLevelMegaSpin t = Controller<TutorialLevelMegaSpin>("TutorialLevelMegaSpin");
+				t.speechBubbleTextHalfFull = "Tutorial_MegaSpin";
+				t.arrowPosition = new Vector2(-365f, 75f);
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevelBuyVowel", () =>
+			{
+				TutorialLevelBuyVowel t = Controller<TutorialLevelBuyVowel>("TutorialLevelBuyVowel");
+				t.disableVowelPurchase = false;
+				t.speechBubbleText1 = "Tutorial_Level7_Vowel";
+				t.arrowPosition1 = new Vector2(350f, 100f);
+				return t.gameObject;
+			});
+			EngineHost.RegisterPrefab(TutorialFolder + "TutorialLevelScaledSolve", () =>
+			{
+				TutorialLevelScaledSolve t = Controller<TutorialLevelScaledSolve>("TutorialLevelScaledSolve");
+				t.disableVowelPurchase = false;
+				t.speechBubbleTextHalfFull = "Tutorial_ScaledSolve";
+				t.arrowPosition = new Vector2(-350f, 100f);
+				return t.gameObject;
+			});
+		}
+
+		// The copy of the launcher the swap lessons show over the dim: its counter, the button over
+		// it that takes the tap, the two bubbles' images, the swap arrow and animation.
+		static GameObject FakeLauncher()
+		{
+			GameObject go = new GameObject("FakeBubbleLauncherFTUE", typeof(RectTransform), typeof(FakeBubbleLauncherFTUE));
+			FakeBubbleLauncherFTUE fake = go.GetComponent<FakeBubbleLauncherFTUE>();
+			fake.blockerButton = new GameObject("blockerButton", typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+			fake.blockerButton.transform.SetParent(go.transform, false);
+			fake.swapAnimator = new GameObject("swapAnimator", typeof(Animator)).GetComponent<Animator>();
+			fake.swapAnimator.transform.SetParent(go.transform, false);
+			return go;
 		}
 
 		static T Controller<T>(string name) where T : BaseTutorialController
