@@ -14,11 +14,6 @@ public struct LevelData : IFlatbufferObject
   public LevelData __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
   public string Version { get { int o = __p.__offset(4); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
-#if ENABLE_SPAN_T
-  public Span<byte> GetVersionBytes() { return __p.__vector_as_span(4); }
-#else
-  public ArraySegment<byte>? GetVersionBytes() { return __p.__vector_as_arraysegment(4); }
-#endif
   public short RowCount { get { int o = __p.__offset(6); return o != 0 ? __p.bb.GetShort(o + __p.bb_pos) : (short)0; } }
   public BubbleData? Bubbles(int j) { int o = __p.__offset(8); return o != 0 ? (BubbleData?)(new BubbleData()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
   public int BubblesLength { get { int o = __p.__offset(8); return o != 0 ? __p.__vector_len(o) : 0; } }
@@ -33,11 +28,6 @@ public struct LevelData : IFlatbufferObject
   public int StarScore2 { get { int o = __p.__offset(20); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
   public int StarScore3 { get { int o = __p.__offset(22); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
   public string GameMode { get { int o = __p.__offset(24); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
-#if ENABLE_SPAN_T
-  public Span<byte> GetGameModeBytes() { return __p.__vector_as_span(24); }
-#else
-  public ArraySegment<byte>? GetGameModeBytes() { return __p.__vector_as_arraysegment(24); }
-#endif
   public WheelLevelData? WheelData { get { int o = __p.__offset(26); return o != 0 ? (WheelLevelData?)(new WheelLevelData()).__assign(__p.__indirect(o + __p.bb_pos), __p.bb) : null; } }
 
   public static void StartLevelData(FlatBufferBuilder builder) { builder.StartObject(12); }
@@ -63,7 +53,6 @@ public struct LevelData : IFlatbufferObject
     int o = builder.EndObject();
     return new Offset<LevelData>(o);
   }
-  public static void FinishLevelDataBuffer(FlatBufferBuilder builder, Offset<LevelData> offset) { builder.Finish(offset.Value); }
 };
 
 };  // namespace QuameVio.BubbleShooter.FlatBuffers

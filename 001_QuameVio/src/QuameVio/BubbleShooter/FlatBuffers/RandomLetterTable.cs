@@ -8,8 +8,6 @@ public struct RandomLetterTable : IFlatbufferObject
 {
   private Table __p;
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
-  public static RandomLetterTable GetRootAsRandomLetterTable(ByteBuffer _bb) { return GetRootAsRandomLetterTable(_bb, new RandomLetterTable()); }
-  public static RandomLetterTable GetRootAsRandomLetterTable(ByteBuffer _bb, RandomLetterTable obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
   public void __init(int _i, ByteBuffer _bb) { __p.bb_pos = _i; __p.bb = _bb; }
   public RandomLetterTable __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
@@ -23,10 +21,8 @@ public struct RandomLetterTable : IFlatbufferObject
     return RandomLetterTable.EndRandomLetterTable(builder);
   }
 
-  public static void StartRandomLetterTable(FlatBufferBuilder builder) { builder.StartObject(1); }
   public static void AddRandomLetterList(FlatBufferBuilder builder, VectorOffset randomLetterListOffset) { builder.AddOffset(0, randomLetterListOffset.Value, 0); }
   public static VectorOffset CreateRandomLetterListVector(FlatBufferBuilder builder, Offset<RandomLetter>[] data) { builder.StartVector(4, data.Length, 4); for (int i = data.Length - 1; i >= 0; i--) builder.AddOffset(data[i].Value); return builder.EndVector(); }
-  public static void StartRandomLetterListVector(FlatBufferBuilder builder, int numElems) { builder.StartVector(4, numElems, 4); }
   public static Offset<RandomLetterTable> EndRandomLetterTable(FlatBufferBuilder builder) {
     int o = builder.EndObject();
     return new Offset<RandomLetterTable>(o);

@@ -8,23 +8,11 @@ public struct WheelLevelData : IFlatbufferObject
 {
   private Table __p;
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
-  public static WheelLevelData GetRootAsWheelLevelData(ByteBuffer _bb) { return GetRootAsWheelLevelData(_bb, new WheelLevelData()); }
-  public static WheelLevelData GetRootAsWheelLevelData(ByteBuffer _bb, WheelLevelData obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
   public void __init(int _i, ByteBuffer _bb) { __p.bb_pos = _i; __p.bb = _bb; }
   public WheelLevelData __assign(int _i, ByteBuffer _bb) { __init(_i, _bb); return this; }
 
   public string CluePrompt { get { int o = __p.__offset(4); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
-#if ENABLE_SPAN_T
-  public Span<byte> GetCluePromptBytes() { return __p.__vector_as_span(4); }
-#else
-  public ArraySegment<byte>? GetCluePromptBytes() { return __p.__vector_as_arraysegment(4); }
-#endif
   public string Answer { get { int o = __p.__offset(6); return o != 0 ? __p.__string(o + __p.bb_pos) : null; } }
-#if ENABLE_SPAN_T
-  public Span<byte> GetAnswerBytes() { return __p.__vector_as_span(6); }
-#else
-  public ArraySegment<byte>? GetAnswerBytes() { return __p.__vector_as_arraysegment(6); }
-#endif
   public float SuperFillRate { get { int o = __p.__offset(8); return o != 0 ? __p.bb.GetFloat(o + __p.bb_pos) : (float)0.0f; } }
   public float SuperDrainRate { get { int o = __p.__offset(10); return o != 0 ? __p.bb.GetFloat(o + __p.bb_pos) : (float)0.0f; } }
   public RandomLetterTable? RandomLetterBubbles(int j) { int o = __p.__offset(12); return o != 0 ? (RandomLetterTable?)(new RandomLetterTable()).__assign(__p.__indirect(__p.__vector(o) + j * 4), __p.bb) : null; }
@@ -52,7 +40,6 @@ public struct WheelLevelData : IFlatbufferObject
   public static void AddSuperDrainRate(FlatBufferBuilder builder, float superDrainRate) { builder.AddFloat(3, superDrainRate, 0.0f); }
   public static void AddRandomLetterBubbles(FlatBufferBuilder builder, VectorOffset randomLetterBubblesOffset) { builder.AddOffset(4, randomLetterBubblesOffset.Value, 0); }
   public static VectorOffset CreateRandomLetterBubblesVector(FlatBufferBuilder builder, Offset<RandomLetterTable>[] data) { builder.StartVector(4, data.Length, 4); for (int i = data.Length - 1; i >= 0; i--) builder.AddOffset(data[i].Value); return builder.EndVector(); }
-  public static void StartRandomLetterBubblesVector(FlatBufferBuilder builder, int numElems) { builder.StartVector(4, numElems, 4); }
   public static Offset<WheelLevelData> EndWheelLevelData(FlatBufferBuilder builder) {
     int o = builder.EndObject();
     return new Offset<WheelLevelData>(o);
