@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Plane, Ray and Ray2D (Unity engine): geometric primitives, real arithmetic.
+// Stand-in for UnityEngine.Plane and Ray (Unity engine): geometric primitives, real arithmetic.
 using System;
 
 namespace UnityEngine
@@ -95,25 +95,6 @@ namespace UnityEngine
         public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
 
         public Vector3 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
-
-        public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
-    }
-
-    public struct Ray2D
-    {
-        Vector2 m_Origin;
-        Vector2 m_Direction;
-
-        public Ray2D(Vector2 origin, Vector2 direction)
-        {
-            m_Origin = origin;
-            m_Direction = direction.normalized;
-        }
-
-        public Vector2 origin { get { return m_Origin; } set { m_Origin = value; } }
-        public Vector2 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
-
-        public Vector2 GetPoint(float distance) { return m_Origin + m_Direction * distance; }
 
         public override string ToString() { return "Origin: " + m_Origin + ", Dir: " + m_Direction; }
     }
