@@ -445,6 +445,10 @@ namespace Player
 			queue.secondBubbleSpawnPoint = Point(go.transform, "secondBubbleSpawnPoint", -1.5f, -0.5f);
 			queue.newBubbleSpawnPoint = Point(go.transform, "newBubbleSpawnPoint", -2.5f, -0.5f);
 			queue.bubbleFireworkSpawnPoint = Point(go.transform, "bubbleFireworkSpawnPoint", 0f, 0.5f);
+			queue.bubbleQueueAnimator = Point(go.transform, "bubbleQueueAnimator", 0f, 0f).gameObject.AddComponent<Animator>();
+			queue.bubbleQueueAnimator.defaultState = queue.idleParameter;
+			queue.bubbleQueueAnimator.AddBehaviour(SpawnPointsClip.Create(queue.secondBubbleSpawnPoint, queue.firstBubbleSpawnPoint), queue.swapParameter);
+			queue.bubbleQueueAnimator.AddBehaviour(SpawnPointsClip.Create(queue.firstBubbleSpawnPoint, queue.secondBubbleSpawnPoint), queue.idleParameter);
 
 			VannaShooter thrower = go.GetComponent<VannaShooter>();
 			SceneTable.Set(thrower, "vannasHandName", "hand");
@@ -496,6 +500,28 @@ namespace Player
 
 			Popup(go.transform, "LauncherPopup");
 			return go;
+		}
+
+		// The queue animator's clips: "swap" moves the first and second spawn points to each other's
+		// places, "idle" puts them back where the launcher has them.
+		class SpawnPointsClip : StateMachineBehaviour
+		{
+			Vector3 first, second;
+
+			public static SpawnPointsClip Create(Transform first, Transform second)
+			{
+				SpawnPointsClip clip = ScriptableObject.CreateInstance<SpawnPointsClip>();
+				clip.first = first.localPosition;
+				clip.second = second.localPosition;
+				return clip;
+			}
+
+			public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+			{
+				BubbleQueue queue = animator.GetComponentInParent<BubbleQueue>();
+				queue.firstBubbleSpawnPoint.localPosition = first;
+				queue.secondBubbleSpawnPoint.localPosition = second;
+			}
 		}
 
 		static Transform Point(Transform parent, string name, float x, float y)
