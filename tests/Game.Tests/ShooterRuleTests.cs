@@ -1,3 +1,5 @@
+using QuameVio.BubbleShooter;
+using QuameVio.ZallaVan;
 using UnityEngine;
 using Xunit;
 
@@ -15,6 +17,30 @@ namespace Game.Tests
 			return screen.Substring(start, screen.IndexOf("\nBubbleLauncher(Clone)", start) - start);
 		}
 
+		// Starts the given level (counted from 1) as the map would and waits for its first turn.
+		static void StartLevel(int level)
+		{
+			BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, level - 1);
+			Session.StartFresh("Gameplay");
+			Session.Run("frames 400");
+		}
+
+		static void Quit()
+		{
+			BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 0);
+			EngineHost.Quit();
+		}
+
+		// Shoots at the same spot at the left until the shots are used up (20 tries at most).
+		static void ShootAll()
+		{
+			for (int i = 0; i < 20 && !Player.Program.Screen().Contains("countText \"0\""); i++)
+			{
+				Session.Run("drag 540 700 300 800", "frames 200");
+			}
+			Session.Run("frames 300");
+		}
+
 		[Fact]
 		public void SwapPutsTheNextBubbleOnTheLauncherAndItsShotPopsWhereAimed()
 		{
@@ -26,6 +52,21 @@ namespace Game.Tests
 			Session.Run("key Space", "frames 30", "drag 540 700 690 800", "frames 240");
 			Assert.DoesNotContain("Yellow", Board());
 			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void BoughtSecondChanceShotsFireUntilTheLevelIsLostAgain()
+		{
+			// Level 9: no tutorial step that enables input on its own.
+			StartLevel(9);
+			SaveService.instance.playerData.PurchaseCoins(900, "test", CoinEffector.OTHER);
+			ShootAll();
+			Session.Run("click SecondChancePopup(Clone)/m_addBubblesButton", "frames 120");
+			Assert.DoesNotContain("SecondChancePopup(Clone)", Player.Program.Screen());
+			Assert.Contains("countText \"5\"", Player.Program.Screen());
+			ShootAll();
+			Assert.Contains("SecondChancePopup(Clone)", Player.Program.Screen());
+			Quit();
 		}
 	}
 }

@@ -171,8 +171,13 @@ namespace QuameVio.BubbleShooter
 			}
 		}
 
+		/// <summary>
+		/// SecondChanceRoutine leaves the input counter one disable short of enabled; the
+		/// second-chance state enables input again before the next turn.
+		/// </summary>
 		private void OnLoopSecondChance()
 		{
+			inputEnabled = true;
 			FillQueue();
 			StartTurn();
 		}
