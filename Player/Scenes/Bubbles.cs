@@ -526,8 +526,8 @@ namespace Player
 			return popup;
 		}
 
-		// The word board: the clue, and the puzzle grid of 4 rows of 14 letter blocks that the answer
-		// is laid onto.
+		// The word board: the clue, and the puzzle grid that the answer is laid onto: rows of 12, 14,
+		// 14 and 12 letter blocks (tiles 0, 12, 26 and 40 on), the short rows one column in.
 		static GameObject WordBoard()
 		{
 			GameObject go = new GameObject("WordBoard", typeof(Animator), typeof(CanvasGroup), typeof(AnimatorPopup), typeof(Canvas), typeof(WordBoard));
@@ -543,12 +543,14 @@ namespace Player
 			var roots = new Transform[3];
 			for (int i = 0; i < roots.Length; i++) roots[i] = Point(go.transform, "root" + i, 0f, 0f);
 			SceneTable.Set(board, "m_roots", roots);
+			int tile = 0;
 			for (int row = 0; row < 4; row++)
 			{
 				Transform line = Point(go.transform, "row" + row, 0f, -0.8f * row);
-				for (int col = 0; col < 14; col++)
+				int edge = row == 0 || row == 3 ? 1 : 0;
+				for (int col = edge; col < 14 - edge; col++)
 				{
-					GameObject block = new GameObject("tile" + (row * 14 + col), typeof(LetterBlock));
+					GameObject block = new GameObject("tile" + tile++, typeof(LetterBlock));
 					block.transform.SetParent(line, false);
 					block.transform.localPosition = new Vector3(-5.2f + 0.8f * col, 0f, 0f);
 					new GameObject("back", typeof(SpriteRenderer)).transform.SetParent(block.transform, false);
