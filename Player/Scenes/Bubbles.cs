@@ -152,7 +152,7 @@ namespace Player
 		}
 
 		// The booster list: one prefab per booster the wheels grant, by the class that does its
-		// work. A plus booster counts its number off in queue refills; it gives no special bubble.
+		// work. A plus booster puts its number of wildcard bubbles into the queue as extra shots.
 		public static BoosterDatabase Boosters()
 		{
 			Register();
@@ -194,6 +194,8 @@ namespace Player
 			{
 				PlusBubbleBooster plus = go.AddComponent<PlusBubbleBooster>();
 				plus.additionalBubble = int.Parse(type.ToString().Substring("plus".Length));
+				plus.giveSpecialBubble = true;
+				SceneTable.Set(plus, "m_bubbleType", Array.Find(s_specialBubbles, p => p.Value == typeof(WildcardBubble)).Key);
 				booster = plus;
 			}
 			SceneTable.Set(booster, "m_boosterType", type);
@@ -428,7 +430,8 @@ namespace Player
 		}
 
 		// The launcher: the queue with its spawn points and swap collider, the firework launcher for
-		// the shots left at a win, the thrower and the buddy, the aim line and the shot counter.
+		// the shots left at a win, the thrower and the buddy, the aim line (basic: cut after the first
+		// bounce, until an aim line booster) and the shot counter.
 		static GameObject Launcher()
 		{
 			GameObject go = new GameObject("BubbleLauncher", typeof(BoxCollider2D), typeof(ZallaVanBubbleLauncher), typeof(BubbleQueue),
@@ -436,6 +439,7 @@ namespace Player
 			go.layer = QueueLayer;
 			go.transform.position = new Vector3(0f, LauncherY, 0f);
 			go.GetComponent<BoxCollider2D>().size = new Vector2(3f, 2f);
+			SceneTable.Set(go.GetComponent<ZallaVanBubbleLauncher>(), "m_aimLineMode", BubbleLauncher.AimLineMode.basic);
 
 			SceneTable.Set(go.GetComponent<BubbleFireworkLauncher>(), "vfxOnParameter", "On");
 

@@ -43,5 +43,37 @@ namespace Game.Tests
 			BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 0);
 			EngineHost.Quit();
 		}
+
+		// The aim line's circles while the player holds the aim at the left wall (the Player's drag lets go at once), then the shot at the board.
+		static int AimLineCircles()
+		{
+			InputFeed.PointerDown(new Vector2(540f, 1000f));
+			InputFeed.PointerMove(new Vector2(60f, 900f));
+			EngineHost.Step(3);
+			int circles = Player.Program.Screen().Split('\n').Count(l => l == "AimLineCircle");
+			InputFeed.PointerMove(new Vector2(212f, 1325f));
+			InputFeed.PointerUp(new Vector2(212f, 1325f));
+			EngineHost.Step(240);
+			return circles;
+		}
+
+		[Fact]
+		public void TheSuperWheelsPlusWedgeAddsShotsAndItsAimLineWedgeLengthensTheAimLine()
+		{
+			// With seed 3 the super wheel lands on "+4 Bubbles", with seed 2 on "Aim Line".
+			string output = Session.Play("Gameplay", "3", new string[0], "frames 400", "drag 540 1000 212 1325", "frames 240", "click m_superButton/button", "frames 330", "screen", "frames 330", "screen");
+			Assert.Matches("wedgeTitle \"\\+4 Bubbles\"[\\s\\S]*countText \"8\"[\\s\\S]*countText \"12\"", output);
+
+			System.Environment.SetEnvironmentVariable("GAME_SEED", "2");
+			Session.StartFresh("Gameplay");
+			System.Environment.SetEnvironmentVariable("GAME_SEED", null);
+			Session.Run("frames 400");
+			int basic = AimLineCircles();
+			Session.Run("click m_superButton/button", "frames 330");
+			Assert.Contains("wedgeTitle \"Aim Line\"", Player.Program.Screen());
+			Session.Run("frames 330");
+			Assert.True(AimLineCircles() > basic + 5);
+			EngineHost.Quit();
+		}
 	}
 }
