@@ -315,11 +315,14 @@ namespace Player
 		const int CoinIcons = 6;
 		const int BoosterIcons = 5;
 
-		// The pre-level popup's booster toggles, one per pre-game booster: the selection toggle and
-		// its "on" background, the owned count (its text inside the count badge) and the buy
-		// button with its cost.
+		// The pre-level popup's three stars and three treasure stars, each row under its parent, and
+		// its booster toggles, one per pre-game booster: the selection toggle and its "on"
+		// background, the owned count (its text inside the count badge) and the buy button with
+		// its cost.
 		static void LevelInfo(Component popup)
 		{
+			SceneTable.Set(popup, "starGameObjects", Stars(popup, "starParent", "star"));
+			SceneTable.Set(popup, "treasureStarGameObjects", Stars(popup, "treasureParent", "treasureStar"));
 			TrackedBoosterType[] types = { TrackedBoosterType.Pregame_MegaSpin, TrackedBoosterType.Pregame_PlusBubbles, TrackedBoosterType.Pregame_SpellCheck };
 			BoosterButton[] buttons = new BoosterButton[types.Length];
 			for (int i = 0; i < types.Length; i++)
@@ -337,6 +340,15 @@ namespace Player
 				buttons[i] = button;
 			}
 			SceneTable.Set(popup, "m_boosterButtons", buttons);
+		}
+
+		static GameObject[] Stars(Component popup, string parentField, string name)
+		{
+			GameObject parent = Obj(popup.transform, parentField);
+			SceneTable.Set(popup, parentField, parent);
+			GameObject[] stars = new GameObject[3];
+			for (int i = 0; i < stars.Length; i++) stars[i] = Obj(parent.transform, name + (i + 1));
+			return stars;
 		}
 
 		// The star chest popup: one icon per reward kind on each side (the six that SetRewards

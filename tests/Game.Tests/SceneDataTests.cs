@@ -10,11 +10,12 @@ namespace Game.Tests
 	public class SceneDataTests
 	{
 		// A player who has won the levels up to the given index, on the map.
-		static void Progress(int highestLevelCompletedIndex)
+		static void Progress(int highestLevelCompletedIndex, params LevelResult[] results)
 		{
 			Session.StartFresh("WorldMap");
 			Session.Run("frames 30");
 			SaveService.instance.playerData.highestLevelCompletedIndex = highestLevelCompletedIndex;
+			foreach (LevelResult result in results) SaveService.instance.playerData.levelResults[result.levelIndex] = result;
 			EngineHost.Quit();
 			Session.Start("WorldMap");
 			Session.Run("frames 120");
@@ -73,6 +74,25 @@ namespace Game.Tests
 			Assert.Contains("wedgeTitle \"Aim Line\"", Player.Program.Screen());
 			Session.Run("frames 330");
 			Assert.True(AimLineCircles() > basic + 5);
+			EngineHost.Quit();
+		}
+	
+		[Fact]
+		public void AWonLevelIsReplayedFromTheMapWithItsStarsAndALockedOneOpensNothing()
+		{
+			Progress(1, new LevelResult(0, 500, 2), new LevelResult(1, 900, 3));
+			// The map opens the next level's popup first.
+			Session.Run("frames 180", "click LevelInfoPopup(Clone)/cancelButton", "frames 60", "click Level5", "frames 60");
+			Assert.DoesNotContain("LevelInfoPopup(Clone)", Player.Program.Screen());
+			Session.Run("click Level1", "frames 60");
+			string screen = Player.Program.Screen();
+			Assert.Contains("\"LEVEL 1\"", screen);
+			int popup = screen.IndexOf("LevelInfoPopup(Clone)");
+			string stars = screen.Substring(popup, screen.IndexOf("levelParent", popup) - popup);
+			Assert.Contains("star2", stars);
+			Assert.DoesNotContain("star3", stars);
+			Session.Run("click LevelInfoPopup(Clone)/confirmButton", "frames 120");
+			Assert.Equal("Gameplay", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			EngineHost.Quit();
 		}
 	}
