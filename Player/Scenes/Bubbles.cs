@@ -152,7 +152,7 @@ namespace Player
 		}
 
 		// The booster list: one prefab per booster the wheels grant, by the class that does its
-		// work. A plus booster counts its number off in queue refills; it gives no special bubble.
+		// work. A plus booster puts its number of wildcard bubbles into the queue as extra shots.
 		public static BoosterDatabase Boosters()
 		{
 			Register();
@@ -194,6 +194,8 @@ namespace Player
 			{
 				PlusBubbleBooster plus = go.AddComponent<PlusBubbleBooster>();
 				plus.additionalBubble = int.Parse(type.ToString().Substring("plus".Length));
+				plus.giveSpecialBubble = true;
+				SceneTable.Set(plus, "m_bubbleType", Array.Find(s_specialBubbles, p => p.Value == typeof(WildcardBubble)).Key);
 				booster = plus;
 			}
 			SceneTable.Set(booster, "m_boosterType", type);
@@ -428,7 +430,8 @@ namespace Player
 		}
 
 		// The launcher: the queue with its spawn points and swap collider, the firework launcher for
-		// the shots left at a win, the thrower and the buddy, the aim line and the shot counter.
+		// the shots left at a win, the thrower and the buddy, the aim line (basic: cut after the first
+		// bounce, until an aim line booster) and the shot counter.
 		static GameObject Launcher()
 		{
 			GameObject go = new GameObject("BubbleLauncher", typeof(BoxCollider2D), typeof(ZallaVanBubbleLauncher), typeof(BubbleQueue),
@@ -436,6 +439,7 @@ namespace Player
 			go.layer = QueueLayer;
 			go.transform.position = new Vector3(0f, LauncherY, 0f);
 			go.GetComponent<BoxCollider2D>().size = new Vector2(3f, 2f);
+			SceneTable.Set(go.GetComponent<ZallaVanBubbleLauncher>(), "m_aimLineMode", BubbleLauncher.AimLineMode.basic);
 
 			SceneTable.Set(go.GetComponent<BubbleFireworkLauncher>(), "vfxOnParameter", "On");
 
@@ -552,8 +556,8 @@ namespace Player
 			return popup;
 		}
 
-		// The word board: the clue, and the puzzle grid of 4 rows of 14 letter blocks that the answer
-		// is laid onto.
+		// The word board: the clue, and the puzzle grid that the answer is laid onto: rows of 12, 14,
+		// 14 and 12 letter blocks (tiles 0, 12, 26 and 40 on), the short rows one column in.
 		static GameObject WordBoard()
 		{
 			GameObject go = new GameObject("WordBoard", typeof(Animator), typeof(CanvasGroup), typeof(AnimatorPopup), typeof(Canvas), typeof(WordBoard));
@@ -569,12 +573,14 @@ namespace Player
 			var roots = new Transform[3];
 			for (int i = 0; i < roots.Length; i++) roots[i] = Point(go.transform, "root" + i, 0f, 0f);
 			SceneTable.Set(board, "m_roots", roots);
+			int tile = 0;
 			for (int row = 0; row < 4; row++)
 			{
 				Transform line = Point(go.transform, "row" + row, 0f, -0.8f * row);
-				for (int col = 0; col < 14; col++)
+				int edge = row == 0 || row == 3 ? 1 : 0;
+				for (int col = edge; col < 14 - edge; col++)
 				{
-					GameObject block = new GameObject("tile" + (row * 14 + col), typeof(LetterBlock));
+					GameObject block = new GameObject("tile" + tile++, typeof(LetterBlock));
 					block.transform.SetParent(line, false);
 					block.transform.localPosition = new Vector3(-5.2f + 0.8f * col, 0f, 0f);
 					new GameObject("back", typeof(SpriteRenderer)).transform.SetParent(block.transform, false);
