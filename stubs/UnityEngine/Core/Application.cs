@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Application (Unity engine): data folders under GAME_DATA_DIR, platform facts, Quit flag, log event.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -85,7 +86,20 @@ namespace UnityEngine
         public static ApplicationInstallMode installMode => ApplicationInstallMode.Store;
         public static string version { get { var v = Environment.GetEnvironmentVariable("GAME_VERSION"); return string.IsNullOrEmpty(v) ? "1.0.0" : v; } }
         public static string unityVersion => "2017.4.40f1";
-        public static string identifier { get { var v = Environment.GetEnvironmentVariable("GAME_BUNDLE_ID"); return string.IsNullOrEmpty(v) ? "com.example.wordpuzzle" : v; } }
+        public static string identifier { get { var v = Environment.GetEnvironmentVariable("GAME_BUNDLE_ID"); return string.IsNullOrEmpty(v) ? DefaultIdentifier() : v; } }
+        static string s_defaultIdentifier;
+
+        // No GAME_BUNDLE_ID: the first id that the game's list of content servers (PriorityDownloadManager.serverUri)
+        // names, the first string its code loads (ldstr), so that the content comes with GAME_SERVER alone.
+        static string DefaultIdentifier()
+        {
+            if (s_defaultIdentifier != null) return s_defaultIdentifier;
+            MethodInfo getter = Type.GetType("QuameVio.ServerService.PriorityDownloadManager, Game")?.GetProperty("serverUri", BindingFlags.NonPublic | BindingFlags.Instance)?.GetGetMethod(true);
+            byte[] il = getter?.GetMethodBody().GetILAsByteArray() ?? new byte[0];
+            for (int i = 0; i + 4 < il.Length; i++)
+                if (il[i] == 0x72 && il[i + 4] == 0x70) return s_defaultIdentifier = getter.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
+            return "";
+        }
         public static string applicationIdentifier => identifier;
         [Obsolete("bundleIdentifier is deprecated. Please use identifier instead (UnityUpgradable) -> identifier", false)]
         public static string bundleIdentifier => identifier;
