@@ -4,6 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.Frameworks.Localization;
+using QuameVio.Minimap;
 using QuameVio.ZallaVan;
 
 namespace Player
@@ -53,6 +54,14 @@ namespace Player
 
 			SceneTable.Set(controller, "m_eventTabController", EventTab());
 			SceneTable.Set(controller, "m_starCollectionIcon", StarChest(hud.transform));
+
+			// The cruise event's button (its view model on the HUD) and beside it the model that keeps
+			// the event's state in the scene's save.
+			MinimapMetaViewModel minimapMeta = Child(hud.transform, "m_minimapMetaViewModel").AddComponent<MinimapMetaViewModel>();
+			SceneTable.Set(controller, "m_minimapMetaViewModel", minimapMeta);
+			MinimapMetaModel minimapMetaModel = minimapMeta.gameObject.AddComponent<MinimapMetaModel>();
+			SceneTable.Set(minimapMetaModel, "m_viewModel", minimapMeta);
+			SceneTable.Set(minimapMetaModel, "m_saveService", SceneTable.Get<SaveService>(init, "saveService"));
 
 			// The connecting overlay shown while the gifts and friends are fetched: a popup of its
 			// own on the HUD, run by its animator's IsOn bool.
