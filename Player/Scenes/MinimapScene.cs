@@ -1,4 +1,4 @@
-// The Minimap scene's inspector values beyond what the wiring sets: the view model beside the view, the popup service, the level nodes, the timer, the lives count and the prize window.
+// The Minimap scene's inspector values beyond what the wiring sets: the view model beside the view, the popup service, the star chest, the level nodes, the timer, the lives count and the prize window.
 using QuameVio;
 using QuameVio.BubbleShooter;
 using QuameVio.Minimap;
@@ -24,6 +24,10 @@ namespace Player
 			PopupService popupService = new GameObject("PopupService").AddComponent<PopupService>();
 			Popups.Configure(popupService);
 			SceneTable.Set(viewModel, "m_popupService", popupService);
+			// The star chest, as the map's: its stars fly to the meter once shown. The scene's save
+			// service comes first, as the chest reads the save when it wakes.
+			Child<SaveService>(root.transform, "SaveService");
+			SceneTable.Set(viewModel, "m_starChestHudIcon", WorldMapScene.StarChest(root.transform));
 
 			Transform levels = new GameObject("Levels").transform;
 			levels.SetParent(root.transform, false);

@@ -99,7 +99,7 @@ namespace Player
 		// three stars, each with the clip whose animation event starts that star's flight) and the
 		// flying star it copies, both kept under an inactive holder as the icon's prefabs; and the
 		// scene's reward system with its reward database asset.
-		static StarChestHudIcon StarChest(Transform hud)
+		internal static StarChestHudIcon StarChest(Transform hud)
 		{
 			StarChestHudIcon icon = Child(hud, "starChestHudIcon").AddComponent<StarChestHudIcon>();
 			SceneTable.Set(icon, "m_chestOpenTime", ChestOpenTime);
