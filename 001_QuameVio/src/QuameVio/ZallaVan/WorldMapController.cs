@@ -406,8 +406,8 @@ namespace QuameVio.ZallaVan
 			var activeEvent = MinimapEventManager.Instance.GetActiveEvent();
 
 			// An ended event is logged as failed and completed here, each frame it is still
-			// active.
-			if (activeEvent != null && ShouldShowEventHasEndedPopup)
+			// active, unless its reward or ended popup is due (that popup completes it).
+			if (activeEvent != null && ShouldShowEventHasEndedPopup && !m_minimapMetaViewModel.ShouldShowFtueOrPopup)
 			{
 				Sony.Analytics.CruiseShip_Event(Sony.CruiseShipEffector.FAILED, activeEvent.ID,
 					saveService.playerData.MinimapLevelNumberCompleted); // Log Event
@@ -441,7 +441,7 @@ namespace QuameVio.ZallaVan
 				return true;
 
 			// Returning false here skips the whole chain on later frames.
-			if (priorityPopupsDone)
+			if (priorityPopupsDone && !m_minimapMetaViewModel.ShouldShowFtueOrPopup)
 				return false; // return false so that we don't have to do this loop twice per frame
 
 			string[] treasureList = treasureItemDatabase.RemoveInvalidTreasures(saveService.playerData.GetTreasures());
@@ -512,6 +512,8 @@ namespace QuameVio.ZallaVan
 				// remember that we've already seen this
 				saveService.playerData.hasSeenDailySpin = true;
 				OpenDailyGiftWheelPopup();
+			} else if (m_minimapMetaViewModel.ShouldShowFtueOrPopup) {
+				m_minimapMetaViewModel.DoFtueOrPopup();
 			} else {
 				// we can do some minimal extra performance by not re-checking above once we've confirmed that we're done, but I don't expect it to be costly
 				priorityPopupsDone = true;
