@@ -133,6 +133,7 @@ namespace Player
 		{
 			{ typeof(TempCurrencyStorePopup), p => { Texts(p, "buttonRewardLabels", 6); Texts(p, "buttonPriceLabels", 6); ButtonObject(p, "checkSaleButton"); } },
 			{ typeof(TempVowelStorePopup), p => Texts(p, "costLabels", 5) },
+			{ typeof(MultiRewardPopup), p => Texts(p, "m_text", 3) },
 			{ typeof(PurchaseSuccessfulPopup), p => { Children<Image>(p, "boosters", 8); Children<Image>(p, "bonusBoosters", 6); } },
 			{ typeof(CollectionPopup), Collection },
 			{ typeof(WinPopup), WinMissions },

@@ -408,11 +408,26 @@ namespace QuameVio.Minimap
             m_popupService.ClosePopup(popup);
         }
 
+        private GenericRewardJSONList m_prize;
+
+        // The event's prize, rolled once, so that the prize window shows what is granted.
+        private GenericRewardJSONList Prize
+        {
+            get
+            {
+                if (m_prize == null)
+                {
+                    m_prize = GenericRewardJSONList.PerformRandomRoll(GameConstants.customizedRewards["CRUISE_REWARD_CUSTOMIZABLE"], true);
+                }
+                return m_prize;
+            }
+        }
+
         public string[] PrizeStrings
         {
             get
             {
-                GenericRewardJSONList list = GenericRewardJSONList.PerformRandomRoll(GameConstants.customizedRewards["CRUISE_REWARD_CUSTOMIZABLE"], true);
+                GenericRewardJSONList list = Prize;
                 GenericRewardGiftInfo[] rewards = GenericRewardJSONList.ToArrayList(list).ToArray();
 
                 if (rewards == null || rewards.Length == 0)
@@ -1252,7 +1267,7 @@ namespace QuameVio.Minimap
 
         private IEnumerator ShowRewardsAndUpdateInventory()
         {
-            GenericRewardJSONList reward = GenericRewardJSONList.PerformRandomRoll(GameConstants.customizedRewards["CRUISE_REWARD_CUSTOMIZABLE"], true);
+            GenericRewardJSONList reward = Prize;
             MultiRewardPopup popup = m_popupService.GetPopup<MultiRewardPopup>("MultiRewardPopup");
             popup.Init(GenericRewardJSONList.ToArrayList(reward).ToArray());
 
