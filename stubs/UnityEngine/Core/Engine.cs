@@ -879,6 +879,7 @@ namespace UnityEngine
             s_inFrame = true;
             try
             {
+                WebStandIn.Settle();
                 EngineHost.RaiseFrameStarted();
                 Time.Advance();
 

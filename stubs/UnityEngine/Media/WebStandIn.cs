@@ -68,14 +68,29 @@ namespace UnityEngine
             return server + uri.PathAndQuery;
         }
 
-        // Completes at once (no server, or a file) or on a worker task.
+        // Requests on the wire, each with the answer the game sees once the next frame starts.
+        static readonly List<KeyValuePair<Task<WebResult>, TaskCompletionSource<WebResult>>> s_InFlight = new List<KeyValuePair<Task<WebResult>, TaskCompletionSource<WebResult>>>();
+        const int SettleBoundMilliseconds = 10000;
+
+        // Completes at once (no server, or a file) or, for HTTP, at the start of the next frame (Settle).
         public static Task<WebResult> Send(string method, string url, byte[] body, IDictionary<string, string> headers, int timeoutSeconds)
         {
             if (IsFile(url)) return Task.FromResult(ReadFile(url));
             string target = Rewrite(url);
             if (target == null) return Task.FromResult(new WebResult { networkError = NoHostError });
             var copy = headers != null ? new Dictionary<string, string>(headers) : new Dictionary<string, string>();
-            return Task.Run(() => Http(method, target, body, copy, timeoutSeconds));
+            var answer = new TaskCompletionSource<WebResult>();
+            s_InFlight.Add(new KeyValuePair<Task<WebResult>, TaskCompletionSource<WebResult>>(Task.Run(() => Http(method, target, body, copy, timeoutSeconds)), answer));
+            return answer.Task;
+        }
+
+        // Called as a frame starts: simulated time does not advance while a request started before it
+        // is in flight (up to a bound of real time), so a run gives the same result on every machine.
+        internal static void Settle()
+        {
+            if (s_InFlight.Count == 0) return;
+            Task.WaitAll(s_InFlight.ConvertAll(p => (Task)p.Key).ToArray(), SettleBoundMilliseconds);
+            s_InFlight.RemoveAll(p => p.Key.IsCompleted && p.Value.TrySetResult(p.Key.Result));
         }
 
         static WebResult ReadFile(string url)
