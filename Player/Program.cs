@@ -89,7 +89,8 @@ namespace Player
 			if (go == null || !InputFeed.Type(go, text)) Console.WriteLine("no active input field named " + name);
 		}
 
-		// What the screen would show: the active objects as a tree, with their texts, sprites and toggles.
+		// What the screen would show: the active objects as a tree, with their texts, sprites and toggles,
+		// and what plays (~clip volume).
 		public static string Screen()
 		{
 			var sb = new System.Text.StringBuilder();
@@ -109,6 +110,8 @@ namespace Player
 			Toggle toggle = t.GetComponent<Toggle>();
 			if (toggle != null) sb.Append(toggle.isOn ? " (on)" : " (off)");
 			if (t.GetComponent<Button>() != null) sb.Append(" <button>");
+			foreach (AudioSource audio in t.GetComponents<AudioSource>())
+				if (audio.isPlaying) sb.Append(" ~").Append(audio.clip.name).Append(' ').Append(audio.volume.ToString("0.00", CultureInfo.InvariantCulture));
 			sb.AppendLine();
 			for (int i = 0; i < t.childCount; i++) Describe(t.GetChild(i), depth + 1, sb);
 		}

@@ -30,6 +30,14 @@ namespace Player
 			Bubbles.SetUpGames(initializer);
 
 			Popups.Configure(roots);
+			Background();
+		}
+
+		// The world's background and music (BackgroundSetup, an object of the map and of a level):
+		// the level database it asks; the wiring gives the mesh it puts the background on.
+		public static void Background()
+		{
+			new GameObject("BackgroundSetup", typeof(BackgroundSetup)).GetComponent<BackgroundSetup>().m_levelDatabase = LocalLevelDatabase.instance;
 		}
 
 		// ---------- the tutorial ----------

@@ -60,6 +60,9 @@ namespace Player
 			SceneTable.Set(prizeView, "m_viewModel", prizeWindow.AddComponent<PrizeWindowViewModel>());
 			SceneTable.Set(prizeView, "m_toggleButton", Child<Button>(prizeWindow.transform, "PrizeButton"));
 			SceneTable.Set(view, "m_prizeWindowQuantityTexts", new[] { Child<Text>(prizeWindow.transform, "Prize1"), Child<Text>(prizeWindow.transform, "Prize2") });
+
+			// The cruise's music, from the content server (a minimap level plays on with it).
+			SceneTable.Set(Child<QuameVio.Audio.PlayMusicFromCdnOnStart>(root.transform, "Music"), "m_musicFilenameWithExtension", "BackgroundMusic_CruiseShip.mp3");
 		}
 
 		static T Child<T>(Transform parent, string name) where T : Component

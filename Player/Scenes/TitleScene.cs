@@ -29,6 +29,9 @@ namespace Player
 
 			// The scene's popup service: its popup list and dim popup (Player/Scenes/Popups.cs).
 			Popups.Configure(SceneTable.Get<PopupService>(initializer, "popupService"));
+
+			// The start fetches the level files past the built-in ones first.
+			new GameObject("PullLevelDataFirst", typeof(PullLevelDataFirst));
 		}
 
 		static void Label(GameObject go, Transform parent, string id)

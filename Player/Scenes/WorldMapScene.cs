@@ -61,6 +61,7 @@ namespace Player
 			SceneTable.Set(controller, "connectingPopup", connecting.GetComponent<QuameVio.BubbleShooter.AnimatorPopup>());
 
 			Popups.Configure(SceneTable.Get<QuameVio.BubbleShooter.PopupService>(init, "popupService"));
+			GameplayScene.Background();
 		}
 
 		// The event tab (events and missions panel), an object of its own in the scene: one tab

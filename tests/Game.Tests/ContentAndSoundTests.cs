@@ -28,14 +28,15 @@ namespace Game.Tests
 			Session.Start(scene);
 		}
 
-		// Lists a file on the server with its modified time, replacing an entry of the same name.
+		// Lists a file last on the server with its modified time, replacing an entry of the same name.
 		static void Publish(LocalServer server, string name, string content, int modified)
 		{
 			File.WriteAllText(Path.Combine(server.Folder, name), content);
 			string list = Path.Combine(server.Folder, "TALTETRO.json");
 			string entry = "{ \"CDNURL\": \"https://cdn.games.example/content/prod/" + name + "\", \"fileName\": \"" + name + "\", \"lastModifiedOn\": \"" + modified + "\" }";
 			string text = Regex.Replace(File.ReadAllText(list), "\\{[^{}]*\"fileName\": \"" + Regex.Escape(name) + "\"[^{}]*\\},?", "");
-			File.WriteAllText(list, text.Replace("\"TALTETRO\": [", "\"TALTETRO\": [" + entry + ","));
+			int end = text.LastIndexOf(']');
+			File.WriteAllText(list, text.Substring(0, end).TrimEnd().TrimEnd(',') + ", " + entry + text.Substring(end));
 		}
 
 		[Fact]
@@ -62,6 +63,24 @@ namespace Game.Tests
 				Assert.Equal("level two, changed", File.ReadAllText(Path.Combine(Cache, "level_2.bytes")));
 				Assert.Equal(old, File.GetLastWriteTimeUtc(Path.Combine(Cache, "MinimapEventDatabase.json")));
 				Assert.False(File.Exists(Path.Combine(Cache, "level_99.bytes")));
+			}
+		}
+
+		[Fact]
+		public void LevelFilesPastTheBuiltInOnesAreFetchedBeforeTheOthers()
+		{
+			using (var server = new LocalServer())
+			{
+				Publish(server, "level_61.bytes", "level 61", 1767225600);
+				Publish(server, "level_62.bytes", "level 62", 1767225600);
+				StartFresh("Title");
+				Session.Run("frames 300");
+				EngineHost.Quit();
+				DateTime levels = File.GetLastWriteTimeUtc(Path.Combine(Cache, "level_62.bytes"));
+				Assert.True(File.GetLastWriteTimeUtc(Path.Combine(Cache, "level_61.bytes")) <= levels);
+				foreach (string file in Directory.GetFiles(server.Folder))
+					if (!Path.GetFileName(file).StartsWith("level_6") && Path.GetFileName(file) != "TALTETRO.json")
+						Assert.True(File.GetLastWriteTimeUtc(Path.Combine(Cache, Path.GetFileName(file))) > levels, file);
 			}
 		}
 	}
