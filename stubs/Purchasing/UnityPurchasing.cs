@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Purchasing.UnityPurchasing and the store behind it (Unity IAP): initializes with the configured products; every purchase is declined unless a test called StandInStore.SucceedNextPurchase().
+// Stand-in for UnityEngine.Purchasing.UnityPurchasing and the store behind it (Unity IAP): initializes with the configured products, each priced at the next of the store's price points; every purchase is declined unless a test called StandInStore.SucceedNextPurchase().
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -75,6 +75,9 @@ namespace UnityEngine.Purchasing
         readonly HashSet<Product> m_Pending = new HashSet<Product>();
         Product m_InProgress;
 
+        // The store's price points in US dollars; a product takes the next one in the order the game configures it.
+        static readonly decimal[] s_PricePoints = { 0.99m, 2.99m, 4.99m, 9.99m, 19.99m, 49.99m, 99.99m };
+
         public StandInStoreController(IStoreListener listener) { m_Listener = listener; }
 
         public ProductCollection products { get { return m_Products; } }
@@ -82,7 +85,8 @@ namespace UnityEngine.Purchasing
         internal void AddProduct(ProductDefinition d)
         {
             if (m_Products.WithID(d.id) != null) return;
-            m_Products.Add(new Product(d, new ProductMetadata("", d.id, "", "", 0m)));
+            decimal price = s_PricePoints[Math.Min(m_Products.all.Length, s_PricePoints.Length - 1)];
+            m_Products.Add(new Product(d, new ProductMetadata("$" + price.ToString(System.Globalization.CultureInfo.InvariantCulture), d.id, "", "USD", price)));
         }
 
         public T GetExtension<T>() where T : IStoreExtension
