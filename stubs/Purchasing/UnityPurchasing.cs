@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Purchasing.UnityPurchasing and the store behind it (Unity IAP): initializes with the configured products, each priced at the next of the store's price points; every purchase is declined unless a test called StandInStore.SucceedNextPurchase().
+// Stand-in for UnityEngine.Purchasing.UnityPurchasing and the store behind it (Unity IAP): initializes with the configured products, each priced at the next of the store's price points; every purchase is declined unless a test called StandInStore.SucceedNextPurchase() (paid) or DeferNextPurchase() (left pending: its transaction and a pending receipt reach ProcessPurchase).
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -30,17 +30,28 @@ namespace UnityEngine.Purchasing
     public static class StandInStore
     {
         static bool s_SucceedNext;
+        static bool s_DeferNext;
         static int s_TransactionCount;
         static List<Action> s_Queue = new List<Action>();
         static bool s_Hooked;
 
         public static void SucceedNextPurchase() { s_SucceedNext = true; }
 
+        // The next purchase is left pending, as a payment that is still to be made: it gets its transaction and a pending receipt.
+        public static void DeferNextPurchase() { s_DeferNext = true; }
+
         internal static bool TakeSuccess()
         {
             bool ok = s_SucceedNext;
             s_SucceedNext = false;
             return ok;
+        }
+
+        internal static bool TakeDeferral()
+        {
+            bool deferred = s_DeferNext;
+            s_DeferNext = false;
+            return deferred;
         }
 
         internal static string NextTransactionId() { return "GPA.STANDIN-" + (++s_TransactionCount).ToString("D4"); }
@@ -118,24 +129,25 @@ namespace UnityEngine.Purchasing
             }
             m_InProgress = product;
             bool paid = StandInStore.TakeSuccess();
+            bool deferred = !paid && StandInStore.TakeDeferral();
             StandInStore.NextFrame(delegate
             {
                 m_InProgress = null;
-                if (!paid)
+                if (!paid && !deferred)
                 {
                     m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
                     return;
                 }
                 product.transactionID = StandInStore.NextTransactionId();
-                product.receipt = Receipt(product);
+                product.receipt = Receipt(product, deferred);
                 m_Pending.Add(product);
                 if (m_Listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
                     m_Pending.Remove(product);
             });
         }
 
-        // Unity IAP's unified receipt for Google Play; the signature is empty (nothing here can sign it).
-        static string Receipt(Product product)
+        // Unity IAP's unified receipt for Google Play (purchase state 0 paid, 4 pending); the signature is empty (nothing here can sign it).
+        static string Receipt(Product product, bool deferred)
         {
             var purchase = new Dictionary<string, object>
             {
@@ -143,7 +155,7 @@ namespace UnityEngine.Purchasing
                 { "packageName", Application.identifier },
                 { "productId", product.definition.storeSpecificId },
                 { "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() },
-                { "purchaseState", 0 },
+                { "purchaseState", deferred ? 4 : 0 },
                 { "purchaseToken", product.transactionID.ToLowerInvariant() }
             };
             var payload = new Dictionary<string, object>

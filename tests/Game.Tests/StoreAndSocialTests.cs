@@ -34,5 +34,24 @@ namespace Game.Tests
 			Assert.Equal(coins, SaveService.instance.playerData.GetCoins());
 			EngineHost.Quit();
 		}
+
+		[Fact]
+		public void APurchaseTheTestDefersIsKeptInTheSaveAsUnresolvedWithItsTransaction()
+		{
+			using (new LocalServer())
+			{
+				Session.StartFresh("WorldMap");
+				Session.Run("frames 30", "click currencyStoreButton", "frames 10");
+				UnityEngine.Purchasing.StandInStore.DeferNextPurchase();
+				Session.Run("click contractedButtonsContainer/storeItem(Clone)/purchaseButton", "frames 60");
+				Assert.Contains("PurchaseInitiatedPopup(Clone)", Player.Program.Screen());
+				var save = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Session.DataDir, "saves", "save_local.json")));
+				var purchase = Assert.Single(save["unresolvedPurchases"].Children<Newtonsoft.Json.Linq.JProperty>());
+				Assert.StartsWith("GPA.", purchase.Name);
+				Assert.Equal(purchase.Name, (string)purchase.Value["transactionId"]);
+				Assert.Equal("coinspack1", (string)purchase.Value["productId"]);
+				EngineHost.Quit();
+			}
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using QuameVio.Purchasing;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -65,7 +66,8 @@ namespace QuameVio.ZallaVan
 		}
 
 		/// <summary>
-		/// The callback gets Successful after the receipt is validated, otherwise Failed. A successful
+		/// The callback gets Successful after the receipt is validated, Initiated for a purchase that the
+		/// store left pending (its payment is still to be made), otherwise Failed. A successful
 		/// purchase is confirmed with the store after the callback has granted it.
 		/// </summary>
 		public void Purchase(string skuSuffix, Action<TransactionInfo> callback)
@@ -75,7 +77,7 @@ namespace QuameVio.ZallaVan
 				TransactionInfo transactionInfo = new TransactionInfo();
 				transactionInfo.productId = skuSuffix;
 				transactionInfo.transactionId = product != null ? product.transactionID : null;
-				transactionInfo.status = success ? TransactionStatus.Successful : TransactionStatus.Failed;
+				transactionInfo.status = success ? TransactionStatus.Successful : IsPending(product) ? TransactionStatus.Initiated : TransactionStatus.Failed;
 
 				if (callback != null)
 				{
@@ -87,6 +89,19 @@ namespace QuameVio.ZallaVan
 					fulfill();
 				}
 			});
+		}
+
+		// A Google Play receipt whose purchase state is 4 is a pending purchase.
+		private static bool IsPending(Product product)
+		{
+			if (product == null || !product.hasReceipt)
+			{
+				return false;
+			}
+			Hashtable receipt = MiniJSON.jsonDecode(product.receipt) as Hashtable;
+			Hashtable payload = receipt == null ? null : MiniJSON.jsonDecode(receipt["Payload"].ToString()) as Hashtable;
+			Hashtable purchase = payload == null ? null : MiniJSON.jsonDecode(payload["json"].ToString()) as Hashtable;
+			return purchase != null && Convert.ToInt32(purchase["purchaseState"]) == 4;
 		}
 	}
 }
