@@ -8,7 +8,7 @@
 //     "friends":  [ { "id": "100002", "name": "Bo Example", "first_name": "Bo", "installed": true, "picture": "pictures/bo.png" } ],
 //     "requests": [ { "id": "5001", "from": { "id": "100002", "name": "Bo Example" }, "message": "Bo sent you a Heart", "data": "HeartSent" } ]
 //   }
-// "me" is the user who logs in; "friends" answer /me/friends (and may be asked by id); "requests" answer /me/apprequests,
+// "me" is the user who logs in; "friends" (those with "installed": true, who use the app) answer /me/friends; any may be asked by id; "requests" answer /me/apprequests,
 // and a DELETE of a request id removes it from the file. "picture" is an image file path (relative to persistentDataPath,
 // or absolute) that answers /{id}/picture; without one the result has no texture. Any other keys are returned as given.
 // AppRequest without "to" addresses the friends that match its filter ("app_users": installed true, "app_non_users":
@@ -145,7 +145,7 @@ namespace Facebook.Unity
             {
                 case "friends":
                     if (subject != meId) return StandInResult.Failed("(#200) Permissions error");
-                    var friends = List(data, "friends").OfType<Dictionary<string, object>>().Select(f => (object)Project(f, fields)).ToList();
+                    var friends = List(data, "friends").OfType<Dictionary<string, object>>().Where(Installed).Select(f => (object)Project(f, fields)).ToList();
                     return StandInResult.Ok(new Dictionary<string, object>
                     {
                         { "data", friends },
@@ -180,10 +180,8 @@ namespace Facebook.Unity
                     {
                         var friend = f as Dictionary<string, object>;
                         if (friend == null || string.IsNullOrEmpty(Str(friend, "id"))) continue;
-                        object installedObj;
-                        bool installed = friend.TryGetValue("installed", out installedObj) && installedObj is bool && (bool)installedObj;
-                        if (filter == "app_users" && !installed) continue;
-                        if (filter == "app_non_users" && installed) continue;
+                        if (filter == "app_users" && !Installed(friend)) continue;
+                        if (filter == "app_non_users" && Installed(friend)) continue;
                         recipients.Add(Str(friend, "id"));
                     }
                 }
@@ -254,6 +252,13 @@ namespace Facebook.Unity
             var me = Dict(data, "me");
             if (me != null && Str(me, "id") == id) return me;
             return List(data, "friends").OfType<Dictionary<string, object>>().FirstOrDefault(f => Str(f, "id") == id);
+        }
+
+        // A friend who uses the app.
+        static bool Installed(Dictionary<string, object> friend)
+        {
+            object installed;
+            return friend.TryGetValue("installed", out installed) && installed is bool && (bool)installed;
         }
 
         static Dictionary<string, object> Project(Dictionary<string, object> source, string fields)
