@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Purchasing.UnityPurchasing and the store behind it (Unity IAP): initializes with the configured products; every purchase is declined unless a test called StandInStore.SucceedNextPurchase().
+// Stand-in for UnityEngine.Purchasing.UnityPurchasing and the store behind it (Unity IAP): initializes with the configured products, each priced at the next of the store's price points; every purchase is declined unless a test called StandInStore.SucceedNextPurchase() (paid) or DeferNextPurchase() (left pending: its transaction and a pending receipt reach ProcessPurchase).
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -30,17 +30,28 @@ namespace UnityEngine.Purchasing
     public static class StandInStore
     {
         static bool s_SucceedNext;
+        static bool s_DeferNext;
         static int s_TransactionCount;
         static List<Action> s_Queue = new List<Action>();
         static bool s_Hooked;
 
         public static void SucceedNextPurchase() { s_SucceedNext = true; }
 
+        // The next purchase is left pending, as a payment that is still to be made: it gets its transaction and a pending receipt.
+        public static void DeferNextPurchase() { s_DeferNext = true; }
+
         internal static bool TakeSuccess()
         {
             bool ok = s_SucceedNext;
             s_SucceedNext = false;
             return ok;
+        }
+
+        internal static bool TakeDeferral()
+        {
+            bool deferred = s_DeferNext;
+            s_DeferNext = false;
+            return deferred;
         }
 
         internal static string NextTransactionId() { return "GPA.STANDIN-" + (++s_TransactionCount).ToString("D4"); }
@@ -75,6 +86,9 @@ namespace UnityEngine.Purchasing
         readonly HashSet<Product> m_Pending = new HashSet<Product>();
         Product m_InProgress;
 
+        // The store's price points in US dollars; a product takes the next one in the order the game configures it.
+        static readonly decimal[] s_PricePoints = { 0.99m, 2.99m, 4.99m, 9.99m, 19.99m, 49.99m, 99.99m };
+
         public StandInStoreController(IStoreListener listener) { m_Listener = listener; }
 
         public ProductCollection products { get { return m_Products; } }
@@ -82,7 +96,8 @@ namespace UnityEngine.Purchasing
         internal void AddProduct(ProductDefinition d)
         {
             if (m_Products.WithID(d.id) != null) return;
-            m_Products.Add(new Product(d, new ProductMetadata("", d.id, "", "", 0m)));
+            decimal price = s_PricePoints[Math.Min(m_Products.all.Length, s_PricePoints.Length - 1)];
+            m_Products.Add(new Product(d, new ProductMetadata("$" + price.ToString(System.Globalization.CultureInfo.InvariantCulture), d.id, "", "USD", price)));
         }
 
         public T GetExtension<T>() where T : IStoreExtension
@@ -114,24 +129,25 @@ namespace UnityEngine.Purchasing
             }
             m_InProgress = product;
             bool paid = StandInStore.TakeSuccess();
+            bool deferred = !paid && StandInStore.TakeDeferral();
             StandInStore.NextFrame(delegate
             {
                 m_InProgress = null;
-                if (!paid)
+                if (!paid && !deferred)
                 {
                     m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
                     return;
                 }
                 product.transactionID = StandInStore.NextTransactionId();
-                product.receipt = Receipt(product);
+                product.receipt = Receipt(product, deferred);
                 m_Pending.Add(product);
                 if (m_Listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
                     m_Pending.Remove(product);
             });
         }
 
-        // Unity IAP's unified receipt for Google Play; the signature is empty (nothing here can sign it).
-        static string Receipt(Product product)
+        // Unity IAP's unified receipt for Google Play (purchase state 0 paid, 4 pending); the signature is empty (nothing here can sign it).
+        static string Receipt(Product product, bool deferred)
         {
             var purchase = new Dictionary<string, object>
             {
@@ -139,7 +155,7 @@ namespace UnityEngine.Purchasing
                 { "packageName", Application.identifier },
                 { "productId", product.definition.storeSpecificId },
                 { "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() },
-                { "purchaseState", 0 },
+                { "purchaseState", deferred ? 4 : 0 },
                 { "purchaseToken", product.transactionID.ToLowerInvariant() }
             };
             var payload = new Dictionary<string, object>
