@@ -38,6 +38,9 @@ namespace Player
 				case "touch": Drag(Point(words, 1), Point(words, 1)); break;
 				case "drag": Drag(Point(words, 1), Point(words, 3)); break;
 				case "type": Type(words[1], line.Substring(line.IndexOf(words[1], words[0].Length) + words[1].Length).Trim()); EngineHost.Step(1); break;
+				case "pause": EngineHost.ApplicationPause(true); break;
+				case "resume": EngineHost.ApplicationPause(false); break;
+				case "focus": EngineHost.ApplicationFocus(words[1] == "on"); break;
 				case "screen": Console.Write(Screen()); break;
 				case "scene": Console.WriteLine(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name); break;
 				default: Console.WriteLine("unknown command: " + words[0]); break;
