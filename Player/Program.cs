@@ -41,6 +41,7 @@ namespace Player
 				case "pause": EngineHost.ApplicationPause(true); break;
 				case "resume": EngineHost.ApplicationPause(false); break;
 				case "focus": EngineHost.ApplicationFocus(words[1] == "on"); break;
+				case "push": SwrveComponent.Instance.OpenedFromPushNotification(line.Substring(words[0].Length).Trim()); break;
 				case "screen": Console.Write(Screen()); break;
 				case "scene": Console.WriteLine(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name); break;
 				default: Console.WriteLine("unknown command: " + words[0]); break;

@@ -35,6 +35,12 @@ public class SwrveComponent : MonoBehaviour
         SDK.Init(this, appId, apiKey, Config);
     }
 
+    // Called by the SDK's native side (UnitySendMessage) when the player opens the game from a push.
+    public void OpenedFromPushNotification(string notificationJson)
+    {
+        SDK.OpenedFromPushNotification(notificationJson);
+    }
+
     protected virtual void OnDestroy()
     {
         if (instance == this) instance = null;

@@ -1,4 +1,4 @@
-// Stand-in for SwrveUnity.Messaging campaigns, messages and listener interfaces (Swrve SDK for Unity): campaigns exist only when put into SwrveSDK.Campaigns; none come from a server.
+// Stand-in for SwrveUnity.Messaging campaigns, messages, buttons and listener interfaces (Swrve SDK for Unity): campaigns exist only as SwrveSDK reads them from its campaigns file; none come from a server.
 using System.Collections.Generic;
 
 namespace SwrveUnity.Messaging
@@ -12,6 +12,17 @@ namespace SwrveUnity.Messaging
     public class SwrveMessage : SwrveBaseMessage
     {
         public string Name;
+        public string Text;
+        public List<SwrveButton> Buttons = new List<SwrveButton>();
+    }
+
+    public enum SwrveActionType { Dismiss, Custom }
+
+    public class SwrveButton
+    {
+        public string Name;
+        public SwrveActionType ActionType;
+        public string Action;
     }
 
     public class SwrveMessageFormat

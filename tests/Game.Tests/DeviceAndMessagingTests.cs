@@ -1,4 +1,6 @@
+using System.IO;
 using QuameVio.ZallaVan;
+using Sony;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +21,47 @@ namespace Game.Tests
 			Assert.Equal(0f, AudioManager.instance.bgmVolume);
 			Session.Run("focus on");
 			Assert.Equal(1f, AudioManager.instance.bgmVolume);
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void MapMessageRequestsTimeOutWithoutACampaignAndShowOneThatHasOneUntilAButtonDismissesIt()
+		{
+			Session.StartFresh("WorldMap");
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "swrve_campaigns.json"), "[{\"trigger\": \"iam.worldMap\", \"text\": \"A gift\", \"buttons\": ["
+				+ "{\"name\": \"claim\", \"type\": \"custom\", \"action\": \"reward-{\\\"coins\\\": 100}\"}, {\"name\": \"close\", \"type\": \"dismiss\"}]}]");
+			// The low-coins request (no campaign) times out first, then the map's own request shows its message.
+			Session.Run("frames 30");
+			Assert.Contains("SwrveMessage \"A gift\"", Player.Program.Screen());
+			Assert.Equal(IAMState.DISPLAYED, IAM.InAppMessageStatus);
+			Session.Run("click SwrveMessage/claim", "frames 5");
+			Assert.Equal(IAMState.IDLE, IAM.InAppMessageStatus);
+			Assert.DoesNotContain("SwrveMessage", Player.Program.Screen());
+			Assert.Equal(100, SaveService.instance.playerData.GetCoins());
+			EngineHost.Quit();
+		}
+
+		// A fresh player's map opened from a push that carries the link; the push popup's accept button follows it.
+		static string OpenedFromPush(string link)
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("push {\"deeplink\": \"" + link.Replace("\"", "\\\"") + "\"}", "frames 30", "click acceptButton", "frames 30");
+			return Player.Program.Screen();
+		}
+
+		[Fact]
+		public void PushDeeplinksGrantRewardsBuyUnpaidOpenScreensAndRefuseBadJson()
+		{
+			string refused = OpenedFromPush("reward-{coins");
+			Assert.DoesNotContain("RewardPopup(Clone)", refused);
+			Assert.DoesNotContain("PurchaseSuccessfulPopup(Clone)", refused);
+			Assert.Contains("PurchaseSuccessfulPopup(Clone)", OpenedFromPush("reward-{\"coins\": 100}"));
+			Assert.Equal(100, SaveService.instance.playerData.GetCoins());
+			Assert.Contains("MultiRewardPopup(Clone)", OpenedFromPush("reward-{\"coins\": 50, \"Ingame_Solve\": 3}"));
+			Assert.Equal(50, SaveService.instance.playerData.GetCoins());
+			Assert.Contains("PurchaseFailPopup(Clone)", OpenedFromPush("iap-{\"sku\": \"coinspack3\", \"coins\": 500}"));
+			Assert.Equal(0, SaveService.instance.playerData.GetCoins());
+			Assert.Contains("SettingsPopup(Clone)", OpenedFromPush("Show_settings"));
 			EngineHost.Quit();
 		}
 	}
