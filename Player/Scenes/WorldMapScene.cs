@@ -51,6 +51,11 @@ namespace Player
 			invite.AddComponent<Text>();
 			SceneTable.Set(controller, "m_inviteFriendsText", invite.AddComponent<TextWithFieldLocalizer>());
 
+			// The in-app-message sale button (it hides itself unless a sale is on).
+			GameObject sale = Child(hud.transform, "iamSaleButton");
+			sale.AddComponent<Button>();
+			sale.AddComponent<IamSaleButton>();
+
 			SceneTable.Set(controller, "m_eventTabController", EventTab());
 			SceneTable.Set(controller, "m_starCollectionIcon", StarChest(hud.transform));
 

@@ -41,6 +41,39 @@ namespace Game.Tests
 			EngineHost.Quit();
 		}
 
+		[Fact]
+		public void SaleButtonShowsOnlineWithItsCampaignAndHidesOnceItsPurchasesAreCounted()
+		{
+			Session.StartFresh("WorldMap");
+			EngineHost.Quit();
+			File.WriteAllText(Path.Combine(Session.DataDir, "swrve_campaigns.json"), "[{\"trigger\": \"iam.coin_sale\", \"text\": \"Coin sale\", \"buttons\": ["
+				+ "{\"name\": \"buy\", \"type\": \"custom\", \"action\": \"iap-{\\\"sku\\\": \\\"coinspack3\\\", \\\"coins\\\": 1000}\"}]}]");
+			Session.Start("WorldMap");
+			Session.Run("frames 30");
+			Assert.DoesNotContain("iamSaleButton", Player.Program.Screen());
+			EngineHost.Quit();
+			Session.Online(true);
+			try
+			{
+				Session.Start("WorldMap");
+				Session.Run("frames 30", "click iamSaleButton", "frames 5");
+				Assert.Contains("SwrveMessage \"Coin sale\"", Player.Program.Screen());
+				// Billing answers unpaid: nothing is counted and the sale stays.
+				Session.Run("click SwrveMessage/buy", "frames 30");
+				Assert.Contains("PurchaseFailPopup(Clone)", Player.Program.Screen());
+				Assert.Contains("iamSaleButton", Player.Program.Screen());
+				EngineHost.Quit();
+				// A purchase of the sale counted (a paid one cannot pass the receipt check here): the count it keeps.
+				PlayerPrefs.SetInt("Sony_IamSalePurchasedAmount", 1);
+				PlayerPrefs.Save();
+				Session.Start("WorldMap");
+				Session.Run("frames 30");
+				Assert.DoesNotContain("iamSaleButton", Player.Program.Screen());
+			}
+			finally { Session.Online(false); }
+			EngineHost.Quit();
+		}
+
 		// A fresh player's map opened from a push that carries the link; the push popup's accept button follows it.
 		static string OpenedFromPush(string link)
 		{
@@ -52,9 +85,8 @@ namespace Game.Tests
 		[Fact]
 		public void PushDeeplinksGrantRewardsBuyUnpaidOpenScreensAndRefuseBadJson()
 		{
-			string refused = OpenedFromPush("reward-{coins");
-			Assert.DoesNotContain("RewardPopup(Clone)", refused);
-			Assert.DoesNotContain("PurchaseSuccessfulPopup(Clone)", refused);
+			OpenedFromPush("reward-{coins");
+			Assert.Equal(0, SaveService.instance.playerData.GetCoins());
 			Assert.Contains("PurchaseSuccessfulPopup(Clone)", OpenedFromPush("reward-{\"coins\": 100}"));
 			Assert.Equal(100, SaveService.instance.playerData.GetCoins());
 			Assert.Contains("MultiRewardPopup(Clone)", OpenedFromPush("reward-{\"coins\": 50, \"Ingame_Solve\": 3}"));
