@@ -33,6 +33,27 @@ namespace Player
 			new KeyValuePair<int, Type>(7, typeof(SpikeBubble)), new KeyValuePair<int, Type>(9, typeof(FoamBubble)),
 			new KeyValuePair<int, Type>(10, typeof(SmokeBubble)), new KeyValuePair<int, Type>(11, typeof(ZallaVanVanishingBubble)),
 			new KeyValuePair<int, Type>(13, typeof(PlusBubble)),
+			new KeyValuePair<int, Type>(14, typeof(CatNipBubble)), new KeyValuePair<int, Type>(15, typeof(CatScratchBubble)),
+			new KeyValuePair<int, Type>(16, typeof(FireballBubble)), new KeyValuePair<int, Type>(17, typeof(FoodBubble)),
+			new KeyValuePair<int, Type>(18, typeof(IngredientBubble)), new KeyValuePair<int, Type>(19, typeof(KittyLitterBubble)),
+			new KeyValuePair<int, Type>(20, typeof(MorphBubble)), new KeyValuePair<int, Type>(21, typeof(MovingSteelBubble)),
+			new KeyValuePair<int, Type>(22, typeof(PinataBubble)), new KeyValuePair<int, Type>(23, typeof(RacoonBubble)),
+			new KeyValuePair<int, Type>(24, typeof(RetractableSpikeBubble)), new KeyValuePair<int, Type>(25, typeof(TwoHitBlockBubble)),
+			new KeyValuePair<int, Type>(26, typeof(VerticalStrikeBubble)), new KeyValuePair<int, Type>(27, typeof(WildcardCloudBubble)),
+			new KeyValuePair<int, Type>(28, typeof(VanishingBubble)), new KeyValuePair<int, Type>(29, typeof(ArbitraryLetterBubble)),
+			new KeyValuePair<int, Type>(30, typeof(FireworkBubble)), new KeyValuePair<int, Type>(31, typeof(LetterSwapperBubble)),
+			new KeyValuePair<int, Type>(32, typeof(MultiHitWildcardBubble)), new KeyValuePair<int, Type>(33, typeof(RocketBubble)),
+			new KeyValuePair<int, Type>(34, typeof(SpeakerBubble)), new KeyValuePair<int, Type>(35, typeof(WaterBalloonBubble)),
+			new KeyValuePair<int, Type>(36, typeof(WaveBlastBubble)),
+		};
+
+		// The art folder of the coloured special bubbles whose code reads more than a sprite from
+		// their art: an Animator for the states it sets, an IngredientBubbleArt for the ingredient.
+		static readonly Dictionary<Type, string> s_artFolders = new Dictionary<Type, string>
+		{
+			{ typeof(RetractableSpikeBubble), "AnimatedArt/" }, { typeof(VanishingBubble), "AnimatedArt/" },
+			{ typeof(IngredientBubble), "IngredientArt/" }, { typeof(LetterSwapperBubble), "AnimatedLetterArt/" },
+			{ typeof(ArbitraryLetterBubble), "LetterArt/" },
 		};
 
 		// The board's size and place on the screen: an orthographic camera at the origin whose width
@@ -68,6 +89,9 @@ namespace Player
 				string c = color;
 				EngineHost.RegisterPrefab(Folder + "Art/" + c, () => Art(c, false));
 				EngineHost.RegisterPrefab(Folder + "LetterArt/" + c, () => Art(c, true));
+				EngineHost.RegisterPrefab(Folder + "AnimatedArt/" + c, () => Art(c, false, typeof(Animator)));
+				EngineHost.RegisterPrefab(Folder + "AnimatedLetterArt/" + c, () => Art(c, true, typeof(Animator)));
+				EngineHost.RegisterPrefab(Folder + "IngredientArt/" + c, () => Art(c, false, typeof(IngredientBubbleArt)));
 			}
 			EngineHost.RegisterPrefab(Folder + "LetterEffect", LetterEffect);
 			EngineHost.RegisterPrefab(Folder + "LetterPopEffect", () => PopEffect("LetterPopEffect", false));
@@ -99,6 +123,7 @@ namespace Player
 				BoosterType t = type;
 				EngineHost.RegisterPrefab(Folder + "Boosters/" + t, () => Booster(t));
 			}
+			EngineHost.RegisterPrefab(Folder + "BubbleEffect", () => PopEffect("BubbleEffect", false));
 			EngineHost.RegisterPrefab(Folder + "SuperSwapEffect", () => new GameObject("SuperSwapEffect", typeof(ParticleSystem), typeof(ParticleEffectPoolable)));
 			EngineHost.RegisterPrefab(Folder + "WheelWedge", () => new GameObject("WheelWedge", typeof(RectTransform), typeof(Image)));
 			DefineThrowerClips();
@@ -239,10 +264,11 @@ namespace Player
 		}
 
 		// A bubble's art for one colour; a letter bubble's art also shows its letter.
-		static GameObject Art(string color, bool letter)
+		static GameObject Art(string color, bool letter, params Type[] more)
 		{
 			GameObject go = new GameObject(color, typeof(SpriteRenderer), typeof(BubbleArtPoolable));
 			if (letter) go.AddComponent<LetterBubbleArt>();
+			foreach (Type t in more) go.AddComponent(t);
 			return go;
 		}
 
@@ -352,12 +378,46 @@ namespace Player
 		}
 
 		// A special bubble: its collider on the bubble layer, the placement its art goes under and
-		// its art (blank, named after the bubble; smoke's runs on an Animator); the coloured ones
-		// (vanishing) and the wildcard take one art per colour (the wildcard's own art while it has
-		// no colour yet), the wildcard also a colour-change effect per colour.
+		// its art (blank, named after the bubble, on an Animator for the states its code sets); the
+		// coloured ones take one art per colour (the kitty litter its own while it has none), the
+		// wildcards too (their own art while they have no colour yet), the wildcard also a
+		// colour-change effect per colour. Each effect its code plays (pop, blast, scratch,
+		// transition, transform, and per colour) is a particle effect.
 		static GameObject SpecialBubble(Type type)
 		{
-			if (typeof(ColoredBubble).IsAssignableFrom(type)) return Bubble(type.Name, type, "Art/");
+			GameObject go = typeof(ColoredBubble).IsAssignableFrom(type) ? ColoredSpecialBubble(type) : PlainSpecialBubble(type);
+			Component bubble = go.GetComponent(type);
+			GameObject effect = Load("BubbleEffect");
+			for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (System.Reflection.FieldInfo field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+				{
+					if (field.GetValue(bubble) != null) continue;
+					if (field.FieldType == typeof(GameObject) && (field.Name.EndsWith("Prefab") || field.Name.EndsWith("VFX")) && field.Name.IndexOf("art", StringComparison.OrdinalIgnoreCase) < 0)
+						field.SetValue(bubble, effect);
+					else if (field.FieldType == typeof(ParticleEffectPoolable))
+						field.SetValue(bubble, effect.GetComponent<ParticleEffectPoolable>());
+					else if (field.FieldType == typeof(ColorGameObjectPair[]))
+						field.SetValue(bubble, Array.ConvertAll(s_colors, c => new ColorGameObjectPair(c, effect)));
+				}
+			return go;
+		}
+
+		static GameObject ColoredSpecialBubble(Type type)
+		{
+			string folder;
+			GameObject go = Bubble(type.Name, type, s_artFolders.TryGetValue(type, out folder) ? folder : "Art/");
+			if (type == typeof(KittyLitterBubble))
+			{
+				ColoredBubble bubble = (ColoredBubble)go.GetComponent(type);
+				var pairs = new List<ColorGameObjectPlacement>(SceneTable.Get<ColorGameObjectPlacement[]>(bubble, "artPrefabPairs"));
+				pairs.Add(new ColorGameObjectPlacement(BubbleColorMask.None, Art(type.Name, false), bubble.artPlacement));
+				SceneTable.Set(bubble, "artPrefabPairs", pairs.ToArray());
+			}
+			return go;
+		}
+
+		static GameObject PlainSpecialBubble(Type type)
+		{
 			GameObject go = new GameObject(type.Name, typeof(CircleCollider2D), type);
 			go.layer = BubbleLayer;
 			go.GetComponent<CircleCollider2D>().radius = CellRadius;
@@ -365,9 +425,8 @@ namespace Player
 			placement.SetParent(go.transform, false);
 			BaseBubble bubble = (BaseBubble)go.GetComponent(type);
 			bubble.artPlacement = placement;
-			GameObject art = Art(type.Name, false);
-			if (bubble is SmokeBubble) art.AddComponent<Animator>();
-			foreach (string field in new[] { "artPrefab", "m_artPrefab" })
+			GameObject art = Art(type.Name, false, typeof(Animator));
+			foreach (string field in new[] { "artPrefab", "m_artPrefab", "artPrefab1", "m_oneLifeArtwork", "m_twoLifeArtwork", "m_threeLifeArtwork" })
 				if (type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
 					SceneTable.Set(bubble, field, art);
 			if (bubble is WildcardBubble)
