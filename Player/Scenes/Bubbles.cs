@@ -382,11 +382,12 @@ namespace Player
 		// coloured ones take one art per colour (the kitty litter its own while it has none), the
 		// wildcards too (their own art while they have no colour yet), the wildcard also a
 		// colour-change effect per colour. Each effect its code plays (pop, blast, scratch,
-		// transition, transform, and per colour) is a particle effect.
+		// transition, transform, and per colour) is a particle effect. The cat nip pops two rings.
 		static GameObject SpecialBubble(Type type)
 		{
 			GameObject go = typeof(ColoredBubble).IsAssignableFrom(type) ? ColoredSpecialBubble(type) : PlainSpecialBubble(type);
 			Component bubble = go.GetComponent(type);
+			if (bubble is CatNipBubble) SceneTable.Set(bubble, "m_radius", 3);
 			GameObject effect = Load("BubbleEffect");
 			for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (System.Reflection.FieldInfo field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
