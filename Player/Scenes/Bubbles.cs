@@ -47,6 +47,18 @@ namespace Player
 			new KeyValuePair<int, Type>(36, typeof(WaveBlastBubble)),
 		};
 
+		// The bubble type id of a special bubble's class.
+		public static int TypeId(Type type)
+		{
+			return Array.Find(s_specialBubbles, special => special.Value == type).Key;
+		}
+
+		// The special bubbles' classes, by type id.
+		public static IEnumerable<KeyValuePair<int, Type>> SpecialBubbles()
+		{
+			return s_specialBubbles;
+		}
+
 		// The art folder of the coloured special bubbles whose code reads more than a sprite from
 		// their art: an Animator for the states it sets, an IngredientBubbleArt for the ingredient.
 		static readonly Dictionary<Type, string> s_artFolders = new Dictionary<Type, string>
@@ -101,6 +113,7 @@ namespace Player
 			EngineHost.RegisterPrefab(Folder + "AimLineCircle", () => new GameObject("AimLineCircle", typeof(SpriteRenderer), typeof(AimLineCircle)));
 			EngineHost.RegisterPrefab(Folder + "ImpactArt", () => new GameObject("ImpactArt", typeof(SpriteRenderer), typeof(BubbleArtPoolable)));
 			EngineHost.RegisterPrefab(Folder + "ColoredBubble", () => Bubble("ColoredBubble", typeof(ZallaVanColoredBubble), "Art/"));
+			EngineHost.RegisterPrefab(Folder + "EditorColoredBubble", () => Bubble("ColoredBubble", typeof(ColoredBubble), "Art/"));
 			EngineHost.RegisterPrefab(Folder + "LetterBubble", () => Bubble("LetterBubble", typeof(RandomLetterBubble), "LetterArt/"));
 			foreach (KeyValuePair<int, Type> special in s_specialBubbles)
 			{
@@ -158,6 +171,17 @@ namespace Player
 			foreach (KeyValuePair<int, Type> special in s_specialBubbles)
 				s_database.bubbles.Add(new BubbleDatabase.Entry { bubbleType = special.Key, prefab = Load("Special/" + special.Value.Name) });
 			return s_database;
+		}
+
+		// The level editor's bubble database: the game's, with a plain coloured bubble (no pop sounds
+		// to take turns) for the normal type, the bubble its brushes turn into special ones.
+		public static BubbleDatabase EditorDatabase()
+		{
+			BubbleDatabase database = ScriptableObject.CreateInstance<BubbleDatabase>();
+			database.name = "LevelEditorBubbleDatabase";
+			foreach (BubbleDatabase.Entry entry in Database().bubbles)
+				database.bubbles.Add(entry.bubbleType == NormalBubble ? new BubbleDatabase.Entry { bubbleType = NormalBubble, prefab = Load("EditorColoredBubble") } : entry);
+			return database;
 		}
 
 		// The wheel's wedges (the intro, super and purchased wheels share one list): boosters that

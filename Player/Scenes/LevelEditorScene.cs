@@ -43,7 +43,7 @@ namespace Player
 				drawer.oddRowSegmentColor = new Color(0.1f, 0.1f, 0.1f, 0f);
 				return go;
 			}).GetComponent<ZallaVanBoardGridDrawer>());
-			editor.m_bubbleDatabase = Bubbles.Database();
+			editor.m_bubbleDatabase = Bubbles.EditorDatabase();
 
 			// The tabs switch one panel on at a time, the obstacles panel first. The tuning panel
 			// holds the level's numbers, the ZallaVan panel the wheels, clue, answer and game mode.
@@ -77,6 +77,41 @@ namespace Player
 			GameObject rowsPreview = Asset("RowsPreview", () => new GameObject("RowsPreview", typeof(SpriteRenderer)));
 			SceneTable.Set(Paintable<PlusTwoBubblesPaintable>(obstacles, "PlusTwoRows", iconKeys), "previewPrefab", rowsPreview);
 			SceneTable.Set(Paintable<MinusTwoBubblesPaintable>(obstacles, "MinusTwoRows", iconKeys), "previewPrefab", rowsPreview);
+
+			// A brush for each special bubble type that has no brush of its own, and the brushes
+			// that set a bubble's cover, direction, lives, on/off, state, letter, food, ingredient,
+			// speaker and firework; the letter-swapper panel paints a letter on a swapper bubble.
+			var ownBrushes = new HashSet<Type> { typeof(CoverBubble), typeof(SmokeBubble), typeof(ZallaVanVanishingBubble), typeof(FoodBubble), typeof(IngredientBubble),
+				typeof(MovingSteelBubble), typeof(RetractableSpikeBubble), typeof(VanishingBubble), typeof(FireworkBubble), typeof(LetterSwapperBubble),
+				typeof(MultiHitWildcardBubble), typeof(SpeakerBubble) };
+			foreach (KeyValuePair<int, Type> special in Bubbles.SpecialBubbles())
+				if (!ownBrushes.Contains(special.Value))
+					Paintable<BubblePaintable>(obstacles, special.Value.Name, iconKeys).bubbleType = special.Key;
+			Brush<CoverBubblePaintable>(obstacles, "Cover", typeof(CoverBubble), iconKeys);
+			Brush<FoodBubblePaintable>(obstacles, "Food", typeof(FoodBubble), iconKeys);
+			Brush<IngredientBubblePaintable>(obstacles, "Ingredient", typeof(IngredientBubble), iconKeys);
+			Brush<SpeakerBubblePaintable>(obstacles, "Speaker", typeof(SpeakerBubble), iconKeys).m_direction = 1;
+			foreach (MovingSteelBubble.Direction direction in Enum.GetValues(typeof(MovingSteelBubble.Direction)))
+				Brush<MovingSteelBubblePaintable>(obstacles, "MovingSteel" + direction, typeof(MovingSteelBubble), iconKeys).direction = direction;
+			for (int lives = 1; lives <= 3; lives++)
+				Brush<MultiHitWildBubblePaintable>(obstacles, "MultiHitWildcard" + lives, typeof(MultiHitWildcardBubble), iconKeys).liveStates = lives;
+			for (int state = 0; state < 3; state++)
+				Brush<SmokeBubblePaintable>(obstacles, "Smoke" + state, typeof(SmokeBubble), iconKeys).state = state;
+			foreach (bool on in new[] { true, false })
+			{
+				string onOff = on ? "On" : "Off";
+				Brush<RetractableSpikeBubblePaintable>(obstacles, "RetractableSpike" + onOff, typeof(RetractableSpikeBubble), iconKeys).isOn = on;
+				Brush<VanishingBubblePaintable>(obstacles, "Vanishing" + onOff, typeof(VanishingBubble), iconKeys).isOn = on;
+				Brush<ZallaVanVanishingBubblePaintable>(obstacles, "ZallaVanVanishing" + onOff, typeof(ZallaVanVanishingBubble), iconKeys).isOn = on;
+				Brush<FireworkBubblePaintable>(obstacles, "Firework" + (on ? "Left" : "Right"), typeof(FireworkBubble), iconKeys).m_shootLeft = on;
+			}
+			for (char letter = 'A'; letter <= 'Z'; letter++)
+			{
+				LetterBubblePaintable paint = Paintable<LetterBubblePaintable>(obstacles, "Letter" + letter, iconKeys);
+				paint.bubbleType = Bubbles.RandomLetterBubble;
+				paint.letter = letter;
+				Brush<LetterBubblePaintable>(editor.letterSwapperPanel, "LetterSwapper" + letter, typeof(LetterSwapperBubble), iconKeys).letter = letter;
+			}
 
 			Transform randoms = Child<RectTransform>(editor.randomsPanel, "RandomPaintables");
 			foreach (RandomType type in Enum.GetValues(typeof(RandomType)))
@@ -161,6 +196,13 @@ namespace Player
 			paint.gameObject.AddComponent<EventTrigger>();
 			SceneTable.Set(paint, "m_iconKey", name);
 			iconKeys.Add(name);
+			return paint;
+		}
+
+		static T Brush<T>(Transform parent, string name, Type bubble, List<string> iconKeys) where T : BubblePaintable
+		{
+			T paint = Paintable<T>(parent, name, iconKeys);
+			paint.bubbleType = Bubbles.TypeId(bubble);
 			return paint;
 		}
 
