@@ -36,7 +36,7 @@ namespace Player
 				case "click": Click(words[1]); EngineHost.Step(1); break;
 				case "key": InputFeed.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); EngineHost.Step(2); break;
 				case "touch": Drag(Point(words, 1), Point(words, 1)); break;
-				case "drag": Drag(Point(words, 1), Point(words, 3)); break;
+				case "drag": Drag(Enumerable.Range(0, (words.Length - 1) / 2).Select(i => Point(words, 1 + 2 * i)).ToArray()); break;
 				case "type": Type(words[1], line.Substring(line.IndexOf(words[1], words[0].Length) + words[1].Length).Trim()); EngineHost.Step(1); break;
 				case "pause": EngineHost.ApplicationPause(true); break;
 				case "resume": EngineHost.ApplicationPause(false); break;
@@ -53,16 +53,18 @@ namespace Player
 			return new Vector2(float.Parse(words[i], CultureInfo.InvariantCulture), float.Parse(words[i + 1], CultureInfo.InvariantCulture));
 		}
 
-		static void Drag(Vector2 from, Vector2 to)
+		// Pointer down at the first point, moves along each leg of the path, up at the last point.
+		static void Drag(params Vector2[] path)
 		{
-			InputFeed.PointerDown(from);
+			InputFeed.PointerDown(path[0]);
 			EngineHost.Step(1);
-			for (int i = 1; i <= 4; i++)
-			{
-				InputFeed.PointerMove(Vector2.Lerp(from, to, i / 4f));
-				EngineHost.Step(1);
-			}
-			InputFeed.PointerUp(to);
+			for (int leg = 1; leg < path.Length; leg++)
+				for (int i = 1; i <= 4; i++)
+				{
+					InputFeed.PointerMove(Vector2.Lerp(path[leg - 1], path[leg], i / 4f));
+					EngineHost.Step(1);
+				}
+			InputFeed.PointerUp(path[path.Length - 1]);
 			EngineHost.Step(2);
 		}
 

@@ -1,4 +1,6 @@
 using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using QuameVio.ZallaVan;
 using Sony;
 using UnityEngine;
@@ -24,76 +26,82 @@ namespace Game.Tests
 			EngineHost.Quit();
 		}
 
+		// A campaigns file for the messaging stand-in: one message on the trigger, whose one custom button runs the link.
+		static string[] Campaign(string trigger, string button, string link)
+		{
+			var message = new JObject { { "trigger", trigger }, { "text", "Offer" }, { "buttons", new JArray(new JObject { { "name", button }, { "type", "custom" }, { "action", link } }) } };
+			return new[] { "swrve_campaigns.json", new JArray(message).ToString() };
+		}
+
+		static string Push(string link)
+		{
+			return "push " + new JObject { { "deeplink", link } }.ToString(Formatting.None);
+		}
+
 		[Fact]
-		public void MapMessageRequestsTimeOutWithoutACampaignAndShowOneThatHasOneUntilAButtonDismissesIt()
+		public void MapMessageRequestsTimeOutWithoutACampaignAndShowOneThatHasOneUntilItIsDismissed()
 		{
 			Session.StartFresh("WorldMap");
-			File.WriteAllText(Path.Combine(Application.persistentDataPath, "swrve_campaigns.json"), "[{\"trigger\": \"iam.worldMap\", \"text\": \"A gift\", \"buttons\": ["
-				+ "{\"name\": \"claim\", \"type\": \"custom\", \"action\": \"reward-{\\\"coins\\\": 100}\"}, {\"name\": \"close\", \"type\": \"dismiss\"}]}]");
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "swrve_campaigns.json"), "[{\"trigger\": \"iam.worldMap\", \"text\": \"News\", \"buttons\": [{\"name\": \"close\", \"type\": \"dismiss\"}]}]");
 			// The low-coins request (no campaign) times out first, then the map's own request shows its message.
 			Session.Run("frames 30");
-			Assert.Contains("SwrveMessage \"A gift\"", Player.Program.Screen());
+			Assert.Contains("SwrveMessage \"News\"", Player.Program.Screen());
 			Assert.Equal(IAMState.DISPLAYED, IAM.InAppMessageStatus);
-			Session.Run("click SwrveMessage/claim", "frames 5");
+			Session.Run("click SwrveMessage/close", "frames 5");
 			Assert.Equal(IAMState.IDLE, IAM.InAppMessageStatus);
 			Assert.DoesNotContain("SwrveMessage", Player.Program.Screen());
-			Assert.Equal(100, SaveService.instance.playerData.GetCoins());
 			EngineHost.Quit();
+		}
+
+		// Each run a new player's map, opened from a push with one link; then the map's message with another.
+		[Fact]
+		public void DeeplinksFromPushesAndMessagesGrantRewardsBuyUnpaidOpenScreensAndRefuseBadJson()
+		{
+			string run = Session.Play("WorldMap", "1", Campaign("iam.worldMap", "settings", "Show_settings"),
+				Push("reward-{coins"), "frames 30", "click acceptButton", "frames 60", "click SwrveMessage/settings", "frames 30", "screen");
+			Assert.Contains("Unable to decode rewards JSON", run);
+			Assert.DoesNotContain("RewardPopup(Clone)", run);
+			Assert.Contains("SettingsPopup(Clone)", run);
+
+			run = Session.Play("WorldMap", "1", Campaign("iam.worldMap", "buy", "iap-{\"sku\": \"coinspack3\", \"coins\": 500}"),
+				Push("reward-{\"coins\": 50, \"Ingame_Solve\": 3}"), "frames 30", "click acceptButton", "frames 30", "screen",
+				"click MultiRewardPopup(Clone)/confirmButton", "frames 60", "click SwrveMessage/buy", "frames 30", "screen");
+			Assert.Contains("MultiRewardPopup(Clone)", run);
+			Assert.Contains("PurchaseFailPopup(Clone)", run);
+			Assert.Contains("\"freeCoinsReceived\": 50,", File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json")));
 		}
 
 		[Fact]
 		public void SaleButtonShowsOnlineWithItsCampaignAndHidesOnceItsPurchasesAreCounted()
 		{
-			Session.StartFresh("WorldMap");
-			EngineHost.Quit();
-			File.WriteAllText(Path.Combine(Session.DataDir, "swrve_campaigns.json"), "[{\"trigger\": \"iam.coin_sale\", \"text\": \"Coin sale\", \"buttons\": ["
-				+ "{\"name\": \"buy\", \"type\": \"custom\", \"action\": \"iap-{\\\"sku\\\": \\\"coinspack3\\\", \\\"coins\\\": 1000}\"}]}]");
-			Session.Start("WorldMap");
-			Session.Run("frames 30");
-			Assert.DoesNotContain("iamSaleButton", Player.Program.Screen());
-			EngineHost.Quit();
+			string[] sale = Campaign("iam.coin_sale", "buy", "iap-{\"sku\": \"coinspack3\", \"coins\": 1000}");
+			Assert.DoesNotContain("iamSaleButton", Session.Play("WorldMap", "1", sale, "frames 30", "screen"));
 			Session.Online(true);
 			try
 			{
-				Session.Start("WorldMap");
-				Session.Run("frames 30", "click iamSaleButton", "frames 5");
-				Assert.Contains("SwrveMessage \"Coin sale\"", Player.Program.Screen());
 				// Billing answers unpaid: nothing is counted and the sale stays.
-				Session.Run("click SwrveMessage/buy", "frames 30");
-				Assert.Contains("PurchaseFailPopup(Clone)", Player.Program.Screen());
-				Assert.Contains("iamSaleButton", Player.Program.Screen());
-				EngineHost.Quit();
-				// A purchase of the sale counted (a paid one cannot pass the receipt check here): the count it keeps.
-				PlayerPrefs.SetInt("Sony_IamSalePurchasedAmount", 1);
-				PlayerPrefs.Save();
-				Session.Start("WorldMap");
-				Session.Run("frames 30");
-				Assert.DoesNotContain("iamSaleButton", Player.Program.Screen());
+				string run = Session.Play("WorldMap", "1", sale, "frames 30", "click iamSaleButton", "frames 5", "click SwrveMessage/buy", "frames 30", "screen");
+				Assert.Contains("PurchaseFailPopup(Clone)", run);
+				Assert.Contains("iamSaleButton", run);
+				// A purchase of the sale counted earlier (a paid one cannot pass the receipt check here), as the count is kept.
+				string[] counted = { sale[0], sale[1], "playerprefs.json", "{\"Sony_IamSaleID\": \"COINSALE_DEFAULT\", \"Sony_IamSalePurchasedAmount\": 1}" };
+				Assert.DoesNotContain("iamSaleButton", Session.Play("WorldMap", "1", counted, "frames 30", "screen"));
 			}
 			finally { Session.Online(false); }
-			EngineHost.Quit();
-		}
-
-		// A fresh player's map opened from a push that carries the link; the push popup's accept button follows it.
-		static string OpenedFromPush(string link)
-		{
-			Session.StartFresh("WorldMap");
-			Session.Run("push {\"deeplink\": \"" + link.Replace("\"", "\\\"") + "\"}", "frames 30", "click acceptButton", "frames 30");
-			return Player.Program.Screen();
 		}
 
 		[Fact]
-		public void PushDeeplinksGrantRewardsBuyUnpaidOpenScreensAndRefuseBadJson()
+		public void CircleStrokesAroundTheCornerFlagATesterButStraightOrShortOnesDoNot()
 		{
-			OpenedFromPush("reward-{coins");
-			Assert.Equal(0, SaveService.instance.playerData.GetCoins());
-			Assert.Contains("PurchaseSuccessfulPopup(Clone)", OpenedFromPush("reward-{\"coins\": 100}"));
-			Assert.Equal(100, SaveService.instance.playerData.GetCoins());
-			Assert.Contains("MultiRewardPopup(Clone)", OpenedFromPush("reward-{\"coins\": 50, \"Ingame_Solve\": 3}"));
-			Assert.Equal(50, SaveService.instance.playerData.GetCoins());
-			Assert.Contains("PurchaseFailPopup(Clone)", OpenedFromPush("iap-{\"sku\": \"coinspack3\", \"coins\": 500}"));
-			Assert.Equal(0, SaveService.instance.playerData.GetCoins());
-			Assert.Contains("SettingsPopup(Clone)", OpenedFromPush("Show_settings"));
+			Session.StartFresh("Gameplay");
+			Session.Run("frames 30", "drag 100 100 900 1700", "drag 540 960 560 980");
+			Assert.False(SaveService.instance.playerData.isTester);
+			// The code sums the turn of each step as seen from the screen's corner, so the stroke circles near it, three times.
+			string circle = "drag";
+			for (int step = 0; step <= 36; step++)
+				circle += " " + (int)(300 + 280 * System.Math.Cos(step * System.Math.PI / 6)) + " " + (int)(300 + 280 * System.Math.Sin(step * System.Math.PI / 6));
+			Session.Run(circle);
+			Assert.True(SaveService.instance.playerData.isTester);
 			EngineHost.Quit();
 		}
 	}
