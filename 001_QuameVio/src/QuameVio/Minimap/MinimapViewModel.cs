@@ -408,18 +408,23 @@ namespace QuameVio.Minimap
             m_popupService.ClosePopup(popup);
         }
 
-        private GenericRewardJSONList m_prize;
+        private static GenericRewardJSONList s_prize;
+        private static string s_prizeEventId;
 
-        // The event's prize, rolled once, so that the prize window shows what is granted.
+        // The event's prize, rolled once per event (kept across visits of the scene), so that the
+        // prize window shows what is granted.
         private GenericRewardJSONList Prize
         {
             get
             {
-                if (m_prize == null)
+                MinimapEventData activeEvent = MinimapEventManager.Instance.GetActiveEvent();
+                string eventId = activeEvent == null ? null : activeEvent.ID;
+                if (s_prize == null || s_prizeEventId != eventId)
                 {
-                    m_prize = GenericRewardJSONList.PerformRandomRoll(GameConstants.customizedRewards["CRUISE_REWARD_CUSTOMIZABLE"], true);
+                    s_prize = GenericRewardJSONList.PerformRandomRoll(GameConstants.customizedRewards["CRUISE_REWARD_CUSTOMIZABLE"], true);
+                    s_prizeEventId = eventId;
                 }
-                return m_prize;
+                return s_prize;
             }
         }
 
