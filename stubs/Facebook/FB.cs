@@ -1,4 +1,4 @@
-// Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): login, Graph calls and app requests answered from the local file facebook_users.json; app events recorded. Nothing leaves the machine.
+// Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): login, Graph calls and app requests answered on the next frame from the local file facebook_users.json; app events recorded. Nothing leaves the machine.
 //
 // The file lives in UnityEngine.Application.persistentDataPath. Absent = nobody can log in (login is cancelled).
 // Format (JSON):
@@ -78,7 +78,7 @@ namespace Facebook.Unity
                 });
                 result.AccessToken = token;
             }
-            if (callback != null) callback(result);
+            if (callback != null) Later(() => callback(result));
         }
 
         public static void LogOut()
@@ -89,7 +89,7 @@ namespace Facebook.Unity
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
             var result = Graph(query ?? "", method);
-            if (callback != null) callback(result);
+            if (callback != null) Later(() => callback(result));
         }
 
         static StandInResult Graph(string query, HttpMethod method)
@@ -202,7 +202,7 @@ namespace Facebook.Unity
                     result.To = recipients;
                 }
             }
-            if (callback != null) callback(result);
+            if (callback != null) Later(() => callback(result));
         }
 
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
@@ -220,6 +220,18 @@ namespace Facebook.Unity
             e["_valueToSum"] = logPurchase;
             e["fb_currency"] = string.IsNullOrEmpty(currency) ? "USD" : currency;
             LoggedAppEvents.Add(e);
+        }
+
+        // The SDK answers on a later frame, as the real one does once its dialog or request is done.
+        static void Later(Action answer)
+        {
+            Action run = null;
+            run = delegate
+            {
+                EngineHost.FrameStarted -= run;
+                Engine.Call(null, answer);
+            };
+            EngineHost.FrameStarted += run;
         }
 
         static string UsersPath { get { return Path.Combine(Application.persistentDataPath, UsersFileName); } }

@@ -135,6 +135,9 @@ namespace UnityEngine.Purchasing
                 m_InProgress = null;
                 if (!paid && !deferred)
                 {
+                    // A declined purchase has no transaction: no receipt of an earlier one stays on the product.
+                    product.transactionID = null;
+                    product.receipt = null;
                     m_Listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
                     return;
                 }

@@ -25,9 +25,17 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable("GAME_SERVER", online ? "http://127.0.0.1:9" : null);
 		}
 
+		// A new process holds none of the popups that the game keeps in PopupService's static tables.
+		static void ResetPopups()
+		{
+			foreach (var field in typeof(QuameVio.BubbleShooter.PopupService).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+				field.SetValue(null, null);
+		}
+
 		public static void Start(string scene = "Title")
 		{
 			EngineHost.Reset();
+			ResetPopups();
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
 			EngineHost.Step(1);
@@ -37,19 +45,26 @@ namespace Game.Tests
 		public static void StartFresh(string scene)
 		{
 			EngineHost.Reset();
+			ResetPopups();
 			if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
 			EngineHost.Step(1);
 		}
 
-		// The Player as its own process, with a fresh data folder holding the given files.
+		// The Player as its own process, with a fresh data folder holding the given files (paths in it), or with
+		// files null the data folder as the last Play left it (the next start on this machine).
 		public static string Play(string scene, string seed, string[] files, params string[] lines)
 		{
 			string data = Path.Combine(DataDir, "play");
-			if (Directory.Exists(data)) Directory.Delete(data, true);
+			if (files != null && Directory.Exists(data)) Directory.Delete(data, true);
 			Directory.CreateDirectory(data);
-			for (int i = 0; i + 1 < files.Length; i += 2) File.WriteAllText(Path.Combine(data, files[i]), files[i + 1]);
+			for (int i = 0; files != null && i + 1 < files.Length; i += 2)
+			{
+				string path = Path.Combine(data, files[i]);
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllText(path, files[i + 1]);
+			}
 			var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + scene)
 			{
 				RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false

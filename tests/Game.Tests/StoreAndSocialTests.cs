@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using QuameVio.ZallaVan;
 using UnityEngine;
 using Xunit;
@@ -12,6 +13,10 @@ namespace Game.Tests
 		// Ann logs in; Bo plays (his cloud save has level 1 at 1,200), Cy does not.
 		const string Users = "{\"me\": {\"id\": \"100001\", \"name\": \"Ann Example\", \"first_name\": \"Ann\"}, \"friends\": ["
 			+ "{\"id\": \"100002\", \"first_name\": \"Bo\", \"installed\": true}, {\"id\": \"100003\", \"first_name\": \"Cy\", \"installed\": false}], \"requests\": []}";
+
+		// Ann connects on the map (through the inbox) and confirms the connect reward; the map reloads.
+		static readonly string[] LogIn = { "frames 30", "click inboxButton", "frames 10", "click FacebookPopup(Clone)/confirmButton", "frames 60",
+			"click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 200" };
 
 		public StoreAndSocialTests()
 		{
@@ -26,17 +31,16 @@ namespace Game.Tests
 		[Fact]
 		public void TheCoinStoreShowsEachPacksCoinsAndPriceAndABuyAnswersUnpaid()
 		{
-			Session.StartFresh("WorldMap");
-			string store = Session.Run("frames 30", "click currencyStoreButton", "frames 10", "screen");
-			Assert.Contains("coinAmount \"+ 1,000\"", store);
-			Assert.Contains("hardCurrencyCost \"$0.99\"", store);
-			Assert.Contains("coinAmount \"+ 80,000\"", store);
-			Assert.Contains("hardCurrencyCost \"$49.99\"", store);
-			int coins = SaveService.instance.playerData.GetCoins();
-			Session.Run("click contractedButtonsContainer/storeItem(Clone)/purchaseButton", "frames 10");
-			Assert.Contains("PurchaseFailPopup(Clone)", Player.Program.Screen());
-			Assert.Equal(coins, SaveService.instance.playerData.GetCoins());
-			EngineHost.Quit();
+			string output = Session.Play("WorldMap", "1", new string[0], "frames 30", "click currencyStoreButton", "frames 10", "screen",
+				"click contractedButtonsContainer/storeItem(Clone)/purchaseButton", "frames 10", "screen");
+			Assert.Contains("coinAmount \"+ 1,000\"", output);
+			Assert.Contains("hardCurrencyCost \"$0.99\"", output);
+			Assert.Contains("coinAmount \"+ 80,000\"", output);
+			Assert.Contains("hardCurrencyCost \"$49.99\"", output);
+			Assert.Contains("PopupManager is queueing and opening PurchaseFailPopup(Clone)", output);
+			var save = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json")));
+			Assert.Empty(save["deviceCoins"]);
+			Assert.Equal(0, (int)save["freeCoinsReceived"]);
 		}
 
 		[Fact]
@@ -47,7 +51,13 @@ namespace Game.Tests
 				Session.StartFresh("WorldMap");
 				Session.Run("frames 30", "click currencyStoreButton", "frames 10");
 				UnityEngine.Purchasing.StandInStore.DeferNextPurchase();
-				Session.Run("click contractedButtonsContainer/storeItem(Clone)/purchaseButton", "frames 60");
+				Session.Run("click contractedButtonsContainer/storeItem(Clone)/purchaseButton");
+				// The receipt goes to the backend's check in real time, so the frames go on until its answer is in.
+				for (int i = 0; i < 300 && !Player.Program.Screen().Contains("PurchaseInitiatedPopup(Clone)"); i++)
+				{
+					System.Threading.Thread.Sleep(10);
+					Session.Run("frames 1");
+				}
 				Assert.Contains("PurchaseInitiatedPopup(Clone)", Player.Program.Screen());
 				var save = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Session.DataDir, "saves", "save_local.json")));
 				var purchase = Assert.Single(save["unresolvedPurchases"].Children<Newtonsoft.Json.Linq.JProperty>());
@@ -63,22 +73,27 @@ namespace Game.Tests
 		{
 			using (new LocalServer())
 			{
-				Session.StartFresh("WorldMap");
-				Directory.CreateDirectory(Path.Combine(Session.DataDir, "backend", "players"));
-				File.WriteAllText(Path.Combine(Session.DataDir, "facebook_users.json"), Users);
-				File.WriteAllText(Path.Combine(Session.DataDir, "backend", "players", "100002.json"),
-					"{\"facebookid\": \"100002\", \"highestLevelCompletedIndex\": 3, \"levelResults\": {\"0\": {\"levelIndex\": 0, \"score\": 1200, \"stars\": 3}}}");
-				string map = Session.Run("frames 30", "click inboxButton", "frames 10", "click FacebookPopup(Clone)/confirmButton", "frames 60",
-					"click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 200", "screen");
-				Assert.Contains("Level5 <button>\n          regularLockedIcon\n          playerAvatarPlacement", map.Replace("\r", ""));
-				string send = Session.Run("click settingsButton", "frames 20", "click sendLivesButton", "frames 60", "screen");
-				Assert.Contains("m_nameText \"Bo\"", send);
-				Assert.DoesNotContain("\"Cy\"", send);
-				string leaderboard = Session.Run("click SendLivesPopup(Clone)/closeButton", "frames 30", "click Level1", "frames 60", "screen");
-				Assert.Contains("m_userNameLabel \"Bo\"\n            m_scoreLabel \"1,200\"", leaderboard.Replace("\r", ""));
-				Assert.DoesNotContain("\"Cy\"", leaderboard);
-				EngineHost.Quit();
+				string output = Session.Play("WorldMap", "1", new[] { "facebook_users.json", Users, "backend/players/100002.json",
+					"{\"facebookid\": \"100002\", \"highestLevelCompletedIndex\": 3, \"levelResults\": {\"0\": {\"levelIndex\": 0, \"score\": 1200, \"stars\": 3}}}" },
+					LogIn.Concat(new[] { "screen", "click settingsButton", "frames 20", "click sendLivesButton", "frames 60", "screen",
+					"click SendLivesPopup(Clone)/closeButton", "frames 30", "click Level1", "frames 60", "screen" }).ToArray()).Replace("\r", "");
+				Assert.Contains("Level5 <button>\n          regularLockedIcon\n          playerAvatarPlacement", output);
+				Assert.Contains("m_nameText \"Bo\"", output);
+				Assert.Contains("m_userNameLabel \"Bo\"\n            m_scoreLabel \"1,200\"", output);
+				Assert.DoesNotContain("\"Cy\"", output);
 			}
+		}
+
+		[Fact]
+		public void InviteFriendsSendsTheRequestsAndPlayGoesOnAndAWonScoreIsShared()
+		{
+			string output = Session.Play("WorldMap", "1", new[] { "facebook_users.json", Users }, LogIn.Concat(new[] {
+				"click Level1", "frames 60", "click facebookInviteButton", "frames 60", "click confirmButton", "frames 400",
+				"drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240", "drag 540 1000 938 1325", "frames 900",
+				"click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300", "click WinPopup(Clone)/shareButton", "frames 10" }).ToArray());
+			Assert.Contains("invites_sent : 1", output);
+			Assert.Contains("PopupManager is opening WinPopup(Clone)", output);
+			Assert.Contains(" - I just scored 1325 in Level 1.", output);
 		}
 	}
 }

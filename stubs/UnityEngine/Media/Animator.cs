@@ -6,7 +6,8 @@ namespace UnityEngine
 {
     // A state machine without a graph. Each change of a trigger, bool or int parameter (and each
     // Play/CrossFade) enters a state on the Animator's next update: a trigger "T" enters state "T",
-    // a bool "B" enters "B=true" or "B=false", an int "I" enters "I=3", Play("S") enters "S".
+    // a bool "B" enters "B=true" or "B=false" (only if its value at the update differs from the
+    // last one entered), an int "I" enters "I=3", Play("S") enters "S".
     // A state is finished as soon as it is entered (normalizedTime >= 1), or once its clip has
     // played when the controller has a clip of the state's name; one update later it is left for
     // defaultState. StateMachineBehaviours added with AddBehaviour get OnStateEnter /
@@ -159,7 +160,8 @@ namespace UnityEngine
             var p = GetParam(name, ParamType.Bool);
             if (p.b == value) return;
             p.b = value;
-            m_Pending.Add(name + (value ? "=true" : "=false"));
+            // The update acts on the value set last, as Unity's does: a change that undoes one still pending takes it back.
+            if (!m_Pending.Remove(name + (value ? "=false" : "=true"))) m_Pending.Add(name + (value ? "=true" : "=false"));
         }
 
         public void SetBool(int id, bool value) { SetBool(NameOf(id), value); }
