@@ -1,6 +1,7 @@
 // Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): login, Graph calls and app requests answered on the next frame from the local file facebook_users.json; app events recorded. Nothing leaves the machine.
 //
 // The file lives in UnityEngine.Application.persistentDataPath. Absent = nobody can log in (login is cancelled).
+// A login's access token is kept there in facebook_token.json, restored by Init at the next start; LogOut deletes it.
 // Format (JSON):
 //   {
 //     "me":       { "id": "100001", "name": "Ann Example", "first_name": "Ann", "last_name": "Example",
@@ -24,6 +25,7 @@ namespace Facebook.Unity
     public static class FB
     {
         public const string UsersFileName = "facebook_users.json";
+        public const string TokenFileName = "facebook_token.json";
 
         static int s_LoginCount;
         static int s_RequestCount;
@@ -41,6 +43,8 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
             IsInitialized = true;
+            // The SDK restores the access token it kept from the last session.
+            AccessToken.CurrentAccessToken = File.Exists(TokenPath) ? Newtonsoft.Json.JsonConvert.DeserializeObject<AccessToken>(File.ReadAllText(TokenPath)) : null;
             if (onInitComplete != null) onInitComplete();
         }
 
@@ -69,6 +73,7 @@ namespace Facebook.Unity
                 var granted = permissions == null ? new List<string>() : permissions.ToList();
                 var token = new AccessToken("standin-" + id + "-" + (++s_LoginCount), id, DateTime.UtcNow.AddDays(60), granted, DateTime.UtcNow);
                 AccessToken.CurrentAccessToken = token;
+                File.WriteAllText(TokenPath, Newtonsoft.Json.JsonConvert.SerializeObject(token));
                 result = StandInResult.Ok(new Dictionary<string, object>
                 {
                     { "user_id", id },
@@ -84,6 +89,7 @@ namespace Facebook.Unity
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;
+            File.Delete(TokenPath);
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
@@ -235,6 +241,7 @@ namespace Facebook.Unity
         }
 
         static string UsersPath { get { return Path.Combine(Application.persistentDataPath, UsersFileName); } }
+        static string TokenPath { get { return Path.Combine(Application.persistentDataPath, TokenFileName); } }
 
         // null with no error = the file does not exist.
         static Dictionary<string, object> ReadUsers(out string error)

@@ -95,5 +95,16 @@ namespace Game.Tests
 			Assert.Contains("PopupManager is opening WinPopup(Clone)", output);
 			Assert.Contains(" - I just scored 1325 in Level 1.", output);
 		}
+
+		[Fact]
+		public void APlayerWhoLoggedInIsStillLoggedInAtTheNextStartAndNotAfterLoggingOut()
+		{
+			Session.Play("Title", "1", new[] { "facebook_users.json", Users }, "frames 60", "click facebookButton", "frames 60");
+			string next = Session.Play("Title", "1", null, "frames 120", "click bigPlayButton", "frames 300", "click pauseButton", "frames 30", "screen",
+				"click quitButton", "frames 60", "click settingsButton", "frames 20", "click SettingsPopup(Clone)/facebookButton", "frames 200");
+			Assert.Contains("facebookButtonTextLocalizer \"Log Out\"", next);
+			Assert.Contains("PlayerIDLabel \"100001\"", next);
+			Assert.Contains("facebookButton <button>\n      label \"Connect\"", Session.Play("Title", "1", null, "frames 120", "screen").Replace("\r", ""));
+		}
 	}
 }
