@@ -128,7 +128,8 @@ namespace Player
 			SceneTable.Set(service, "dimPopupPrefab", Resources.Load<GameObject>(DimPopup));
 		}
 
-		// Arrays a popup's code fills by index: their children, as many as the code reads.
+		// Arrays a popup's code fills by index: their children, as many as the code reads. A popup
+		// class not listed takes what its nearest listed base class takes.
 		static readonly Dictionary<Type, Action<Component>> s_extras = new Dictionary<Type, Action<Component>>
 		{
 			{ typeof(TempCurrencyStorePopup), p => { Texts(p, "buttonRewardLabels", 6); Texts(p, "buttonPriceLabels", 6); ButtonObject(p, "checkSaleButton"); } },
@@ -425,7 +426,8 @@ namespace Player
 			SceneTable.Set(popup, "isOnParameter", IsOn);
 			SceneTable.Set(popup, "canvasGroup", go.GetComponent<CanvasGroup>());
 			Action<Component> extra;
-			if (s_extras.TryGetValue(type, out extra)) extra(popup);
+			for (Type t = type; t != null; t = t.BaseType)
+				if (s_extras.TryGetValue(t, out extra)) { extra(popup); break; }
 			Fields(popup);
 			return go;
 		}

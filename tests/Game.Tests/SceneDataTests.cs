@@ -1,30 +1,25 @@
+using System.IO;
 using System.Linq;
 using QuameVio.BubbleShooter;
-using QuameVio.ZallaVan;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
 	// What the scenes and the data hold for the word board, the wheel's wedges, the map's popups and the treasures.
+	// A popup stays cached in static tables after an in-process run, so the runs that open map popups are Player processes.
 	public class SceneDataTests
 	{
-		// A player who has won the levels up to the given index, on the map.
-		static void Progress(int highestLevelCompletedIndex, params LevelResult[] results)
+		// A save file of a player with the given fields.
+		static string[] Save(string fields)
 		{
-			Session.StartFresh("WorldMap");
-			Session.Run("frames 30");
-			SaveService.instance.playerData.highestLevelCompletedIndex = highestLevelCompletedIndex;
-			foreach (LevelResult result in results) SaveService.instance.playerData.levelResults[result.levelIndex] = result;
-			EngineHost.Quit();
-			Session.Start("WorldMap");
-			Session.Run("frames 120");
+			return new[] { "saves/save_local.json", "{ \"life\": 5, " + fields + " }" };
 		}
 
-		// The word board's rows and the tiles shown in them.
-		static string WordBoardTiles()
+		// The word board's rows and the tiles shown in them, on the first screen of the output.
+		static string WordBoardTiles(string screen)
 		{
-			string[] lines = Player.Program.Screen().Replace("\r", "").Split('\n');
+			string[] lines = screen.Replace("\r", "").Split('\n');
 			int board = System.Array.IndexOf(lines, "WordBoard(Clone)");
 			return string.Join(" ", lines.Skip(board + 1).TakeWhile(l => l.StartsWith(" "))
 				.Where(l => l.StartsWith("  row") || l.StartsWith("    tile")).Select(l => l.Trim()));
@@ -35,14 +30,13 @@ namespace Game.Tests
 		{
 			Session.StartFresh("Gameplay");
 			Session.Run("frames 300");
-			Assert.Equal("row0 row1 tile14 tile15 tile16 tile17 tile18 tile19 tile21 tile22 tile23 row2 row3", WordBoardTiles());
+			Assert.Equal("row0 row1 tile14 tile15 tile16 tile17 tile18 tile19 tile21 tile22 tile23 row2 row3", WordBoardTiles(Player.Program.Screen()));
 			EngineHost.Quit();
 
-			Progress(0);
-			Session.Run("click Level2", "frames 60", "click LevelInfoPopup(Clone)/confirmButton", "frames 300");
-			Assert.Equal("row0 row1 tile13 tile14 tile15 tile16 tile17 tile19 tile20 tile21 tile22 tile23 row2 row3", WordBoardTiles());
-			BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 0);
-			EngineHost.Quit();
+			// Level 2, "HELLO WORLD": 11 letters.
+			string output = Session.Play("WorldMap", "1", Save("\"highestLevelCompletedIndex\": 0"), "frames 120", "click Level2", "frames 60",
+				"click LevelInfoPopup(Clone)/confirmButton", "frames 300", "screen");
+			Assert.Equal("row0 row1 tile13 tile14 tile15 tile16 tile17 tile19 tile20 tile21 tile22 tile23 row2 row3", WordBoardTiles(output));
 		}
 
 		// The aim line's circles while the player holds the aim at the left wall (the Player's drag lets go at once), then the shot at the board.
@@ -61,39 +55,51 @@ namespace Game.Tests
 		[Fact]
 		public void TheSuperWheelsPlusWedgeAddsShotsAndItsAimLineWedgeLengthensTheAimLine()
 		{
-			// With seed 3 the super wheel lands on "+4 Bubbles", with seed 2 on "Aim Line".
+			// With seed 3 the super wheel lands on "+4 Bubbles"; with 13 just before the spin on "Aim Line".
 			string output = Session.Play("Gameplay", "3", new string[0], "frames 400", "drag 540 1000 212 1325", "frames 240", "click m_superButton/button", "frames 330", "screen", "frames 330", "screen");
 			Assert.Matches("wedgeTitle \"\\+4 Bubbles\"[\\s\\S]*countText \"8\"[\\s\\S]*countText \"12\"", output);
 
-			System.Environment.SetEnvironmentVariable("GAME_SEED", "2");
 			Session.StartFresh("Gameplay");
-			System.Environment.SetEnvironmentVariable("GAME_SEED", null);
 			Session.Run("frames 400");
 			int basic = AimLineCircles();
+			Random.InitState(13);
 			Session.Run("click m_superButton/button", "frames 330");
 			Assert.Contains("wedgeTitle \"Aim Line\"", Player.Program.Screen());
 			Session.Run("frames 330");
 			Assert.True(AimLineCircles() > basic + 5);
 			EngineHost.Quit();
 		}
-	
+
 		[Fact]
 		public void AWonLevelIsReplayedFromTheMapWithItsStarsAndALockedOneOpensNothing()
 		{
-			Progress(1, new LevelResult(0, 500, 2), new LevelResult(1, 900, 3));
-			// The map opens the next level's popup first.
-			Session.Run("frames 180", "click LevelInfoPopup(Clone)/cancelButton", "frames 60", "click Level5", "frames 60");
-			Assert.DoesNotContain("LevelInfoPopup(Clone)", Player.Program.Screen());
-			Session.Run("click Level1", "frames 60");
-			string screen = Player.Program.Screen();
-			Assert.Contains("\"LEVEL 1\"", screen);
-			int popup = screen.IndexOf("LevelInfoPopup(Clone)");
-			string stars = screen.Substring(popup, screen.IndexOf("levelParent", popup) - popup);
+			// Level 1 won with 2 stars; the map opens the next level's popup first.
+			string output = Session.Play("WorldMap", "1", Save("\"highestLevelCompletedIndex\": 1, \"levelResults\": { \"0\": { \"levelIndex\": 0, \"score\": 500, \"stars\": 2 } }"),
+				"frames 300", "click LevelInfoPopup(Clone)/cancelButton", "frames 60", "click Level5", "frames 60", "screen", "scene",
+				"click Level1", "frames 60", "screen", "click LevelInfoPopup(Clone)/confirmButton", "frames 120", "scene");
+			string[] parts = output.Replace("\r", "").Split("\nWorldMap\n");
+			Assert.DoesNotMatch("\n +LevelInfoPopup\\(Clone\\)\n", parts[0]);
+			Assert.Contains("\"LEVEL 1\"", parts[1]);
+			int popup = parts[1].IndexOf("LevelInfoPopup(Clone)");
+			string stars = parts[1].Substring(popup, parts[1].IndexOf("levelParent", popup) - popup);
 			Assert.Contains("star2", stars);
 			Assert.DoesNotContain("star3", stars);
-			Session.Run("click LevelInfoPopup(Clone)/confirmButton", "frames 120");
-			Assert.Equal("Gameplay", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-			EngineHost.Quit();
+			Assert.Contains("\nGameplay\n", parts[1]);
+		}
+
+		[Fact]
+		public void ACompletedMissionOpensItsRewardPopupAndTheRewardIsSaved()
+		{
+			// Missions open at level 10; the map's first-time popups were seen; mission 1 (3 missions done) is complete.
+			string output = Session.Play("Title", "1", Save("\"highestLevelCompletedIndex\": 9, \"hasSeenFTUEForStarChest\": true, \"hasSeenFTUEForEventTab\": true, "
+				+ "\"hasShownMegaSpinPopup\": true, \"hasSeenDailySpin\": true, \"WhenActiveMissionsExpire\": " + System.DateTime.Now.AddDays(1).Ticks + ", "
+				+ "\"UserMissionSaveData\": [ { \"MissionId\": 1, \"Progress\": 3, \"RewardType\": 1, \"RewardQuantity\": 500, \"CollectedReward\": false } ]"),
+				"frames 120", "click littlePlayButton", "frames 300", "click LevelInfoPopup(Clone)/cancelButton", "frames 60", "click m_openButton", "frames 300", "screen",
+				"click RewardPopup(Clone)/chestButton", "frames 60");
+			Assert.Contains("RewardPopup(Clone)", output);
+			string saved = File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json"));
+			Assert.Contains("\"freeCoinsReceived\": 500", saved);
+			Assert.DoesNotContain("\"MissionId\": 1,", saved);
 		}
 	}
 }

@@ -49,7 +49,7 @@ namespace Game.Tests
 			string data = Path.Combine(DataDir, "play");
 			if (Directory.Exists(data)) Directory.Delete(data, true);
 			Directory.CreateDirectory(data);
-			for (int i = 0; i + 1 < files.Length; i += 2) File.WriteAllText(Path.Combine(data, files[i]), files[i + 1]);
+			for (int i = 0; i + 1 < files.Length; i += 2) { Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(data, files[i]))); File.WriteAllText(Path.Combine(data, files[i]), files[i + 1]); }
 			var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + scene)
 			{
 				RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
