@@ -134,7 +134,8 @@ namespace Player
 		{
 			{ typeof(TempCurrencyStorePopup), p => { Texts(p, "buttonRewardLabels", 6); Texts(p, "buttonPriceLabels", 6); ButtonObject(p, "checkSaleButton"); } },
 			{ typeof(TempVowelStorePopup), p => Texts(p, "costLabels", 5) },
-			{ typeof(PurchaseSuccessfulPopup), p => { Children<Image>(p, "boosters", 8); Children<Image>(p, "bonusBoosters", 6); } },
+			{ typeof(PurchaseSuccessfulPopup), PurchaseSuccessful },
+			{ typeof(RewardChestPopup), p => { PurchaseSuccessful(p); RewardChest(p); } },
 			{ typeof(CollectionPopup), Collection },
 			{ typeof(WinPopup), WinMissions },
 			{ typeof(WheelPopup), Wheel },
@@ -148,6 +149,25 @@ namespace Player
 			{ typeof(GuessALetterKeyboard), Bubbles.SetUpGuessKeyboard },
 			{ typeof(SolveThePuzzleKeyboard), Bubbles.SetUpSolveKeyboard },
 		};
+
+		static void PurchaseSuccessful(Component popup)
+		{
+			Children<Image>(popup, "boosters", 8);
+			Children<Image>(popup, "bonusBoosters", 6);
+		}
+
+		// The reward chest: the confirm button (its image) and the coin reward (icon and amount)
+		// that fade in when the chest is opened.
+		static void RewardChest(Component popup)
+		{
+			GameObject confirm = new GameObject("confirmButton", typeof(RectTransform), typeof(Image), typeof(Button));
+			confirm.transform.SetParent(popup.transform, false);
+			SceneTable.Set(popup, "confirmButton", confirm.GetComponent<Button>());
+			GameObject currency = Obj(popup.transform, "currencyReward");
+			Part<Image>(currency.transform, "coinIcon");
+			Part<Text>(currency.transform, "coinAmount");
+			SceneTable.Set(popup, "currencyReward", currency);
+		}
 
 		static void Texts(Component popup, string field, int count)
 		{
@@ -179,9 +199,10 @@ namespace Player
 			return Obj(parent, name).AddComponent<T>();
 		}
 
-		// The collection popup: the treasure database asset, one page per world (each with one
-		// item slot per treasure of its world) laid side by side a screen's width apart on the snap
-		// carousel's panel, and its close button.
+		// The collection popup: the treasure database asset, one page per world (each with its
+		// title's localizer, given the world's name, and one item slot per treasure of its world)
+		// laid side by side a screen's width apart on the snap carousel's panel, and its close
+		// button.
 		const float PageWidth = 1080f;
 
 		static void Collection(Component popup)
@@ -219,6 +240,9 @@ namespace Player
 					heartSlot2 = Part<Image>(element, "heartSlot2"),
 					heartSlot3 = Part<Image>(element, "heartSlot3"),
 				};
+				TextWithFieldLocalizer title = page.titleText.gameObject.AddComponent<TextWithFieldLocalizer>();
+				title.fields[0] = page.title;
+				title.id = "Collection_World_Title";
 				page.suitcaseAnimator = page.suitcaseImage.gameObject.AddComponent<Animator>();
 				page.completeGO = Obj(element, "completeGO");
 				page.normalGO = Obj(element, "normalGO");

@@ -101,5 +101,35 @@ namespace Game.Tests
 			Assert.Contains("\"freeCoinsReceived\": 500", saved);
 			Assert.DoesNotContain("\"MissionId\": 1,", saved);
 		}
+	
+		// The collection popup's page of a world, on the given screen.
+		static string Page(string screen, int world)
+		{
+			int page = screen.IndexOf("page" + world + "\n");
+			return screen.Substring(page, screen.IndexOf(world < 3 ? "page" + (world + 1) : "center", page) - page);
+		}
+
+		[Fact]
+		public void AWorldWithAllItsTreasuresIsCollectedOnceAndAnOpenedWorldShowsItsTitle()
+		{
+			// All four treasures of world 1 and one of world 2 found; the map opens the next level's popup first.
+			string output = Session.Play("WorldMap", "1", Save("\"highestLevelCompletedIndex\": 30, \"hasShownCollectedTreasurePopup\": true, \"hasSeenFTUEForStarChest\": true, "
+				+ "\"hasSeenFTUEForEventTab\": true, \"hasShownMegaSpinPopup\": true, \"hasShownVowelPopup\": true, \"hasShownSolvePopup\": true, \"hasSeenDailySpin\": true, "
+				+ "\"treasuresEarned\": [ \"treasure_world1\", \"treasure_world1_2\", \"treasure_world1_3\", \"treasure_world1_4\", \"treasure_world2\" ]"),
+				"frames 300", "click LevelInfoPopup(Clone)/cancelButton", "frames 60", "click collectionButton", "frames 60", "screen", "scene",
+				"click page1/collectButton", "frames 60", "click RewardPopup(Clone)/chestButton", "frames 120", "click RewardPopup(Clone)/confirmButton", "frames 60", "screen");
+			string[] parts = output.Replace("\r", "").Split("\nWorldMap\n");
+			Assert.Contains("titleText \"World 1\"", Page(parts[0], 1));
+			Assert.Contains("collectButton", Page(parts[0], 1));
+			Assert.Contains("titleText \"World 2\"", Page(parts[0], 2));
+			Assert.Contains("progressText \"1/4\"", Page(parts[0], 2));
+			Assert.Contains("titleText \"????\"", Page(parts[0], 3));
+			Assert.Contains("RewardPopup(Clone)", parts[1]);
+			Assert.DoesNotContain("collectButton", Page(parts[1], 1));
+			Assert.Contains("completeGO", Page(parts[1], 1));
+			string saved = File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json"));
+			Assert.Matches("\"collectedTreasureReward\": \\[\\s*0\\s*\\]", saved);
+			Assert.DoesNotContain("\"freeCoinsReceived\": 0,", saved);
+		}
 	}
 }
