@@ -134,6 +134,7 @@ namespace Player
 		{
 			{ typeof(TempCurrencyStorePopup), p => { Texts(p, "buttonRewardLabels", 6); Texts(p, "buttonPriceLabels", 6); ButtonObject(p, "checkSaleButton"); } },
 			{ typeof(TempVowelStorePopup), p => Texts(p, "costLabels", 5) },
+			{ typeof(MultiRewardPopup), p => Texts(p, "m_text", RewardKinds) },
 			{ typeof(PurchaseSuccessfulPopup), PurchaseSuccessful },
 			{ typeof(RewardChestPopup), p => { PurchaseSuccessful(p); RewardChest(p); } },
 			{ typeof(CollectionPopup), Collection },
@@ -150,10 +151,12 @@ namespace Player
 			{ typeof(SolveThePuzzleKeyboard), Bubbles.SetUpSolveKeyboard },
 		};
 
+		// The reward icons and the prize label, whose text id shows the amount it is given.
 		static void PurchaseSuccessful(Component popup)
 		{
 			Children<Image>(popup, "boosters", 8);
 			Children<Image>(popup, "bonusBoosters", 6);
+			Label(popup, "prizeLabelUI", "PurchaseSuccessful - PrizeAmount");
 		}
 
 		// The reward chest: the confirm button (its image) and the coin reward (icon and amount)
@@ -397,6 +400,9 @@ namespace Player
 		}
 
 		const int RewardIcons = 6;
+
+		// One text row per kind of reward (GenericRewardType but NONE) that a multi-reward popup lists.
+		const int RewardKinds = 10;
 
 		// The inbox: the row prefabs it copies for a friend's life and a friend's request, each with
 		// the friend's picture, the selection toggle with its "on" mark, the exit animator and the

@@ -131,5 +131,31 @@ namespace Game.Tests
 			Assert.Matches("\"collectedTreasureReward\": \\[\\s*0\\s*\\]", saved);
 			Assert.DoesNotContain("\"freeCoinsReceived\": 0,", saved);
 		}
+	
+		[Fact]
+		public void TheMultiRewardPopupListsItsRewardsAndTheCoinAndTreasurePopupsShowTheirAmounts()
+		{
+			// The game opened from a push whose deeplink gives coins, hearts and a vowel.
+			Session.StartFresh("WorldMap");
+			Object.FindObjectOfType<SwrveComponent>().SDK.PushNotificationListener.OnOpenedFromPushNotification(
+				new System.Collections.Generic.Dictionary<string, object> { { "deeplink", "reward-{\"coins\":100,\"hearts\":2,\"Ingame_Vowel\":1}" } });
+			Session.Run("frames 300", "click PushNotificationPopup(Clone)/acceptButton", "frames 60");
+			string screen = Player.Program.Screen();
+			Assert.Contains("m_text0 \"<color=#ffff00ff>+100</color> coins\"", screen);
+			Assert.Contains("m_text1 \"<color=#ffff00ff>+2</color> Hearts\"", screen);
+			Assert.Contains("m_text2 \"<color=#ffff00ff>+1</color> Buy A Vowel\"", screen);
+			EngineHost.Quit();
+
+			// The first win's free coins.
+			string output = Session.Play("Gameplay", "1", new string[0], "frames 400", "drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240",
+				"drag 540 1000 938 1325", "frames 900", "screen");
+			Assert.Contains("prizeLabelUI \"+1,000\"", output);
+
+			// Level 10's treasure, won in four shots.
+			output = Session.Play("WorldMap", "1", Save("\"highestLevelCompletedIndex\": 8, \"hasReceivedFreeCoins\": true, \"hasSeenFTUEForStarChest\": true, "
+				+ "\"hasShownMegaSpinPopup\": true, \"hasSeenDailySpin\": true"), "frames 300", "click LevelInfoPopup(Clone)/confirmButton", "frames 400",
+				"drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240", "drag 540 1000 938 1325", "frames 240", "drag 540 1000 540 1325", "frames 900", "screen");
+			Assert.Matches("TreasureRewardPopup\\(Clone\\)\\n(.*\\n)*? +prizeLabelUI \"[0-9]+\"", output);
+		}
 	}
 }
