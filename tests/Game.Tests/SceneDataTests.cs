@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using QuameVio.BubbleShooter;
 using UnityEngine;
 using Xunit;
 
