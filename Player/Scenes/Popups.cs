@@ -128,13 +128,15 @@ namespace Player
 			SceneTable.Set(service, "dimPopupPrefab", Resources.Load<GameObject>(DimPopup));
 		}
 
-		// Arrays a popup's code fills by index: their children, as many as the code reads.
+		// Arrays a popup's code fills by index: their children, as many as the code reads. A popup
+		// class not listed takes what its nearest listed base class takes.
 		static readonly Dictionary<Type, Action<Component>> s_extras = new Dictionary<Type, Action<Component>>
 		{
 			{ typeof(TempCurrencyStorePopup), p => { Texts(p, "buttonRewardLabels", 6); Texts(p, "buttonPriceLabels", 6); ButtonObject(p, "checkSaleButton"); } },
 			{ typeof(TempVowelStorePopup), p => Texts(p, "costLabels", 5) },
-			{ typeof(MultiRewardPopup), p => Texts(p, "m_text", 3) },
-			{ typeof(PurchaseSuccessfulPopup), p => { Children<Image>(p, "boosters", 8); Children<Image>(p, "bonusBoosters", 6); } },
+			{ typeof(MultiRewardPopup), p => Texts(p, "m_text", RewardKinds) },
+			{ typeof(PurchaseSuccessfulPopup), PurchaseSuccessful },
+			{ typeof(RewardChestPopup), p => { PurchaseSuccessful(p); RewardChest(p); } },
 			{ typeof(CollectionPopup), Collection },
 			{ typeof(WinPopup), WinMissions },
 			{ typeof(WheelPopup), Wheel },
@@ -148,6 +150,27 @@ namespace Player
 			{ typeof(GuessALetterKeyboard), Bubbles.SetUpGuessKeyboard },
 			{ typeof(SolveThePuzzleKeyboard), Bubbles.SetUpSolveKeyboard },
 		};
+
+		// The reward icons and the prize label, whose text id shows the amount it is given.
+		static void PurchaseSuccessful(Component popup)
+		{
+			Children<Image>(popup, "boosters", 8);
+			Children<Image>(popup, "bonusBoosters", 6);
+			Label(popup, "prizeLabelUI", "PurchaseSuccessful - PrizeAmount");
+		}
+
+		// The reward chest: the confirm button (its image) and the coin reward (icon and amount)
+		// that fade in when the chest is opened.
+		static void RewardChest(Component popup)
+		{
+			GameObject confirm = new GameObject("confirmButton", typeof(RectTransform), typeof(Image), typeof(Button));
+			confirm.transform.SetParent(popup.transform, false);
+			SceneTable.Set(popup, "confirmButton", confirm.GetComponent<Button>());
+			GameObject currency = Obj(popup.transform, "currencyReward");
+			Part<Image>(currency.transform, "coinIcon");
+			Part<Text>(currency.transform, "coinAmount");
+			SceneTable.Set(popup, "currencyReward", currency);
+		}
 
 		static void Texts(Component popup, string field, int count)
 		{
@@ -179,9 +202,10 @@ namespace Player
 			return Obj(parent, name).AddComponent<T>();
 		}
 
-		// The collection popup: the treasure database asset, one page per world (each with one
-		// item slot per treasure of its world) laid side by side a screen's width apart on the snap
-		// carousel's panel, and its close button.
+		// The collection popup: the treasure database asset, one page per world (each with its
+		// title's localizer, given the world's name, and one item slot per treasure of its world)
+		// laid side by side a screen's width apart on the snap carousel's panel, and its close
+		// button.
 		const float PageWidth = 1080f;
 
 		static void Collection(Component popup)
@@ -219,6 +243,9 @@ namespace Player
 					heartSlot2 = Part<Image>(element, "heartSlot2"),
 					heartSlot3 = Part<Image>(element, "heartSlot3"),
 				};
+				TextWithFieldLocalizer title = page.titleText.gameObject.AddComponent<TextWithFieldLocalizer>();
+				title.fields[0] = page.title;
+				title.id = "Collection_World_Title";
 				page.suitcaseAnimator = page.suitcaseImage.gameObject.AddComponent<Animator>();
 				page.completeGO = Obj(element, "completeGO");
 				page.normalGO = Obj(element, "normalGO");
@@ -374,6 +401,9 @@ namespace Player
 
 		const int RewardIcons = 6;
 
+		// One text row per kind of reward (GenericRewardType but NONE) that a multi-reward popup lists.
+		const int RewardKinds = 10;
+
 		// The inbox: the row prefabs it copies for a friend's life and a friend's request, each with
 		// the friend's picture, the selection toggle with its "on" mark, the exit animator and the
 		// message that names the friend.
@@ -426,7 +456,8 @@ namespace Player
 			SceneTable.Set(popup, "isOnParameter", IsOn);
 			SceneTable.Set(popup, "canvasGroup", go.GetComponent<CanvasGroup>());
 			Action<Component> extra;
-			if (s_extras.TryGetValue(type, out extra)) extra(popup);
+			for (Type t = type; t != null; t = t.BaseType)
+				if (s_extras.TryGetValue(t, out extra)) { extra(popup); break; }
 			Fields(popup);
 			return go;
 		}
