@@ -660,6 +660,11 @@ namespace Player
 			score.transform.SetParent(go.transform, false);
 			SceneTable.Set(score.GetComponent<UITextInteger>(), "text", score.GetComponent<Text>());
 			SceneTable.Set(hud, "scoreTextObject", score);
+			ComboCounter combo = new GameObject("comboCounter", typeof(ComboCounter)).GetComponent<ComboCounter>();
+			combo.transform.SetParent(go.transform, false);
+			combo.streakParam = "streak";
+			combo.newScoreParam = "newScore";
+			SceneTable.Set(hud, "comboCounter", combo);
 			SceneTable.Set(hud, "m_buyMoreBubblesButton", LabelledButton(go.transform, "buyMoreBubblesButton", hud, "m_buyMoreBubblesCount"));
 			SceneTable.Set(hud, "m_boosterCheatButton", LabelledButton(go.transform, "boosterCheatButton", hud, "m_boosterCheatButtonText"));
 			return go;

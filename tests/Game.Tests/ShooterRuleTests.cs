@@ -17,6 +17,12 @@ namespace Game.Tests
 			return screen.Substring(start, screen.IndexOf("\nBubbleLauncher(Clone)", start) - start);
 		}
 
+		// The score the HUD shows.
+		static int Score()
+		{
+			return int.Parse(System.Text.RegularExpressions.Regex.Match(Player.Program.Screen(), "\n *score \"(\\d+)\"").Groups[1].Value);
+		}
+
 		// Starts the given level (counted from 1) as the map would and waits for its first turn.
 		static void StartLevel(int level)
 		{
@@ -67,6 +73,20 @@ namespace Game.Tests
 			ShootAll();
 			Assert.Contains("SecondChancePopup(Clone)", Player.Program.Screen());
 			Quit();
+		}
+
+		[Fact]
+		public void PopsInConsecutiveTurnsRaiseTheComboAndItsScore()
+		{
+			Session.StartFresh("Gameplay");
+			// Level 1: the red shot pops the red block (17 bubbles, 2 letters), then the yellow shot
+			// the yellow block of the same size.
+			Session.Run("frames 400", "drag 540 700 300 800", "frames 200");
+			int first = Score();
+			Session.Run("drag 540 700 600 800", "frames 200");
+			Assert.Contains("comboCounter\n        numberText \"2\"", Player.Program.Screen());
+			Assert.True(Score() - first > first, "turn scores " + first + ", " + (Score() - first));
+			EngineHost.Quit();
 		}
 	}
 }

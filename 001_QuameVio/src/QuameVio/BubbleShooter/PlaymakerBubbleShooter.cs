@@ -7,9 +7,11 @@ namespace QuameVio.BubbleShooter
 	/// <summary>
 	/// A shooter whose game flow is the turn loop a PlayMaker state machine runs in the editor
 	/// version: intro, then turns until the level is won or lost. A turn starts, the player shoots,
-	/// the board settles (no bubble scheduled to pop, popping, dropping or jiggling) and the turn
-	/// ends; a turn end checks for a win, then for a loss, else starts the next turn. A turn ended
-	/// by the game itself (EndTurn called elsewhere) is followed the same way. Before each turn the
+	/// the shot lands and pops what it scheduled, and the turn ends while those bubbles still pop
+	/// and drop (EndTurn counts them into the combo); once the board has settled (no bubble
+	/// popping, dropping or jiggling) the loop checks for a win, then for a loss, else starts the
+	/// next turn. A turn ended by the game itself (EndTurn called elsewhere) is followed the same
+	/// way. Before each turn the
 	/// queue is filled up to the active and the next shot, as the shots left allow, and shooting is
 	/// enabled until the turn's shot is thrown.
 	/// </summary>
@@ -77,16 +79,16 @@ namespace QuameVio.BubbleShooter
 			}
 			m_shotPending = true;
 			bubbleLauncher.shootingEnabled = false;
-			StartCoroutine(EndTurnWhenSettled());
+			StartCoroutine(EndTurnWhenPopsStarted());
 		}
 
-		private IEnumerator EndTurnWhenSettled()
+		private IEnumerator EndTurnWhenPopsStarted()
 		{
 			do
 			{
 				yield return null;
 			}
-			while (!IsSettled());
+			while (bubbleLauncher.shooting || areThereBubblesScheduledToPop);
 
 			m_shotPending = false;
 			if (!isGameOver && !m_turnEnding)
