@@ -9,12 +9,16 @@ namespace Game.Tests
 	// colours and segmented levels.
 	public class ShooterRuleTests
 	{
-		// The board's part of the screen.
+		// The part of a screen from one root object to the next one named.
+		static string Section(string screen, string root, string next)
+		{
+			int start = screen.LastIndexOf("\n" + root);
+			return screen.Substring(start, screen.IndexOf("\n" + next, start) - start);
+		}
+
 		static string Board()
 		{
-			string screen = Player.Program.Screen();
-			int start = screen.IndexOf("\nBoard(Clone)");
-			return screen.Substring(start, screen.IndexOf("\nBubbleLauncher(Clone)", start) - start);
+			return Section(Player.Program.Screen(), "Board(Clone)", "BubbleLauncher(Clone)");
 		}
 
 		// The score the HUD shows.
@@ -87,6 +91,17 @@ namespace Game.Tests
 			Assert.Contains("comboCounter\n        numberText \"2\"", Player.Program.Screen());
 			Assert.True(Score() - first > first, "turn scores " + first + ", " + (Score() - first));
 			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void TheQueueOffersNoColourThatHasLeftTheBoard()
+		{
+			// Level 1, seed 1: red pops, yellow lands by the greens, and a green pops the greens while
+			// the next shot queued is green too.
+			string screen = Session.Play("Gameplay", "1", new string[0], "frames 400", "drag 540 700 300 800", "frames 200", "drag 540 700 900 800",
+				"frames 200", "drag 540 700 800 800", "frames 200", "screen");
+			Assert.DoesNotContain("Green", Section(screen, "Board(Clone)", "BubbleLauncher(Clone)"));
+			Assert.DoesNotContain("Green", Section(screen, "BubbleLauncher(Clone)", "WordBoard(Clone)"));
 		}
 	}
 }

@@ -144,11 +144,13 @@ namespace QuameVio.BubbleShooter
 		}
 
 		/// <summary>
-		/// Tops the queue up to two shots (fewer when fewer are left), puts them on their spawn
-		/// points, as SecondChanceSequence does, and lets the launcher shoot.
+		/// Recolours the queued shots whose colour has left the board, tops the queue up to two
+		/// shots (fewer when fewer are left), puts them on their spawn points, as
+		/// SecondChanceSequence does, and lets the launcher shoot.
 		/// </summary>
 		private void FillQueue()
 		{
+			bubbleQueue.ReplaceInvalidBubblesOnQueue();
 			while (bubbleQueue.bubbles.Length < 2 && bubbleQueue.bubbles.Length < bubbleQueue.bubbleCount)
 			{
 				if (!bubbleQueue.GenerateNextBubble(false))
