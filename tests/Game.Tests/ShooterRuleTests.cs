@@ -51,6 +51,45 @@ namespace Game.Tests
 			Session.Run("frames 300");
 		}
 
+		// The bubble a shot of this colour aims at: a letter of the puzzle of its colour, else the
+		// lowest bubble of its colour.
+		static IBubble Target(ZallaVanBubbleShooter shooter, IBubble shot)
+		{
+			IBubble target = null;
+			foreach (IBubble bubble in shooter.board.cells)
+			{
+				LetterBubble letter = bubble as LetterBubble;
+				if (bubble.bubbleColorMask == shot.bubbleColorMask && (target == null || (letter != null && !letter.wrongLetter) || (!(target is LetterBubble) && bubble.row > target.row)))
+				{
+					target = bubble;
+				}
+			}
+			return target;
+		}
+
+		// Swaps when only the next shot's colour has a letter, then aims the shot on the launcher at
+		// its target.
+		static void ShootAtItsColour(ZallaVanBubbleShooter shooter)
+		{
+			IBubble[] queue = shooter.bubbleQueue.bubbles;
+			if (queue.Length > 1 && !(Target(shooter, queue[0]) is LetterBubble) && Target(shooter, queue[1]) is LetterBubble)
+			{
+				Session.Run("key Space", "frames 30");
+			}
+			IBubble target = Target(shooter, shooter.bubbleQueue.activeBubble);
+			// The same direction, released high enough for the launcher to aim (40% of the screen).
+			Vector3 from = Camera.main.WorldToScreenPoint(shooter.bubbleQueue.activeBubble.gameObject.transform.position);
+			Vector3 to = Camera.main.WorldToScreenPoint(target.gameObject.transform.position);
+			Vector3 aim = from + (to - from) * Mathf.Max(1f, (800f - from.y) / (to.y - from.y));
+			Session.Run("drag 540 700 " + (int)aim.x + " " + (int)aim.y, "frames 200");
+		}
+
+		// How many bubbles the board shows.
+		static int BubblesShown()
+		{
+			return System.Text.RegularExpressions.Regex.Matches(Board(), "(?m)^    \\w+Bubble$").Count;
+		}
+
 		[Fact]
 		public void SwapPutsTheNextBubbleOnTheLauncherAndItsShotPopsWhereAimed()
 		{
@@ -102,6 +141,32 @@ namespace Game.Tests
 				"frames 200", "drag 540 700 800 800", "frames 200", "screen");
 			Assert.DoesNotContain("Green", Section(screen, "Board(Clone)", "BubbleLauncher(Clone)"));
 			Assert.DoesNotContain("Green", Section(screen, "BubbleLauncher(Clone)", "WordBoard(Clone)"));
+		}
+
+		[Fact]
+		public void ASegmentedLevelPlaysItsSecondSegmentAndIsWonOnlyAfterIt()
+		{
+			// Level 20: R, O, A, D in the 10 bottom rows, then T, I, P in the 4 rows above them.
+			StartLevel(20);
+			ZallaVanBubbleShooter shooter = Object.FindObjectOfType<ZallaVanBubbleShooter>();
+			Assert.Equal(shooter.board.GetSize(), BubblesShown());
+			for (int i = 0; i < 10 && shooter.currentSegmentIndex == 0; i++)
+			{
+				ShootAtItsColour(shooter);
+			}
+			string board = Board();
+			Assert.False(shooter.isGameOver);
+			Assert.Contains("letterText \"T\"", board);
+			Assert.Contains("letterText \"I\"", board);
+			Assert.Contains("letterText \"P\"", board);
+			Assert.Equal(shooter.board.GetSize(), BubblesShown());
+			for (int i = 0; i < 10 && !shooter.isGameOver; i++)
+			{
+				ShootAtItsColour(shooter);
+			}
+			Session.Run("frames 600");
+			Assert.Equal(19, SaveService.instance.playerData.highestLevelCompletedIndex);
+			Quit();
 		}
 	}
 }

@@ -8,9 +8,11 @@ namespace QuameVio.BubbleShooter
 	/// <summary>
 	/// A shooter whose level is a stack of segments of segmentRowCount rows, counted from the bottom
 	/// of the level: segment 0 is the bottom rows and is played first. After loading, only segment 0
-	/// stays on the board; the bubbles of the other segments are kept (inactive) in segments, with
-	/// rows counted from the top of their segment. A cleared segment brings on the next one; clearing
-	/// the last one wins.
+	/// stays on the board, on its level rows; the bubbles of the other segments are kept (inactive) in
+	/// segments, each segment's rows raised by segmentRowCount for every segment above it, so that
+	/// adding (segmentRowCount + gap) rows per such segment stacks it above segment 0 with gap rows
+	/// between (as the intro shows them). A cleared segment runs NextSegmentSequence, then the next
+	/// segment takes the rows segment 0 had and the board scrolls to it; clearing the last one wins.
 	/// </summary>
 	public abstract class SegmentedBubbleShooter : PlaymakerBubbleShooter
 	{
@@ -50,10 +52,20 @@ namespace QuameVio.BubbleShooter
 			return rowsFromBottom / segmentRowCount;
 		}
 
+		/// <summary>
+		/// Only segment 0's bubbles join the board's bookkeeping (OnBubbleAddedOnBoard) here; those
+		/// of a later segment join when it is put on the board.
+		/// </summary>
 		public override void Load(ILevelData levelData)
 		{
+			board.BubbleAddedEvent -= OnBubbleAddedOnBoard;
 			base.Load(levelData);
+			board.BubbleAddedEvent += OnBubbleAddedOnBoard;
 			SplitIntoSegments();
+			foreach (IBubble bubble in board.cells)
+			{
+				OnBubbleAddedOnBoard(bubble);
+			}
 		}
 
 		/// <summary>
@@ -68,14 +80,8 @@ namespace QuameVio.BubbleShooter
 		{
 			if (IsSegmentClear() && currentSegmentIndex < segmentCount - 1)
 			{
-				int segmentBefore = currentSegmentIndex;
 				yield return StartCoroutine(NextSegmentSequence());
-				if (currentSegmentIndex == segmentBefore)
-				{
-					// The sequence did not bring on another segment: the level is done.
-					EndGame(true);
-					yield break;
-				}
+				PutNextSegmentOnBoard();
 			}
 			else if (IsSegmentClear())
 			{
@@ -86,24 +92,30 @@ namespace QuameVio.BubbleShooter
 		}
 
 		/// <summary>
-		/// Puts the next segment on the board above the bubbles left there.
+		/// Runs when a segment is cleared, before the next one is put on the board.
 		/// </summary>
 		protected virtual IEnumerator NextSegmentSequence()
 		{
-			if (currentSegmentIndex >= segmentCount - 1)
-			{
-				yield break;
-			}
+			yield break;
+		}
+
+		/// <summary>
+		/// Puts the next segment on the rows segment 0 had, scrolls the board so that its top row is
+		/// at the top of the play area and lets the launcher shoot again.
+		/// </summary>
+		private void PutNextSegmentOnBoard()
+		{
 			currentSegmentIndex++;
-			List<IBubble> segment = segments[currentSegmentIndex];
-			board.InsertRows(0, segmentRowCount);
-			foreach (IBubble bubble in segment)
+			foreach (IBubble bubble in segments[currentSegmentIndex])
 			{
+				bubble.row += (segmentCount - 1) * segmentRowCount;
 				bubble.gameObject.SetActive(true);
 				board.SetCell(bubble.col, bubble.row, bubble, bubble.layer);
 			}
+			board.bubbleContainer.position += Vector3.up * board.GetScrollAmount(board.lastOccupiedRow - board.firstOccupiedRow + 1, true);
 			UpdateFirstRowIndex();
 			UpdateCeilingPosition();
+			bubbleLauncher.shootingLocked = false;
 
 			if (SegmentLoadedEvent != null)
 			{
@@ -131,10 +143,8 @@ namespace QuameVio.BubbleShooter
 				{
 					continue;
 				}
-				// Rows of later segments count from the top of their segment's block.
-				int blockTop = rowCount - (index + 1) * segmentRowCount;
 				board.RemoveCell(bubble.col, bubble.row, bubble.layer);
-				bubble.row -= blockTop;
+				bubble.row -= (count - 1 - index) * segmentRowCount;
 				bubble.gameObject.SetActive(false);
 			}
 		}
