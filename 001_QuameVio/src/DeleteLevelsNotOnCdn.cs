@@ -34,9 +34,8 @@ public class DeleteLevelsNotOnCdn : MonoBehaviour
     private IEnumerator CheckAndDeleteRoutine()
     {
         string[] filenameArray = null;
-        // Polls every 5 seconds until a list arrives. A non-null empty array ends the loop after
-        // one wait, and with an empty set every cached "level" file would then be deleted.
-        while (filenameArray == null)
+        // Polls every 5 seconds until a list arrives.
+        while (filenameArray == null || filenameArray.Length <= 0)
         {
             filenameArray = DownloadManager.Instance.GetAllFilesOnCdn();
 

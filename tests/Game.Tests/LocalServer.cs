@@ -10,7 +10,7 @@ namespace Game.Tests
 	// Server/cdn that a test may change; GAME_SERVER points at it until it is disposed.
 	public sealed class LocalServer : IDisposable
 	{
-		public readonly string Folder = Path.Combine(Session.DataDir, "cdn");
+		public readonly string Folder = Session.DataDir + "-cdn";
 		public readonly string Url;
 		readonly Process m_process;
 
