@@ -28,6 +28,7 @@ namespace Game.Tests
 		public static void Start(string scene = "Title")
 		{
 			EngineHost.Reset();
+			PopupTables.Clear();
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
 			EngineHost.Step(1);
@@ -37,6 +38,7 @@ namespace Game.Tests
 		public static void StartFresh(string scene)
 		{
 			EngineHost.Reset();
+			PopupTables.Clear();
 			if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
@@ -65,6 +67,18 @@ namespace Game.Tests
 				player.WaitForExit();
 				Assert.Equal(0, player.ExitCode);
 				return output;
+			}
+		}
+
+		// A new start of the program begins with no popups: the game keeps them in static tables, which
+		// Unity empties when the program starts again and the engine stand-in's reset does not.
+		class PopupTables : QuameVio.BubbleShooter.PopupService
+		{
+			public static void Clear()
+			{
+				s_keyPopupTable = null;
+				s_popupKeyTable = null;
+				s_dimPopup = null;
 			}
 		}
 
