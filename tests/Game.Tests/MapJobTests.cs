@@ -1,0 +1,64 @@
+using QuameVio.BubbleShooter;
+using QuameVio.ZallaVan;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The map and what a player does around the levels: the title's Play, hearts, boosters, the wheel,
+	// missions, the star chest and the settings.
+	public class MapJobTests
+	{
+		[Fact]
+		public void AReturningPlayersPlayOpensTheMap()
+		{
+			Session.StartFresh("Title");
+			Session.Run("frames 120");
+			SaveService.instance.playerData.highestLevelCompletedIndex = 0;
+			Session.Run("click littlePlayButton", "frames 60");
+			Assert.Equal("WorldMap", SceneManager.GetActiveScene().name);
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void HeartsAreBoughtWithCoinsAndRefusedWhenTheCoinsAreShort()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 60");
+			PlayerData player = SaveService.instance.playerData;
+			player.life = 2;
+			Session.Run("frames 2", "click lifeHud/plusButton", "frames 30", "click BuyHeartsPopup(Clone)/confirmButton", "frames 30");
+			Assert.Contains("ExpandingStorePopup(Clone)", Player.Program.Screen());
+			Assert.Equal(2, player.life);
+			Session.Run("click ExpandingStorePopup(Clone)/closeButton", "frames 30");
+			player.PurchaseCoins(1000, "test", CoinEffector.OTHER);
+			Session.Run("click BuyHeartsPopup(Clone)/confirmButton", "frames 30");
+			Assert.Equal(GameConstants.ints["HEART_LIMIT"], player.life);
+			Assert.Equal(1000 - GameConstants.ints["HEART_COST"], player.GetCoins());
+			Assert.Contains("lifeCount \"" + player.life + "\"", Player.Program.Screen());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void ABoosterChosenInTheLevelInfoIsPaidRefundedWhenToggledOffAndTakenIntoTheLevel()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 60");
+			PlayerData player = SaveService.instance.playerData;
+			player.PurchaseCoins(1000, "test", CoinEffector.OTHER);
+			Session.Run("click Level1", "frames 30", "click boosterButton_Pregame_PlusBubbles/m_purchaseButton", "frames 30");
+			Assert.Equal(700, player.GetCoins());
+			Session.Run("click boosterButton_Pregame_PlusBubbles/m_selectionButton", "frames 30");
+			Assert.Equal(1000, player.GetCoins());
+			Assert.Contains("m_selectionButton (off)\n          m_purchaseButton <button>\n            m_costText \"300\"", Player.Program.Screen());
+			Session.Run("click boosterButton_Pregame_PlusBubbles/m_selectionButton", "frames 30", "click LevelInfoPopup(Clone)/confirmButton", "frames 400");
+			Assert.Equal(700, player.GetCoins());
+			Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+			// The level's 9 shots and the booster's extra ones.
+			Assert.Equal("11", Object.FindObjectOfType<BubbleCounterLabel>().GetComponentInChildren<Text>().text);
+			EngineHost.Quit();
+		}
+	}
+}
