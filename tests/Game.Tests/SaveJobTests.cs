@@ -1,0 +1,62 @@
+using System.IO;
+using Newtonsoft.Json.Linq;
+using QuameVio.ZallaVan;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The player's save and the lives kept in it.
+	public class SaveJobTests
+	{
+		static readonly string SaveFile = Path.Combine(Session.DataDir, "saves", "save_local.json");
+
+		static void EditSave(System.Action<JObject> edit)
+		{
+			JObject save = JObject.Parse(File.ReadAllText(SaveFile));
+			edit(save);
+			File.WriteAllText(SaveFile, save.ToString());
+		}
+
+		[Fact]
+		public void ANewSaveHoldsTheStartingLivesWhichAreReadBackAndRegenerateByServerTimeUpToTheLimit()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 60");
+			long now = ServerTime.GetCurrentServerTime();
+			EngineHost.Quit();
+			Assert.Equal(GameConstants.ints["HEART_LIMIT"], (int)JObject.Parse(File.ReadAllText(SaveFile))["life"]);
+
+			EditSave(save => { save["life"] = 3; save["lastLifeReplenished"] = now; });
+			Session.Start("WorldMap");
+			Session.Run("frames 300");
+			Assert.Contains("lifeCount \"3\"", Player.Program.Screen());
+			EngineHost.Quit();
+
+			// Four intervals ago with two lives left: four lives back, but no more than the limit.
+			EditSave(save => { save["life"] = 2; save["lastLifeReplenished"] = now - 4 * HeartReplenishTimer.restoreDurationInSecs; });
+			Session.Start("WorldMap");
+			Session.Run("frames 300");
+			Assert.Equal(GameConstants.ints["HEART_LIMIT"], SaveService.instance.playerData.life);
+			Assert.Contains("lifeCount \"" + GameConstants.ints["HEART_LIMIT"] + "\"", Player.Program.Screen());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void NoLifeIsSpentWhileUnlimitedHeartsRun()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 60");
+			EngineHost.Quit();
+			EditSave(save => save["m_unlimitedHeartsTimer"] = System.DateTimeOffset.Now.AddHours(1).ToString("o"));
+			Session.Start("Gameplay");
+			Session.Run("frames 400", "drag 540 1000 212 1325", "frames 240", "click pauseButton", "frames 30", "click quitButton", "frames 30");
+			// Leaving after a shot asks without the warning of a lost heart, and costs none.
+			Assert.Contains("ReturnToMapPopup(Clone)", Player.Program.Screen());
+			Session.Run("click ReturnToMapPopup(Clone)/confirmButton", "frames 120");
+			Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.Equal(GameConstants.ints["HEART_LIMIT"], SaveService.instance.playerData.life);
+			EngineHost.Quit();
+		}
+	}
+}
