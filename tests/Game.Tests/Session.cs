@@ -28,7 +28,7 @@ namespace Game.Tests
 		public static void Start(string scene = "Title")
 		{
 			EngineHost.Reset();
-			PopupTables.Clear();
+			ProgramStatics.Clear();
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
 			EngineHost.Step(1);
@@ -38,7 +38,7 @@ namespace Game.Tests
 		public static void StartFresh(string scene)
 		{
 			EngineHost.Reset();
-			PopupTables.Clear();
+			ProgramStatics.Clear();
 			if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
@@ -70,15 +70,17 @@ namespace Game.Tests
 			}
 		}
 
-		// A new start of the program begins with no popups: the game keeps them in static tables, which
-		// Unity empties when the program starts again and the engine stand-in's reset does not.
-		class PopupTables : QuameVio.BubbleShooter.PopupService
+		// A new start of the program begins with no popups and an analytics SDK not yet started: the game
+		// and the SDK keep them in statics, which a new program starts without and the engine stand-in's
+		// reset does not clear.
+		class ProgramStatics : QuameVio.BubbleShooter.PopupService
 		{
 			public static void Clear()
 			{
 				s_keyPopupTable = null;
 				s_popupKeyTable = null;
 				s_dimPopup = null;
+				typeof(DeltaDNA.DDNA).GetField("s_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			}
 		}
 
