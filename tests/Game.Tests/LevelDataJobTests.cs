@@ -17,11 +17,7 @@ namespace Game.Tests
 		static BubbleColorMask[] PlayLevel1Downloading(string name)
 		{
 			Session.StartFresh("WorldMap");
-			for (int i = 0; i < 300 && !File.Exists(Path.Combine(Application.temporaryCachePath, name)); i++)
-			{
-				Session.Run("frames 1");
-				System.Threading.Thread.Sleep(10);
-			}
+			AwaitDownload(name);
 			Session.Run("frames 360");
 			EngineHost.Quit();
 			Session.Start("Gameplay");
@@ -47,6 +43,16 @@ namespace Game.Tests
 				}
 			}
 			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
+		}
+
+		// Runs frames until the file is downloaded: downloads take real time, not the frames' time.
+		public static void AwaitDownload(string name)
+		{
+			for (int i = 0; i < 300 && !File.Exists(Path.Combine(Application.temporaryCachePath, name)); i++)
+			{
+				Session.Run("frames 1");
+				System.Threading.Thread.Sleep(10);
+			}
 		}
 
 		// Puts a file on the content server and in its content list. The game downloads only under a

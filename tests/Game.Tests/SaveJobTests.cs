@@ -33,13 +33,24 @@ namespace Game.Tests
 			Assert.Contains("lifeCount \"3\"", Player.Program.Screen());
 			EngineHost.Quit();
 
-			// Four intervals ago with two lives left: four lives back, but no more than the limit.
+			// Four intervals ago by the server's clock, with two lives left: four lives back, but no more
+			// than the limit.
 			EditSave(save => { save["life"] = 2; save["lastLifeReplenished"] = now - 4 * HeartReplenishTimer.restoreDurationInSecs; });
-			Session.Start("WorldMap");
-			Session.Run("frames 300");
-			Assert.Equal(GameConstants.ints["HEART_LIMIT"], SaveService.instance.playerData.life);
-			Assert.Contains("lifeCount \"" + GameConstants.ints["HEART_LIMIT"] + "\"", Player.Program.Screen());
-			EngineHost.Quit();
+			using (new LocalServer())
+			{
+				ServerTime.isServerTimeFetched = false;
+				Session.Start("WorldMap");
+				for (int i = 0; i < 300 && !ServerTime.isServerTimeFetched; i++)
+				{
+					Session.Run("frames 1");
+					System.Threading.Thread.Sleep(10);
+				}
+				Session.Run("frames 300");
+				Assert.True(ServerTime.isServerTimeFetched);
+				Assert.Equal(GameConstants.ints["HEART_LIMIT"], SaveService.instance.playerData.life);
+				Assert.Contains("lifeCount \"" + GameConstants.ints["HEART_LIMIT"] + "\"", Player.Program.Screen());
+				EngineHost.Quit();
+			}
 		}
 
 		[Fact]
