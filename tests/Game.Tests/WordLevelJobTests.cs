@@ -10,17 +10,19 @@ namespace Game.Tests
 	// The word puzzle over the shooter: vowels, solving, running out of shots, and the other game modes.
 	public class WordLevelJobTests
 	{
-		// A player past the first five levels (the vowels are open to them) starts the level of this index.
-		static PlayerData PlayLevel(int levelIndex)
+		// A player past the first five levels (the vowels are open to them) starts a level from the map.
+		static PlayerData PlayLevel(int number)
 		{
 			Session.StartFresh("WorldMap");
 			Session.Run("frames 30");
-			SaveService.instance.playerData.highestLevelCompletedIndex = levelIndex - 1;
+			// Past the introductions the map shows such a player once.
+			PlayerData player = SaveService.instance.playerData;
+			player.highestLevelCompletedIndex = number - 2;
+			player.hasSeenFTUEForStarChest = player.hasSeenFTUEForEventTab = player.hasShownMegaSpinPopup = player.hasShownVowelPopup = player.hasSeenDailySpin = true;
+			PlayerPrefs.SetInt("lastHighestCompletedLevelIndex", number - 2);
 			EngineHost.Quit();
-			BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, levelIndex);
-			Session.Start("Gameplay");
-			BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 0);
-			Session.Run("frames 400");
+			Session.Start("WorldMap");
+			Session.Run("frames 60", "click Level" + number, "frames 30", "click LevelInfoPopup(Clone)/confirmButton", "frames 400");
 			return SaveService.instance.playerData;
 		}
 
@@ -32,7 +34,7 @@ namespace Game.Tests
 		[Fact]
 		public void AVowelBoughtWithCoinsOrAStoredVowelIsRevealedAndRefusedWithoutCoins()
 		{
-			PlayerData player = PlayLevel(11); // PINE FOREST
+			PlayerData player = PlayLevel(12); // PINE FOREST
 			Session.Run("click m_vowelButton", "frames 30", "click buttonBuy2", "frames 30");
 			Assert.Contains("ExpandingStorePopup(Clone)", Player.Program.Screen());
 			Assert.Equal(0, Revealed("E"));
