@@ -60,5 +60,26 @@ namespace Game.Tests
 			Assert.Equal("11", Object.FindObjectOfType<BubbleCounterLabel>().GetComponentInChildren<Text>().text);
 			EngineHost.Quit();
 		}
+
+		[Fact]
+		public void SettingsSoundMusicAndBuddyAreSavedAndAppliedAtTheNextStart()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 60", "click settingsButton", "frames 30", "click sfxToggle", "click sfxToggle", "click bgmToggle", "click catToggle",
+				"click SettingsPopup(Clone)/closeButton", "frames 30");
+			EngineHost.Quit();
+
+			Session.Start("WorldMap");
+			Session.Run("frames 60");
+			Assert.Equal(1f, AudioManager.instance.sfxVolume);
+			Assert.Equal(0f, AudioManager.instance.bgmVolume);
+			Session.Run("click settingsButton", "frames 30");
+			string screen = Player.Program.Screen();
+			Assert.Contains("sfxToggle (off)", screen);
+			Assert.Contains("bgmToggle (on)", screen);
+			Assert.Contains("catToggle (on)", screen);
+			Assert.True(SaveService.instance.playerData.playerPrefs.isUsingStella);
+			EngineHost.Quit();
+		}
 	}
 }
