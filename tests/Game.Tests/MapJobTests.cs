@@ -1,3 +1,4 @@
+using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.ZallaVan;
 using UnityEngine;
@@ -79,6 +80,44 @@ namespace Game.Tests
 			Assert.Contains("bgmToggle (on)", screen);
 			Assert.Contains("catToggle (on)", screen);
 			Assert.True(SaveService.instance.playerData.playerPrefs.isUsingStella);
+			EngineHost.Quit();
+		}
+
+		static System.Collections.Generic.Dictionary<string, object> LastEvent(string name)
+		{
+			return (System.Collections.Generic.Dictionary<string, object>)DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => (string)e["eventName"] == name)["eventParams"];
+		}
+
+		[Fact]
+		public void TheDailyWheelsFreeSpinGrantsItsWedgeAndASecondSpinThatDayCostsCoins()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 30");
+			// A player to whom the wheel has been shown, past its introduction.
+			PlayerData player = SaveService.instance.playerData;
+			player.highestLevelCompletedIndex = 2;
+			player.unlockedDaily = player.hasSeenFTUEForDaily = player.hasSeenFTUEForStarChest = player.hasSeenFTUEForEventTab = true;
+			EngineHost.Quit();
+
+			Session.Start("WorldMap");
+			Session.Run("frames 60");
+			player = SaveService.instance.playerData;
+			Assert.Contains("DailyGiftWheelPopup(Clone)", Player.Program.Screen());
+			Session.Run("click spinButton", "frames 900");
+			var spin = LastEvent("spinEvent");
+			Assert.Equal("MAP", spin["spinType"].ToString());
+			Assert.Equal("COINS", spin["itemName"]);
+			Assert.Equal(spin["itemAmount"], player.GetCoins());
+			Assert.True(player.nextDailySpin > System.DateTimeOffset.Now.AddHours(23));
+			EngineHost.Quit();
+
+			// The same day, after the next start: the wheel is gold and its spin costs coins.
+			Session.Start("WorldMap");
+			Session.Run("frames 60", "click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
+			player = SaveService.instance.playerData;
+			spin = LastEvent("spinEvent");
+			Assert.Equal("MAP_PAID", spin["spinType"].ToString());
+			Assert.Equal((spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
 			EngineHost.Quit();
 		}
 	}
