@@ -1,4 +1,3 @@
-using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.ZallaVan;
 using UnityEngine;
@@ -83,11 +82,6 @@ namespace Game.Tests
 			EngineHost.Quit();
 		}
 
-		static System.Collections.Generic.Dictionary<string, object> LastEvent(string name)
-		{
-			return (System.Collections.Generic.Dictionary<string, object>)DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => (string)e["eventName"] == name)["eventParams"];
-		}
-
 		[Fact]
 		public void TheDailyWheelsFreeSpinGrantsItsWedgeAndASecondSpinThatDayCostsCoins()
 		{
@@ -104,7 +98,7 @@ namespace Game.Tests
 			player = SaveService.instance.playerData;
 			Assert.Contains("DailyGiftWheelPopup(Clone)", Player.Program.Screen());
 			Session.Run("click spinButton", "frames 900");
-			var spin = LastEvent("spinEvent");
+			var spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal("MAP", spin["spinType"].ToString());
 			Assert.Equal("COINS", spin["itemName"]);
 			Assert.Equal(spin["itemAmount"], player.GetCoins());
@@ -115,7 +109,7 @@ namespace Game.Tests
 			Session.Start("WorldMap");
 			Session.Run("frames 60", "click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
 			player = SaveService.instance.playerData;
-			spin = LastEvent("spinEvent");
+			spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal("MAP_PAID", spin["spinType"].ToString());
 			Assert.Equal((spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
 			EngineHost.Quit();

@@ -42,5 +42,39 @@ namespace Game.Tests
 			}
 			finally { System.Environment.SetEnvironmentVariable("GAME_VERSION", null); }
 		}
+
+		// The parameters of the last analytics event of this name.
+		public static Dictionary<string, object> LastEvent(string name)
+		{
+			return (Dictionary<string, object>)DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => (string)e["eventName"] == name)["eventParams"];
+		}
+
+		[Fact]
+		public void AnalyticsEventsCarryAPurchaseAttemptAndTheLevelStartedAndCompleted()
+		{
+			Session.Online(true);
+			try
+			{
+				Session.StartFresh("WorldMap");
+				Session.Run("frames 30", "click currencyStoreButton", "frames 10", "click contractedButtonsContainer/storeItem(Clone)/purchaseButton", "frames 10");
+				Dictionary<string, object> attempt = (Dictionary<string, object>)DeltaDNA.DDNA.Instance.RecordedEvents.Single(e => (string)e["eventName"] == "storeEvent"
+					&& ((Dictionary<string, object>)e["eventParams"])["storeEffector"].ToString() == "PURCHASE_ATTEMPT")["eventParams"];
+				Assert.Equal("coinspack1", attempt["itemName"]);
+				Assert.Equal(1000, attempt["itemAmount"]);
+				EngineHost.Quit();
+				Session.Start("Gameplay");
+				Session.Run("frames 400");
+				Assert.Single(Named("GamePlay_start"));
+				Assert.Equal("1", SwrveComponent.Instance.SDK.UserAttributes["currentPlayLevel"]);
+				Session.Run("drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240", "drag 540 1000 938 1325", "frames 900",
+					"click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300");
+				Dictionary<string, object> completed = LastEvent("levelCompleted");
+				Assert.Equal(1, completed["currentLevelNumber"]);
+				Assert.Equal("WON", completed["levelOutcome"].ToString());
+				Assert.Equal(3, completed["bubblesUsed"]);
+				EngineHost.Quit();
+			}
+			finally { Session.Online(false); }
+		}
 	}
 }
