@@ -76,5 +76,24 @@ namespace Game.Tests
 			}
 			finally { Session.Online(false); }
 		}
+
+		[Fact]
+		public void NotificationsAreScheduledAtQuitFromThePlayersLivesAndTheirIdsKept()
+		{
+			Session.StartFresh("WorldMap");
+			Session.Run("frames 60");
+			QuameVio.ZallaVan.SaveService.instance.playerData.life = 0;
+			Session.Run("frames 2");
+			System.DateTimeOffset quit = System.DateTimeOffset.Now;
+			EngineHost.Quit();
+			var scheduled = Area730.Notifications.AndroidNotifications.scheduledNotifications;
+			// One life back after one interval, all five after five.
+			long interval = QuameVio.ZallaVan.HeartReplenishTimer.restoreDurationInSecs;
+			Assert.InRange((scheduled.Single(n => n.ID == 116).FireTime - quit).TotalSeconds, interval - 60, interval + 60);
+			Assert.InRange((scheduled.Single(n => n.ID == 104).FireTime - quit).TotalSeconds, 5 * interval - 60, 5 * interval + 60);
+			string prefs = System.IO.File.ReadAllText(System.IO.Path.Combine(Session.DataDir, "playerprefs.json"));
+			Assert.Contains("\"OneLifeRestored\"", prefs);
+			Assert.Contains("\"HeartsFull\"", prefs);
+		}
 	}
 }
