@@ -50,5 +50,25 @@ namespace Game.Tests
 			Assert.True(Revealed("O") > 0);
 			EngineHost.Quit();
 		}
+
+		static string[] Solve(string answer)
+		{
+			return new[] { "click m_scaledSolveButton", "frames 60", "click SolveThePuzzlePopup(Clone)/confirmButton", "frames 120" }
+				.Concat(answer.Where(char.IsLetter).Select(c => "click SolveThePuzzleKeyboard(Clone)/" + c)).Concat(new[] { "click solveButton", "frames 600" }).ToArray();
+		}
+
+		[Fact]
+		public void SolvingWithAWrongAnswerGoesOnAndWithTheRightOneWins()
+		{
+			Session.StartFresh("Gameplay");
+			Session.Run(new[] { "frames 400", "key X" }.Concat(Solve("BUBBLE POT")).ToArray());
+			Assert.Equal(false, SdkJobTests.LastEvent("solveEvent")["isSuccess"]);
+			Assert.DoesNotContain("PurchaseSuccessfulPopup(Clone)", Player.Program.Screen());
+			Session.Run(Solve("BUBBLE POP"));
+			Assert.Equal(true, SdkJobTests.LastEvent("solveEvent")["isSuccess"]);
+			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300");
+			Assert.Contains("WinPopup(Clone)", Player.Program.Screen());
+			EngineHost.Quit();
+		}
 	}
 }
