@@ -26,16 +26,10 @@ namespace Game.Tests
 		}
 
 		// A new process holds none of the popups that the game keeps in PopupService's static tables.
-		static void ResetPopups()
-		{
-			foreach (var field in typeof(QuameVio.BubbleShooter.PopupService).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-				field.SetValue(null, null);
-		}
-
 		public static void Start(string scene = "Title")
 		{
 			EngineHost.Reset();
-			ResetPopups();
+			ProgramStatics.Clear();
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
 			EngineHost.Step(1);
@@ -45,7 +39,7 @@ namespace Game.Tests
 		public static void StartFresh(string scene)
 		{
 			EngineHost.Reset();
-			ResetPopups();
+			ProgramStatics.Clear();
 			if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
@@ -80,6 +74,21 @@ namespace Game.Tests
 				player.WaitForExit();
 				Assert.Equal(0, player.ExitCode);
 				return output;
+			}
+		}
+
+		// A new start of the program begins with no popups, no level chosen and an analytics SDK not yet
+		// started: the game and the SDK keep them in statics, which a new program starts without and the
+		// engine stand-in's reset does not clear.
+		class ProgramStatics : QuameVio.BubbleShooter.PopupService
+		{
+			public static void Clear()
+			{
+				s_keyPopupTable = null;
+				s_popupKeyTable = null;
+				s_dimPopup = null;
+				typeof(QuameVio.BubbleShooter.BaseGameInitializer).GetField("s_levelConfiguration", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+				typeof(DeltaDNA.DDNA).GetField("s_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			}
 		}
 
