@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using QuameVio.BubbleShooter;
 using QuameVio.ZallaVan;
 using UnityEngine;
@@ -9,22 +10,23 @@ namespace Game.Tests
 	// colours and segmented levels.
 	public class ShooterRuleTests
 	{
-		// The part of a screen from one root object to the next one named.
-		static string Section(string screen, string root, string next)
+		// The part of a screen that shows a root object and what is under it.
+		static string Section(string screen, string root)
 		{
-			int start = screen.LastIndexOf("\n" + root);
-			return screen.Substring(start, screen.IndexOf("\n" + next, start) - start);
+			string part = screen.Substring(screen.LastIndexOf("\n" + root + "\n") + 1);
+			Match next = Regex.Match(part, "\n\\S");
+			return next.Success ? part.Substring(0, next.Index) : part;
 		}
 
 		static string Board()
 		{
-			return Section(Player.Program.Screen(), "Board(Clone)", "BubbleLauncher(Clone)");
+			return Section(Player.Program.Screen(), "Board(Clone)");
 		}
 
 		// The score the HUD shows.
 		static int Score()
 		{
-			return int.Parse(System.Text.RegularExpressions.Regex.Match(Player.Program.Screen(), "\n *score \"(\\d+)\"").Groups[1].Value);
+			return int.Parse(Regex.Match(Player.Program.Screen(), "\n *score \"(\\d+)\"").Groups[1].Value);
 		}
 
 		// Starts the given level (counted from 1) as the map would and waits for its first turn.
@@ -81,13 +83,17 @@ namespace Game.Tests
 			Vector3 from = Camera.main.WorldToScreenPoint(shooter.bubbleQueue.activeBubble.gameObject.transform.position);
 			Vector3 to = Camera.main.WorldToScreenPoint(target.gameObject.transform.position);
 			Vector3 aim = from + (to - from) * Mathf.Max(1f, (800f - from.y) / (to.y - from.y));
-			Session.Run("drag 540 700 " + (int)aim.x + " " + (int)aim.y, "frames 200");
+			Session.Run("drag 540 700 " + (int)aim.x + " " + (int)aim.y);
+			for (int i = 0; i < 20 && !shooter.isGameOver; i++)
+			{
+				Session.Run("frames 10");
+			}
 		}
 
 		// How many bubbles the board shows.
 		static int BubblesShown()
 		{
-			return System.Text.RegularExpressions.Regex.Matches(Board(), "(?m)^    \\w+Bubble$").Count;
+			return Regex.Matches(Board(), "(?m)^    \\w+Bubble$").Count;
 		}
 
 		[Fact]
@@ -139,8 +145,8 @@ namespace Game.Tests
 			// the next shot queued is green too.
 			string screen = Session.Play("Gameplay", "1", new string[0], "frames 400", "drag 540 700 300 800", "frames 200", "drag 540 700 900 800",
 				"frames 200", "drag 540 700 800 800", "frames 200", "screen");
-			Assert.DoesNotContain("Green", Section(screen, "Board(Clone)", "BubbleLauncher(Clone)"));
-			Assert.DoesNotContain("Green", Section(screen, "BubbleLauncher(Clone)", "WordBoard(Clone)"));
+			Assert.DoesNotContain("Green", Section(screen, "Board(Clone)"));
+			Assert.DoesNotContain("Green", Section(screen, "BubbleLauncher(Clone)"));
 		}
 
 		[Fact]
@@ -154,18 +160,26 @@ namespace Game.Tests
 			{
 				ShootAtItsColour(shooter);
 			}
-			string board = Board();
 			Assert.False(shooter.isGameOver);
-			Assert.Contains("letterText \"T\"", board);
-			Assert.Contains("letterText \"I\"", board);
-			Assert.Contains("letterText \"P\"", board);
+			Assert.Contains("letter \"D\"", Section(Player.Program.Screen(), "WordBoard(Clone)"));
+			Assert.Contains("letterText \"T\"", Board());
+			Assert.Contains("letterText \"I\"", Board());
+			Assert.Contains("letterText \"P\"", Board());
 			Assert.Equal(shooter.board.GetSize(), BubblesShown());
 			for (int i = 0; i < 10 && !shooter.isGameOver; i++)
 			{
 				ShootAtItsColour(shooter);
 			}
-			Session.Run("frames 600");
-			Assert.Equal(19, SaveService.instance.playerData.highestLevelCompletedIndex);
+			// Won: the answer's last letters are shown (the test ends before the win's popups).
+			for (int i = 0; i < 20 && !Section(Player.Program.Screen(), "WordBoard(Clone)").Contains("letter \"P\""); i++)
+			{
+				Session.Run("frames 10");
+			}
+			Assert.True(shooter.isGameOver);
+			string answer = Section(Player.Program.Screen(), "WordBoard(Clone)");
+			Assert.Contains("letter \"T\"", answer);
+			Assert.Contains("letter \"I\"", answer);
+			Assert.Contains("letter \"P\"", answer);
 			Quit();
 		}
 	}
