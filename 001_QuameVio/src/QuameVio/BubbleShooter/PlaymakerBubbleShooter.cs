@@ -11,9 +11,8 @@ namespace QuameVio.BubbleShooter
 	/// and drop (EndTurn counts them into the combo); once the board has settled (no bubble
 	/// popping, dropping or jiggling) the loop checks for a win, then for a loss, else starts the
 	/// next turn. A turn ended by the game itself (EndTurn called elsewhere) is followed the same
-	/// way. Before each turn the
-	/// queue is filled up to the active and the next shot, as the shots left allow, and shooting is
-	/// enabled until the turn's shot is thrown.
+	/// way. Before each turn the queue is filled up to the active and the next shot, as the shots
+	/// left allow, and shooting is enabled until the turn's shot is thrown.
 	/// </summary>
 	public abstract class PlaymakerBubbleShooter : BubbleShooter
 	{
