@@ -345,7 +345,7 @@ namespace Player
 			SceneTable.Set(bubble, "artPrefabPairs", pairs.ToArray());
 			SceneTable.Set(bubble, "randomBubbleArtPrefab", Load(artFolder + s_colorNames[0]));
 			if (bubble is ZallaVanColoredBubble)
-				SceneTable.Set(bubble, "newPopSfx", new List<AudioClip> { AudioClip.Create("pop", 1, 1, 44100, false) });
+				SceneTable.Set(bubble, "newPopSfx", new List<AudioClip> { Sounds.Clip("pop") });
 			if (bubble is LetterBubble letterBubble)
 				letterBubble.letterEffect2Prefab = Load("LetterEffect");
 			return go;

@@ -63,6 +63,8 @@ namespace UnityEngine
         internal static readonly List<object> s_pendingLoads = new List<object>();
         static readonly Dictionary<string, Func<GameObject>> s_prefabBuilders = new Dictionary<string, Func<GameObject>>();
         static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
+        // The project's assets by type and name: a scene, prefab or data field naming one refers to that object.
+        internal static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>();
         static readonly Dictionary<string, Type> s_typeCache = new Dictionary<string, Type>();
 
         internal static GameObject s_constructingFor;
@@ -789,6 +791,7 @@ namespace UnityEngine
         internal static Object CreatePlaceholder(Type t, string name)
         {
             Object o;
+            if (s_assets.TryGetValue(t.FullName + "/" + name, out o)) return o;
             try { o = (Object)Activator.CreateInstance(t, true); }
             catch (Exception) { o = (Object)RuntimeHelpers.GetUninitializedObject(t); o.InitObject(); }
             o.name = name;
@@ -954,7 +957,7 @@ namespace UnityEngine
             s_live.Clear(); s_roots.Clear(); s_components.Clear(); s_coroutines.Clear(); s_invokes.Clear();
             s_deferred.Clear(); s_defer = 0; s_assetDepth = 0; s_buildingScene = 0;
             s_registered.Clear(); s_sceneSetups.Clear(); s_sceneInfos.Clear(); s_activeScene = 0; s_ddol = 0;
-            s_prefabBuilders.Clear(); s_prefabs.Clear();
+            s_prefabBuilders.Clear(); s_prefabs.Clear(); s_assets.Clear();
             s_booted = false; s_anyLoaded = false; s_inFrame = false;
             Time.ResetAll();
             Random.InitState(Random.SeedFromEnvironment());

@@ -42,6 +42,10 @@ namespace UnityEngine
         // The build runs once, on the first Resources.Load of the path; its result is the template that callers Instantiate.
         public static void RegisterPrefab(string resourcesPath, Func<GameObject> build) => Engine.RegisterPrefab(resourcesPath, build);
 
+        // An asset of the project (a clip, a sprite): each serialized field or data entry of its type that
+        // names it gets this one object instead of a blank placeholder of its own.
+        public static void RegisterAsset(Object asset) => Engine.s_assets[asset.GetType().FullName + "/" + asset.name] = asset;
+
         public static void Boot(string firstScene) => Engine.Boot(firstScene);
 
         public static void Step(int frames = 1)

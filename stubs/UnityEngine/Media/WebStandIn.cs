@@ -68,29 +68,41 @@ namespace UnityEngine
             return server + uri.PathAndQuery;
         }
 
-        // Requests on the wire, each with the answer the game sees once the next frame starts.
-        static readonly List<KeyValuePair<Task<WebResult>, TaskCompletionSource<WebResult>>> s_InFlight = new List<KeyValuePair<Task<WebResult>, TaskCompletionSource<WebResult>>>();
-        const int SettleBoundMilliseconds = 10000;
+        // Requests on the wire, each with the answer the game sees once a frame starts after it came,
+        // and the real time until which frames wait for it.
+        sealed class InFlight
+        {
+            public Task<WebResult> request;
+            public TaskCompletionSource<WebResult> answer;
+            public DateTime waitUntil;
+        }
 
-        // Completes at once (no server, or a file) or, for HTTP, at the start of the next frame (Settle).
+        static readonly List<InFlight> s_InFlight = new List<InFlight>();
+        static readonly TimeSpan WaitBound = TimeSpan.FromSeconds(10);
+
+        // Completes at once (no server, or a file) or, for HTTP, as a later frame starts (Settle).
         public static Task<WebResult> Send(string method, string url, byte[] body, IDictionary<string, string> headers, int timeoutSeconds)
         {
             if (IsFile(url)) return Task.FromResult(ReadFile(url));
             string target = Rewrite(url);
             if (target == null) return Task.FromResult(new WebResult { networkError = NoHostError });
             var copy = headers != null ? new Dictionary<string, string>(headers) : new Dictionary<string, string>();
-            var answer = new TaskCompletionSource<WebResult>();
-            s_InFlight.Add(new KeyValuePair<Task<WebResult>, TaskCompletionSource<WebResult>>(Task.Run(() => Http(method, target, body, copy, timeoutSeconds)), answer));
-            return answer.Task;
+            var r = new InFlight { request = Task.Run(() => Http(method, target, body, copy, timeoutSeconds)), answer = new TaskCompletionSource<WebResult>(), waitUntil = DateTime.UtcNow + WaitBound };
+            s_InFlight.Add(r);
+            return r.answer.Task;
         }
 
         // Called as a frame starts: simulated time does not advance while a request started before it
-        // is in flight (up to a bound of real time), so a run gives the same result on every machine.
+        // is in flight (each for at most WaitBound of real time), so a run gives the same result on
+        // every machine.
         internal static void Settle()
         {
-            if (s_InFlight.Count == 0) return;
-            Task.WaitAll(s_InFlight.ConvertAll(p => (Task)p.Key).ToArray(), SettleBoundMilliseconds);
-            s_InFlight.RemoveAll(p => p.Key.IsCompleted && p.Value.TrySetResult(p.Key.Result));
+            foreach (InFlight r in s_InFlight)
+            {
+                TimeSpan left = r.waitUntil - DateTime.UtcNow;
+                if (left > TimeSpan.Zero) r.request.Wait(left);
+            }
+            s_InFlight.RemoveAll(r => r.request.IsCompleted && r.answer.TrySetResult(r.request.Result));
         }
 
         static WebResult ReadFile(string url)
