@@ -109,12 +109,9 @@ namespace Game.Tests
 		[Fact]
 		public void EachScenePlaysItsMusicAStingDucksItAndTheSettingsSetTheVolumes()
 		{
-			Session.StartFresh("WorldMap");
-			Session.Run("frames 60", "click settingsButton", "frames 30", "click bgmToggle", "click sfxToggle", "frames 30");
-			Assert.Contains("AudioManager ~BackgroundMusic_World1 0.00", Player.Program.Screen());
-			Session.Run("click SettingsPopup(Clone)/closeButton", "frames 30");
-			EngineHost.Quit();
-			Assert.Equal(0f, PlayerPrefs.GetFloat("sfxVolume"));
+			string output = Session.Play("WorldMap", "1", new string[0], "frames 60", "click settingsButton", "frames 30", "click bgmToggle", "click sfxToggle", "frames 30", "screen");
+			Assert.Contains("AudioManager ~BackgroundMusic_World1 0.00", output);
+			Assert.Contains("\"sfxVolume\": 0.0", File.ReadAllText(Path.Combine(Session.DataDir, "play", "playerprefs.json")));
 
 			using (var server = Server())
 			{
