@@ -1,4 +1,4 @@
-// Stand-in for the transport under UnityEngine.WWW and UnityWebRequest (Unity engine): real HTTP through System.Net.Http, but every host is replaced by the base URL in GAME_SERVER (no request leaves this machine); file:// reads the local file.
+// Stand-in for the transport under UnityEngine.WWW and UnityWebRequest (Unity engine): real HTTP through System.Net.Http, but every host is replaced by the base URL in GAME_SERVER (no request leaves this machine), answered as a frame starts that waited for it; file:// reads the local file.
 using System;
 using System.Collections.Generic;
 using System.IO;
