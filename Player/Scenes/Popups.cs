@@ -368,6 +368,10 @@ namespace Player
 				buttons[i] = button;
 			}
 			SceneTable.Set(popup, "m_boosterButtons", buttons);
+			// Its close button is its cancel button, the one the map listens to.
+			Button cancel = Part<Button>(popup.transform, "cancelButton");
+			SceneTable.Set(popup, "cancelButton", cancel);
+			SceneTable.Set(popup, "closeButton", cancel);
 		}
 
 		static GameObject[] Stars(Component popup, string parentField, string name)

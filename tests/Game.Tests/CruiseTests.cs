@@ -16,10 +16,16 @@ namespace Game.Tests
 		static readonly string Data = Path.Combine(Session.DataDir, "cruise");
 		static readonly string[] WinLevel1 = { "drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240", "drag 540 1000 938 1325", "frames 900" };
 
-		// A start of the Player on the map, as its own process on the test's data folder; its output.
+		// A start of the Player on the map (or in the given scene), as its own process on the test's data
+		// folder; its output.
 		static string Start(string seed, params string[] lines)
 		{
-			var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" WorldMap")
+			return StartIn("WorldMap", seed, lines);
+		}
+
+		static string StartIn(string scene, string seed, params string[] lines)
+		{
+			var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + scene)
 			{
 				RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
 			};
@@ -108,6 +114,25 @@ namespace Game.Tests
 				save["lastLifeReplenished"] = (long)(DateTime.Now - DateTime.MinValue).TotalSeconds;
 				File.WriteAllText(Path.Combine(Data, "saves", "save_local.json"), save.ToString());
 				Assert.Contains("BuyHeartsPopup(Clone)", LastScreen(Start("1", "frames 600", "click m_goToMinimapButton", "frames 300", "click Level2/LevelButton(Clone)", "frames 60", "screen")));
+			}
+		}
+
+		[Fact]
+		public void TheEventTabListsTheCruiseAndEntersIt()
+		{
+			using (LocalServer server = new LocalServer())
+			{
+				// A first start from the title, of a player past level 10 (where the tab opens) who has seen
+				// the map's first-time popups.
+				Fresh();
+				Directory.CreateDirectory(Path.Combine(Data, "saves"));
+				File.WriteAllText(Path.Combine(Data, "saves", "save_local.json"), "{ \"life\": 5, \"highestLevelCompletedIndex\": 9, \"hasSeenFTUEForStarChest\": true, "
+					+ "\"hasSeenFTUEForEventTab\": true, \"hasShownMegaSpinPopup\": true, \"hasSeenDailySpin\": true }");
+				string output = StartIn("Title", "1", "frames 120", "click littlePlayButton", "frames 600", "click LevelInfoPopup(Clone)/cancelButton", "frames 60",
+					"click MinimapMetaFtuePopup(Clone)/closeButton", "frames 60", "click m_openButton", "frames 60", "screen", "click EventDisplayObject(Clone)/m_goButton",
+					"frames 300", "scene");
+				Assert.Matches("m_eventsGridGO\\s+EventDisplayObject\\(Clone\\)\\s+m_activeEventGO\\s+m_eventTimer \"\\d+:\\d\\d:\\d\\d:\\d\\d\"", output);
+				Assert.Contains("\nMinimap\n", output);
 			}
 		}
 
