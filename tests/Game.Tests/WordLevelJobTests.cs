@@ -70,5 +70,22 @@ namespace Game.Tests
 			Assert.Contains("WinPopup(Clone)", Player.Program.Screen());
 			EngineHost.Quit();
 		}
+
+		[Fact]
+		public void RunningOutOfShotsOffersASecondChanceThenLosesAndARetryWithoutHeartsOffersHearts()
+		{
+			Session.StartFresh("Gameplay");
+			Session.Run("frames 400");
+			// Shots into the empty corner pop nothing.
+			for (int i = 0; i < 11; i++) Session.Run("drag 540 1000 150 1800", "frames 100");
+			Session.Run("frames 300");
+			Assert.Contains("SecondChancePopup(Clone)", Player.Program.Screen());
+			Session.Run("click SecondChancePopup(Clone)/closeButton", "frames 300");
+			Assert.Contains("LosePopup(Clone)", Player.Program.Screen());
+			SaveService.instance.playerData.life = 0;
+			Session.Run("click LosePopup(Clone)/confirmButton", "frames 120");
+			Assert.Contains("BuyHeartsPopup(Clone)", Player.Program.Screen());
+			EngineHost.Quit();
+		}
 	}
 }
