@@ -87,5 +87,17 @@ namespace Game.Tests
 			Assert.Contains("BuyHeartsPopup(Clone)", Player.Program.Screen());
 			EngineHost.Quit();
 		}
+
+		[Fact]
+		public void TheBonusScrollingAndTreasureHuntLevelsStartTheirOwnGames()
+		{
+			foreach (var level in new[] { (5, "bonusModeGamePrefab(Clone)"), (7, "scrollingGamePrefab(Clone)"), (10, "treasureHuntGamePrefab(Clone)") })
+			{
+				PlayLevel(level.Item1);
+				Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+				Assert.Contains("\n" + level.Item2 + "\n", Player.Program.Screen());
+				EngineHost.Quit();
+			}
+		}
 	}
 }
