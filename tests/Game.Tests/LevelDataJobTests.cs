@@ -14,7 +14,7 @@ namespace Game.Tests
 		static readonly string LevelFolder = Path.Combine(System.AppContext.BaseDirectory, "Resources", "LevelData");
 
 		// A new player waits on the map until the server's files are downloaded, then plays the first level.
-		static BubbleColorMask[] PlayLevel1Downloading(string name)
+		static void PlayLevel1Downloading(string name)
 		{
 			Session.StartFresh("WorldMap");
 			AwaitDownload(name);
@@ -22,6 +22,10 @@ namespace Game.Tests
 			EngineHost.Quit();
 			Session.Start("Gameplay");
 			Session.Run("frames 60");
+		}
+
+		static BubbleColorMask[] Board()
+		{
 			BubbleColorMask[] board = Object.FindObjectOfType<Board>().cells.Where(c => c != null).Select(c => c.bubbleColorMask).ToArray();
 			EngineHost.Quit();
 			return board;
@@ -33,13 +37,31 @@ namespace Game.Tests
 			using (var server = new LocalServer())
 			{
 				Serve(server, "level_1_1.0.bytes", File.ReadAllBytes(Path.Combine(LevelFolder, "level_2.bytes")));
-				BubbleColorMask[] played = PlayLevel1Downloading("level_1_1.0.bytes");
+				PlayLevel1Downloading("level_1_1.0.bytes");
+				BubbleColorMask[] played = Board();
 				Assert.Equal(55, played.Length);
 				Assert.Equal(BubbleColorMask.Blue, played[0]);
 				foreach (byte[] bad in new[] { new byte[0], System.Text.Encoding.UTF8.GetBytes("not a level") })
 				{
 					Serve(server, "level_1_1.0.bytes", bad);
-					Assert.Equal(44, PlayLevel1Downloading("level_1_1.0.bytes").Length);
+					PlayLevel1Downloading("level_1_1.0.bytes");
+					Assert.Equal(44, Board().Length);
+				}
+			}
+			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
+		}
+
+		[Fact]
+		public void ASpreadsheetOverrideChangesALevelsShotsAndOneOfAnotherVersionIsIgnored()
+		{
+			using (var server = new LocalServer())
+			{
+				foreach (var sheet in new[] { ("1.3", "20"), ("1.2", "9") })
+				{
+					Serve(server, "SpreadsheetLevelData_1.3.csv", System.Text.Encoding.UTF8.GetBytes("Version," + sheet.Item1 + "\nLevel,Bubble Count,Star 1,Star 2,Star 3,,,,,,,,\n1,20,,,,,,,,,,,\n"));
+					PlayLevel1Downloading("SpreadsheetLevelData_1.3.csv");
+					Assert.Equal(sheet.Item2, Object.FindObjectOfType<BubbleCounterLabel>().GetComponentInChildren<UnityEngine.UI.Text>().text);
+					EngineHost.Quit();
 				}
 			}
 			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);

@@ -38,7 +38,6 @@ namespace Game.Tests
 			EditSave(save => { save["life"] = 2; save["lastLifeReplenished"] = now - 4 * HeartReplenishTimer.restoreDurationInSecs; });
 			using (new LocalServer())
 			{
-				ServerTime.isServerTimeFetched = false;
 				Session.Start("WorldMap");
 				for (int i = 0; i < 300 && !ServerTime.isServerTimeFetched; i++)
 				{

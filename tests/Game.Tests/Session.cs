@@ -70,9 +70,9 @@ namespace Game.Tests
 			}
 		}
 
-		// A new start of the program begins with no popups, no level chosen and an analytics SDK not yet
-		// started: the game and the SDK keep them in statics, which a new program starts without and the
-		// engine stand-in's reset does not clear.
+		// A new start of the program begins with no popups, no level chosen, no level table read, no server
+		// time and an analytics SDK not yet started: the game and the SDK keep them in statics, which a new
+		// program starts without and the engine stand-in's reset does not clear.
 		class ProgramStatics : QuameVio.BubbleShooter.PopupService
 		{
 			public static void Clear()
@@ -80,8 +80,15 @@ namespace Game.Tests
 				s_keyPopupTable = null;
 				s_popupKeyTable = null;
 				s_dimPopup = null;
-				typeof(QuameVio.BubbleShooter.BaseGameInitializer).GetField("s_levelConfiguration", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-				typeof(DeltaDNA.DDNA).GetField("s_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+				Reset(typeof(QuameVio.BubbleShooter.BaseGameInitializer), "s_levelConfiguration", null);
+				Reset(typeof(QuameVio.ZallaVan.LevelManager), "isInitialized", false);
+				Reset(typeof(DeltaDNA.DDNA), "s_Instance", null);
+				QuameVio.ZallaVan.ServerTime.isServerTimeFetched = QuameVio.ZallaVan.ServerTime.isFetchingServerTime = false;
+			}
+
+			static void Reset(Type type, string field, object value)
+			{
+				type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
 			}
 		}
 
