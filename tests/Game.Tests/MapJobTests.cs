@@ -1,3 +1,4 @@
+using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.ZallaVan;
 using UnityEngine;
@@ -112,6 +113,26 @@ namespace Game.Tests
 			spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal("MAP_PAID", spin["spinType"].ToString());
 			Assert.Equal((spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void MissionsCountProgressFromPlayAndASlotIsSwappedOnceADay()
+		{
+			PlayerData player = WordLevelJobTests.PlayLevel(12);
+			int progress = player.UserMissionSaveData.Sum(m => m.Progress);
+			Session.Run("drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240");
+			Assert.True(player.UserMissionSaveData.Sum(m => m.Progress) > progress);
+			EngineHost.Quit();
+
+			Session.Start("WorldMap");
+			Session.Run("frames 60");
+			player = SaveService.instance.playerData;
+			int first = player.UserMissionSaveData[0].MissionId;
+			Assert.Contains("m_swapButton", Player.Program.Screen());
+			Session.Run("click m_swapButton", "frames 120");
+			Assert.NotEqual(first, player.UserMissionSaveData[0].MissionId);
+			Assert.DoesNotContain("m_swapButton", Player.Program.Screen());
 			EngineHost.Quit();
 		}
 	}

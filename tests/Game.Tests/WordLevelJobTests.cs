@@ -11,7 +11,7 @@ namespace Game.Tests
 	public class WordLevelJobTests
 	{
 		// A player past the first five levels (the vowels are open to them) starts a level from the map.
-		static PlayerData PlayLevel(int number)
+		public static PlayerData PlayLevel(int number)
 		{
 			Session.StartFresh("WorldMap");
 			Session.Run("frames 30");
