@@ -135,5 +135,21 @@ namespace Game.Tests
 			Assert.DoesNotContain("m_swapButton", Player.Program.Screen());
 			EngineHost.Quit();
 		}
+
+		[Fact]
+		public void AWinFillsTheStarChestWhichOpensItsReward()
+		{
+			PlayerData player = WordLevelJobTests.PlayLevel(12);
+			// Stars of earlier wins: one short of the chest.
+			player.currentStarCountForChest = GameConstants.ints["STARCHEST_UNLOCK_QUANTITY"] - 1;
+			Session.Run(new[] { "key X" }.Concat(WordLevelJobTests.Solve("PINE FOREST")).Concat(new[] { "frames 600", "click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300",
+				"click WinPopup(Clone)/confirmButton", "frames 900" }).ToArray());
+			player = SaveService.instance.playerData;
+			Assert.Contains("StarRewardChestPopup(Clone)", Player.Program.Screen());
+			Assert.Equal(1, player.totalCollectedStarChests);
+			Assert.Equal(0, player.currentStarCountForChest);
+			Assert.True((int)SdkJobTests.LastEvent("starChest")["amount"] > 0);
+			EngineHost.Quit();
+		}
 	}
 }

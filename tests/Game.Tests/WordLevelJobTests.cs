@@ -51,7 +51,7 @@ namespace Game.Tests
 			EngineHost.Quit();
 		}
 
-		static string[] Solve(string answer)
+		public static string[] Solve(string answer)
 		{
 			return new[] { "click m_scaledSolveButton", "frames 60", "click SolveThePuzzlePopup(Clone)/confirmButton", "frames 120" }
 				.Concat(answer.Where(char.IsLetter).Select(c => "click SolveThePuzzleKeyboard(Clone)/" + c)).Concat(new[] { "click solveButton", "frames 600" }).ToArray();
