@@ -99,5 +99,15 @@ namespace Game.Tests
 				EngineHost.Quit();
 			}
 		}
+
+		[Fact]
+		public void AThreeStarTreasureHuntWinSavesTheTreasure()
+		{
+			PlayLevel(10); // HOT SOUP
+			Session.Run(new[] { "key X" }.Concat(Solve("HOT SOUP")).Concat(new[] { "frames 600" }).ToArray());
+			Assert.Equal(3, Object.FindObjectOfType<QuameVio.BubbleShooter.BubbleShooter>().stars);
+			EngineHost.Quit();
+			Assert.Contains("treasure_world1", System.IO.File.ReadAllText(System.IO.Path.Combine(Session.DataDir, "saves", "save_local.json")));
+		}
 	}
 }
