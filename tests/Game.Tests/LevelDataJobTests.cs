@@ -67,6 +67,24 @@ namespace Game.Tests
 			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
 		}
 
+		[Fact]
+		public void ADownloadedLevelOfTheOldFormatIsPlayed()
+		{
+			// Level 2 written as a level of version 0.0.2: plain JSON, each bubble's data a JSON string.
+			ILevelData level = new FlatBuffersLoader().LoadFromResources("level_2");
+			var old = new JObject { ["version"] = "0.0.2", ["rowCount"] = level.rowCount, ["starScore1"] = level.starScore1,
+				["bubbles"] = new JArray(level.bubbles.Select(b => new JObject { ["bubbleType"] = b.bubbleType, ["bubbleData"] = Newtonsoft.Json.JsonConvert.SerializeObject(b.bubbleData) })) };
+			using (var server = new LocalServer())
+			{
+				Serve(server, "level_1_1.0.txt", System.Text.Encoding.UTF8.GetBytes(old.ToString()));
+				PlayLevel1Downloading("level_1_1.0.txt");
+				BubbleColorMask[] played = Board();
+				Assert.Equal(55, played.Length);
+				Assert.Equal(BubbleColorMask.Blue, played[0]);
+			}
+			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
+		}
+
 		// Runs frames until the file is downloaded: downloads take real time, not the frames' time.
 		public static void AwaitDownload(string name)
 		{
