@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -71,8 +72,8 @@ namespace Game.Tests
 		}
 
 		// A new start of the program begins with no popups, no level chosen, no level table read, no server
-		// time and an analytics SDK not yet started: the game and the SDK keep them in statics, which a new
-		// program starts without and the engine stand-in's reset does not clear.
+		// time, no service running and an analytics SDK not yet started: the game and the SDK keep them in
+		// statics, which a new program starts without and the engine stand-in's reset does not clear.
 		class ProgramStatics : QuameVio.BubbleShooter.PopupService
 		{
 			public static void Clear()
@@ -84,11 +85,16 @@ namespace Game.Tests
 				Reset(typeof(QuameVio.ZallaVan.LevelManager), "isInitialized", false);
 				Reset(typeof(DeltaDNA.DDNA), "s_Instance", null);
 				QuameVio.ZallaVan.ServerTime.isServerTimeFetched = QuameVio.ZallaVan.ServerTime.isFetchingServerTime = false;
+				// The services that start once a program (missions, lives, unlimited hearts) mark it in a static.
+				foreach (Type type in typeof(QuameVio.ZallaVan.MissionManager).Assembly.GetTypes().Where(t => t.GetField("m_isRunning", Statics) != null))
+					Reset(type, "m_isRunning", false);
 			}
+
+			const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 
 			static void Reset(Type type, string field, object value)
 			{
-				type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
+				type.GetField(field, Statics).SetValue(null, value);
 			}
 		}
 
