@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +20,32 @@ namespace Game.Tests
 				LevelDataJobTests.AwaitDownload("Localization.csv");
 				Session.Run("frames 180");
 				Assert.Contains("inviteFriendsText \"Sign in\"", Player.Program.Screen());
+				EngineHost.Quit();
+			}
+			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
+		}
+
+		[Fact]
+		public void AFileAskedForByNameIsFetchedBeforeTheOthers()
+		{
+			using (var server = new LocalServer())
+			{
+				// The map asks for the event database by name; the content list names it last.
+				string list = Path.Combine(server.Folder, "TALTETRO.json");
+				var content = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(list));
+				var files = (Newtonsoft.Json.Linq.JArray)content["TALTETRO"];
+				var asked = files.First(f => (string)f["fileName"] == "MinimapEventDatabase.json");
+				asked.Remove();
+				files.Add(asked);
+				File.WriteAllText(list, content.ToString());
+				LevelDataJobTests.Serve(server, "Localization.csv", File.ReadAllBytes(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Localization.csv")));
+				Session.StartFresh("WorldMap");
+				LevelDataJobTests.AwaitDownload("Localization.csv");
+				Session.Run("frames 60");
+				string cache = Application.temporaryCachePath;
+				System.DateTime first = File.GetLastWriteTimeUtc(Path.Combine(cache, "MinimapEventDatabase.json"));
+				foreach (string other in files.Select(f => (string)f["fileName"]).Where(n => n != "MinimapEventDatabase.json"))
+					Assert.True(first < File.GetLastWriteTimeUtc(Path.Combine(cache, other)), other);
 				EngineHost.Quit();
 			}
 			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
