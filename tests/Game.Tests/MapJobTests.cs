@@ -84,7 +84,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheDailyWheelsFreeSpinGrantsItsWedgeAndASecondSpinThatDayCostsCoins()
+		public void TheDailyWheelsFreeSpinGrantsItsWedgeAndTheNextSpinsThatDayCostCoinsOrAGoldenSpin()
 		{
 			Session.StartFresh("WorldMap");
 			Session.Run("frames 30");
@@ -112,7 +112,19 @@ namespace Game.Tests
 			player = SaveService.instance.playerData;
 			spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal("MAP_PAID", spin["spinType"].ToString());
-			Assert.Equal((spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
+			int coins = player.GetCoins();
+			Assert.Equal((spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), coins);
+
+			// With a golden spin (as a reward gives it) the next one takes it instead of coins.
+			player.ModifyTrackedBoosterQuantity(TrackedBoosterType.Golden_Spins, 1);
+			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 60", "click DailyGiftWheelPopup(Clone)/closeButton", "frames 60");
+			EngineHost.Quit();
+			Session.Start("WorldMap");
+			Session.Run("frames 60", "click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
+			player = SaveService.instance.playerData;
+			spin = SdkJobTests.LastEvent("spinEvent");
+			Assert.Equal(0, player.GetTrackedBoosterQuantity(TrackedBoosterType.Golden_Spins));
+			Assert.Equal(coins + (spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
 			EngineHost.Quit();
 		}
 
