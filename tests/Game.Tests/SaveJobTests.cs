@@ -53,12 +53,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NoLifeIsSpentWhileUnlimitedHeartsRun()
+		public void UnlimitedHeartsExtendByTheHoursAddedAndNoLifeIsSpentWhileTheyRun()
 		{
-			Session.StartFresh("WorldMap");
-			Session.Run("frames 60");
-			EngineHost.Quit();
-			EditSave(save => save["m_unlimitedHeartsTimer"] = System.DateTimeOffset.Now.AddHours(1).ToString("o"));
+			// With this seed the daily wheel's free spin lands on unlimited hearts.
+			System.Environment.SetEnvironmentVariable("GAME_SEED", "18");
+			try
+			{
+				Session.StartFresh("WorldMap");
+				Session.Run("frames 30");
+				// A player to whom the wheel has been shown, with an hour of unlimited hearts left.
+				PlayerData player = SaveService.instance.playerData;
+				player.highestLevelCompletedIndex = 2;
+				player.unlockedDaily = player.hasSeenFTUEForDaily = player.hasSeenFTUEForStarChest = player.hasSeenFTUEForEventTab = true;
+				player.m_unlimitedHeartsTimer = System.DateTimeOffset.Now.AddHours(1);
+				EngineHost.Quit();
+
+				Session.Start("WorldMap");
+				Session.Run("frames 60", "click spinButton", "frames 900");
+				var spin = SdkJobTests.LastEvent("spinEvent");
+				Assert.Equal("UNLIMITED_HEART_HOURS", spin["itemName"]);
+				double hours = (SaveService.instance.playerData.m_unlimitedHeartsTimer - System.DateTimeOffset.Now).TotalHours;
+				Assert.InRange(hours, 1.45, 1.55);
+				EngineHost.Quit();
+			}
+			finally { System.Environment.SetEnvironmentVariable("GAME_SEED", null); }
+
 			Session.Start("Gameplay");
 			Session.Run("frames 400", "drag 540 1000 212 1325", "frames 240", "click pauseButton", "frames 30", "click quitButton", "frames 30");
 			// Leaving after a shot asks without the warning of a lost heart, and costs none.
