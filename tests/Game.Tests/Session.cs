@@ -71,9 +71,10 @@ namespace Game.Tests
 			}
 		}
 
-		// A new start of the program begins with no popups, no level chosen, no level table read, no server
-		// time, no service running and an analytics SDK not yet started: the game and the SDK keep them in
-		// statics, which a new program starts without and the engine stand-in's reset does not clear.
+		// A new start of the program begins with no popups, no level chosen, no level table or event
+		// database read, no server time, no service running and an analytics SDK not yet started: the game
+		// and the SDK keep them in statics, which a new program starts without and the engine stand-in's
+		// reset does not clear.
 		class ProgramStatics : QuameVio.BubbleShooter.PopupService
 		{
 			public static void Clear()
@@ -83,6 +84,7 @@ namespace Game.Tests
 				s_dimPopup = null;
 				Reset(typeof(QuameVio.BubbleShooter.BaseGameInitializer), "s_levelConfiguration", null);
 				Reset(typeof(QuameVio.ZallaVan.LevelManager), "isInitialized", false);
+				Reset(typeof(QuameVio.Minimap.MinimapEventManager), "m_minimapEventDatabase", null);
 				Reset(typeof(DeltaDNA.DDNA), "s_Instance", null);
 				QuameVio.ZallaVan.ServerTime.isServerTimeFetched = QuameVio.ZallaVan.ServerTime.isFetchingServerTime = false;
 				// The services that start once a program (missions, lives, unlimited hearts) mark it in a static.
