@@ -24,6 +24,7 @@ namespace Game.Tests
 			Session.Run("frames 60");
 		}
 
+		// The colours on the board of the level played; the run ends.
 		static BubbleColorMask[] Board()
 		{
 			BubbleColorMask[] board = Object.FindObjectOfType<Board>().cells.Where(c => c != null).Select(c => c.bubbleColorMask).ToArray();
