@@ -1,3 +1,4 @@
+using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.ZallaVan;
 using UnityEngine;
@@ -83,7 +84,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheDailyWheelsFreeSpinGrantsItsWedgeAndASecondSpinThatDayCostsCoins()
+		public void TheDailyWheelsFreeSpinGrantsItsWedgeAndTheNextSpinsThatDayCostCoinsOrAGoldenSpin()
 		{
 			Session.StartFresh("WorldMap");
 			Session.Run("frames 30");
@@ -111,7 +112,55 @@ namespace Game.Tests
 			player = SaveService.instance.playerData;
 			spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal("MAP_PAID", spin["spinType"].ToString());
-			Assert.Equal((spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
+			int coins = player.GetCoins();
+			Assert.Equal((spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), coins);
+
+			// With a golden spin (as a reward gives it) the next one takes it instead of coins.
+			player.ModifyTrackedBoosterQuantity(TrackedBoosterType.Golden_Spins, 1);
+			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 60", "click DailyGiftWheelPopup(Clone)/closeButton", "frames 60");
+			EngineHost.Quit();
+			Session.Start("WorldMap");
+			Session.Run("frames 60", "click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
+			player = SaveService.instance.playerData;
+			spin = SdkJobTests.LastEvent("spinEvent");
+			Assert.Equal(0, player.GetTrackedBoosterQuantity(TrackedBoosterType.Golden_Spins));
+			Assert.Equal(coins + (spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void MissionsCountProgressFromPlayAndASlotIsSwappedOnceADay()
+		{
+			PlayerData player = WordLevelJobTests.PlayLevel(12);
+			int progress = player.UserMissionSaveData.Sum(m => m.Progress);
+			Session.Run("drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240");
+			Assert.True(player.UserMissionSaveData.Sum(m => m.Progress) > progress);
+			EngineHost.Quit();
+
+			Session.Start("WorldMap");
+			Session.Run("frames 60");
+			player = SaveService.instance.playerData;
+			int first = player.UserMissionSaveData[0].MissionId;
+			Assert.Contains("m_swapButton", Player.Program.Screen());
+			Session.Run("click m_swapButton", "frames 120");
+			Assert.NotEqual(first, player.UserMissionSaveData[0].MissionId);
+			Assert.DoesNotContain("m_swapButton", Player.Program.Screen());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void AWinFillsTheStarChestWhichOpensItsReward()
+		{
+			PlayerData player = WordLevelJobTests.PlayLevel(12);
+			// Stars of earlier wins: one short of the chest.
+			player.currentStarCountForChest = GameConstants.ints["STARCHEST_UNLOCK_QUANTITY"] - 1;
+			Session.Run(new[] { "key X" }.Concat(WordLevelJobTests.Solve("PINE FOREST")).Concat(new[] { "frames 600", "click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300",
+				"click WinPopup(Clone)/confirmButton", "frames 900" }).ToArray());
+			player = SaveService.instance.playerData;
+			Assert.Contains("StarRewardChestPopup(Clone)", Player.Program.Screen());
+			Assert.Equal(1, player.totalCollectedStarChests);
+			Assert.Equal(0, player.currentStarCountForChest);
+			Assert.True((int)SdkJobTests.LastEvent("starChest")["amount"] > 0);
 			EngineHost.Quit();
 		}
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -77,9 +78,10 @@ namespace Game.Tests
 			}
 		}
 
-		// A new start of the program begins with no popups, no level chosen and an analytics SDK not yet
-		// started: the game and the SDK keep them in statics, which a new program starts without and the
-		// engine stand-in's reset does not clear.
+		// A new start of the program begins with no popups, no level chosen, no level table or event
+		// database read, no server time, no service running and an analytics SDK not yet started: the game
+		// and the SDK keep them in statics, which a new program starts without and the engine stand-in's
+		// reset does not clear.
 		class ProgramStatics : QuameVio.BubbleShooter.PopupService
 		{
 			public static void Clear()
@@ -87,8 +89,21 @@ namespace Game.Tests
 				s_keyPopupTable = null;
 				s_popupKeyTable = null;
 				s_dimPopup = null;
-				typeof(QuameVio.BubbleShooter.BaseGameInitializer).GetField("s_levelConfiguration", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-				typeof(DeltaDNA.DDNA).GetField("s_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+				Reset(typeof(QuameVio.BubbleShooter.BaseGameInitializer), "s_levelConfiguration", null);
+				Reset(typeof(QuameVio.ZallaVan.LevelManager), "isInitialized", false);
+				Reset(typeof(QuameVio.Minimap.MinimapEventManager), "m_minimapEventDatabase", null);
+				Reset(typeof(DeltaDNA.DDNA), "s_Instance", null);
+				QuameVio.ZallaVan.ServerTime.isServerTimeFetched = QuameVio.ZallaVan.ServerTime.isFetchingServerTime = false;
+				// The services that start once a program (missions, lives, unlimited hearts) mark it in a static.
+				foreach (Type type in typeof(QuameVio.ZallaVan.MissionManager).Assembly.GetTypes().Where(t => t.GetField("m_isRunning", Statics) != null))
+					Reset(type, "m_isRunning", false);
+			}
+
+			const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+
+			static void Reset(Type type, string field, object value)
+			{
+				type.GetField(field, Statics).SetValue(null, value);
 			}
 		}
 

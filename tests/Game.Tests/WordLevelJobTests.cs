@@ -11,7 +11,7 @@ namespace Game.Tests
 	public class WordLevelJobTests
 	{
 		// A player past the first five levels (the vowels are open to them) starts a level from the map.
-		static PlayerData PlayLevel(int number)
+		public static PlayerData PlayLevel(int number)
 		{
 			Session.StartFresh("WorldMap");
 			Session.Run("frames 30");
@@ -51,7 +51,7 @@ namespace Game.Tests
 			EngineHost.Quit();
 		}
 
-		static string[] Solve(string answer)
+		public static string[] Solve(string answer)
 		{
 			return new[] { "click m_scaledSolveButton", "frames 60", "click SolveThePuzzlePopup(Clone)/confirmButton", "frames 120" }
 				.Concat(answer.Where(char.IsLetter).Select(c => "click SolveThePuzzleKeyboard(Clone)/" + c)).Concat(new[] { "click solveButton", "frames 600" }).ToArray();
@@ -69,6 +69,45 @@ namespace Game.Tests
 			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300");
 			Assert.Contains("WinPopup(Clone)", Player.Program.Screen());
 			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void RunningOutOfShotsOffersASecondChanceThenLosesAndARetryWithoutHeartsOffersHearts()
+		{
+			Session.StartFresh("Gameplay");
+			Session.Run("frames 400");
+			// Shots into the empty corner pop nothing.
+			for (int i = 0; i < 11; i++) Session.Run("drag 540 1000 150 1800", "frames 100");
+			Session.Run("frames 300");
+			Assert.Contains("SecondChancePopup(Clone)", Player.Program.Screen());
+			Session.Run("click SecondChancePopup(Clone)/closeButton", "frames 300");
+			Assert.Contains("LosePopup(Clone)", Player.Program.Screen());
+			SaveService.instance.playerData.life = 0;
+			Session.Run("click LosePopup(Clone)/confirmButton", "frames 120");
+			Assert.Contains("BuyHeartsPopup(Clone)", Player.Program.Screen());
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void TheBonusScrollingAndTreasureHuntLevelsStartTheirOwnGames()
+		{
+			foreach (var level in new[] { (5, "bonusModeGamePrefab(Clone)"), (7, "scrollingGamePrefab(Clone)"), (10, "treasureHuntGamePrefab(Clone)") })
+			{
+				PlayLevel(level.Item1);
+				Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+				Assert.Contains("\n" + level.Item2 + "\n", Player.Program.Screen());
+				EngineHost.Quit();
+			}
+		}
+
+		[Fact]
+		public void AThreeStarTreasureHuntWinSavesTheTreasure()
+		{
+			PlayLevel(10); // HOT SOUP
+			Session.Run(new[] { "key X" }.Concat(Solve("HOT SOUP")).Concat(new[] { "frames 600" }).ToArray());
+			Assert.Equal(3, Object.FindObjectOfType<QuameVio.BubbleShooter.BubbleShooter>().stars);
+			EngineHost.Quit();
+			Assert.Contains("treasure_world1", System.IO.File.ReadAllText(System.IO.Path.Combine(Session.DataDir, "saves", "save_local.json")));
 		}
 	}
 }
