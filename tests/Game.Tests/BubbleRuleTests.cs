@@ -15,8 +15,7 @@ namespace Game.Tests
 		// Gameplay scene.
 		static void PlayLevel(int level)
 		{
-			BaseGameInitializer.SetLevelConfiguration("levelIndex", level - 1);
-			Session.StartFresh("Gameplay");
+			Session.StartFresh("Gameplay", () => BaseGameInitializer.SetLevelConfiguration("levelIndex", level - 1));
 			Session.Run("frames 400");
 		}
 

@@ -25,18 +25,22 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable("GAME_SERVER", online ? "http://127.0.0.1:9" : null);
 		}
 
-		public static void Start(string scene = "Title")
+		// Each start gives the game fresh statics (EngineHost.Reset); handedOver sets what an earlier scene
+		// would have left in them (e.g. the level configuration the map hands over) before the scene loads.
+		public static void Start(string scene = "Title", Action handedOver = null)
 		{
 			EngineHost.Reset();
+			handedOver?.Invoke();
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
 			EngineHost.Step(1);
 		}
 
 		// A first start on this machine: no saved data.
-		public static void StartFresh(string scene)
+		public static void StartFresh(string scene, Action handedOver = null)
 		{
 			EngineHost.Reset();
+			handedOver?.Invoke();
 			if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);

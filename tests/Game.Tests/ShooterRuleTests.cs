@@ -20,8 +20,7 @@ namespace Game.Tests
 		// Starts the given level (counted from 1) as the map would and waits for its first turn.
 		static void StartLevel(int level)
 		{
-			BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, level - 1);
-			Session.StartFresh("Gameplay");
+			Session.StartFresh("Gameplay", () => BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, level - 1));
 			Session.Run("frames 400");
 		}
 

@@ -54,8 +54,7 @@ namespace Game.Tests
 			Directory.CreateDirectory(Session.DataDir);
 			File.WriteAllText(DataFile, "{\"watches\":[{\"key\":\"clock\",\"startString\":\"" + future + "\",\"endString\":\"" + future + "\",\"gameActive\":3,\"gameTotal\":4,\"isMucked\":false}]}");
 			string found = null;
-			StopWatch.OnMuckingFound = key => found = key;
-			Session.Start();
+			Session.Start("Title", () => StopWatch.OnMuckingFound = key => found = key);
 			Assert.Equal("clock", found);
 			Assert.True(StopWatch.Finish("clock").isMucked);
 			StopWatch.OnMuckingFound = null;

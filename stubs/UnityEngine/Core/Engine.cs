@@ -963,6 +963,41 @@ namespace UnityEngine
             Application.s_quitRequested = false;
             Application.isFocused = true;
             Application.ResetPaths();
+            ResetGameStatics();
+        }
+
+        // A new start of the program begins with fresh statics: the game's static fields (singletons, the popup
+        // service's tables, caches, events) are zeroed and its type initializers run again, so nothing of an
+        // earlier run in this process (tests start the program many times) reaches the next. Reflection's
+        // TypeInitializer.Invoke does not run an initializer twice, so each is called from a dynamic method.
+        static List<FieldInfo> s_gameStatics;
+        static List<Action> s_gameInitializers;
+
+        static void ResetGameStatics()
+        {
+            if (s_gameInitializers == null)
+            {
+                Assembly game;
+                try { game = Assembly.Load("Game"); } catch (Exception) { return; }
+                var types = TypesOf(game).Where(t => !t.ContainsGenericParameters).ToList();
+                foreach (var t in types.ToArray())
+                    for (var b = t.BaseType; b != null && b.Assembly == game; b = b.BaseType)
+                        if (b.IsConstructedGenericType && !types.Contains(b)) types.Add(b);
+                s_gameStatics = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    .Where(f => !f.IsLiteral && !f.IsInitOnly).ToList();
+                s_gameInitializers = new List<Action>();
+                foreach (var t in types.Where(t => t.TypeInitializer != null))
+                {
+                    var method = new System.Reflection.Emit.DynamicMethod(t.Name + "_cctor", null, Type.EmptyTypes, t.Module, true);
+                    var il = method.GetILGenerator();
+                    il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
+                    il.Emit(System.Reflection.Emit.OpCodes.Ret);
+                    s_gameInitializers.Add((Action)method.CreateDelegate(typeof(Action)));
+                }
+            }
+            foreach (var f in s_gameStatics) f.SetValue(null, null);
+            foreach (var init in s_gameInitializers)
+                try { init(); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 
