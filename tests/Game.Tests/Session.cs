@@ -26,21 +26,24 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable("GAME_SERVER", online ? "http://127.0.0.1:9" : null);
 		}
 
-		// A new process holds none of the popups that the game keeps in PopupService's static tables.
-		public static void Start(string scene = "Title")
+		// Each start gives the game fresh statics (EngineHost.Reset); handedOver sets what an earlier scene
+		// would have left in them (e.g. the level configuration the map hands over) before the scene loads.
+		public static void Start(string scene = "Title", Action handedOver = null)
 		{
 			EngineHost.Reset();
 			ProgramStatics.Clear();
+			handedOver?.Invoke();
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
 			EngineHost.Step(1);
 		}
 
 		// A first start on this machine: no saved data.
-		public static void StartFresh(string scene)
+		public static void StartFresh(string scene, Action handedOver = null)
 		{
 			EngineHost.Reset();
 			ProgramStatics.Clear();
+			handedOver?.Invoke();
 			if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
 			Player.SceneTable.RegisterAll();
 			EngineHost.Boot(scene);
@@ -78,32 +81,13 @@ namespace Game.Tests
 			}
 		}
 
-		// A new start of the program begins with no popups, no level chosen, no level table or event
-		// database read, no server time, no service running and an analytics SDK not yet started: the game
-		// and the SDK keep them in statics, which a new program starts without and the engine stand-in's
-		// reset does not clear.
-		class ProgramStatics : QuameVio.BubbleShooter.PopupService
+		// The analytics SDK stand-in keeps its instance in a static outside the game's assembly, which the
+		// engine's reset of the game's statics does not reach; a new program starts without it.
+		static class ProgramStatics
 		{
 			public static void Clear()
 			{
-				s_keyPopupTable = null;
-				s_popupKeyTable = null;
-				s_dimPopup = null;
-				Reset(typeof(QuameVio.BubbleShooter.BaseGameInitializer), "s_levelConfiguration", null);
-				Reset(typeof(QuameVio.ZallaVan.LevelManager), "isInitialized", false);
-				Reset(typeof(QuameVio.Minimap.MinimapEventManager), "m_minimapEventDatabase", null);
-				Reset(typeof(DeltaDNA.DDNA), "s_Instance", null);
-				QuameVio.ZallaVan.ServerTime.isServerTimeFetched = QuameVio.ZallaVan.ServerTime.isFetchingServerTime = false;
-				// The services that start once a program (missions, lives, unlimited hearts) mark it in a static.
-				foreach (Type type in typeof(QuameVio.ZallaVan.MissionManager).Assembly.GetTypes().Where(t => t.GetField("m_isRunning", Statics) != null))
-					Reset(type, "m_isRunning", false);
-			}
-
-			const System.Reflection.BindingFlags Statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-
-			static void Reset(Type type, string field, object value)
-			{
-				type.GetField(field, Statics).SetValue(null, value);
+				typeof(DeltaDNA.DDNA).GetField("s_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			}
 		}
 
