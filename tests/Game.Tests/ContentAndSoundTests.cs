@@ -7,17 +7,22 @@ using Xunit;
 namespace Game.Tests
 {
 	// Content from the server and the game's sound, as a player meets them from the start.
-	public class ContentAndSoundTests
+	public class ContentAndSoundTests : IDisposable
 	{
 		static readonly string Cache = Path.Combine(Session.DataDir, "cache");
 
 		// Downloads go to the CDN path of a bundle id the download manager knows: its first.
-		static ContentAndSoundTests()
+		public ContentAndSoundTests()
 		{
 			string root = AppContext.BaseDirectory;
 			while (!File.Exists(Path.Combine(root, "Game.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
 			string code = File.ReadAllText(Path.Combine(root, "001_QuameVio/src/QuameVio/ServerService/PriorityDownloadManager.cs"));
 			Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", Regex.Match(code, "case \"([^\"]+)\"").Groups[1].Value);
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
 		}
 
 		// A first start on this machine with the server running: nothing saved but the server's folder.
