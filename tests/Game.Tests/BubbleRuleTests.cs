@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// The special bubbles' rules in the levels that hold them, and the level editor's brushes.
-	public class BubbleRuleTests : System.IDisposable
+	public class BubbleRuleTests
 	{
 		// Level N as the world map hands it over: its index in the level configuration, then the
 		// Gameplay scene.
@@ -17,12 +17,6 @@ namespace Game.Tests
 		{
 			Session.StartFresh("Gameplay", () => BaseGameInitializer.SetLevelConfiguration("levelIndex", level - 1));
 			Session.Run("frames 400");
-		}
-
-		// The next test starts at the first level again.
-		public void Dispose()
-		{
-			BaseGameInitializer.SetLevelConfiguration("levelIndex", 0);
 		}
 
 		// Fires at the board cell (col, row), then lets the shot land and the turn end; what the

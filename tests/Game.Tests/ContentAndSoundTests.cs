@@ -7,15 +7,9 @@ using Xunit;
 namespace Game.Tests
 {
 	// Content from the server and the game's sound, as a player meets them from the start.
-	public class ContentAndSoundTests : IDisposable
+	public class ContentAndSoundTests
 	{
 		static readonly string Cache = Path.Combine(Session.DataDir, "cache");
-
-		// The player's own build again: no bundle id that the download manager knows.
-		public void Dispose()
-		{
-			Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
-		}
 
 		// A first start on this machine with the server running: nothing saved but the server's folder.
 		static void StartFresh(string scene)
@@ -25,15 +19,9 @@ namespace Game.Tests
 			Session.Start(scene);
 		}
 
-		// The server without the cruise schedule, whose event would stay loaded in this test process;
-		// downloads go to the CDN path of a bundle id the download manager knows (its first) until the
-		// test ends.
+		// The server without the cruise schedule, whose event would stay loaded in this test process.
 		static LocalServer Server()
 		{
-			string root = AppContext.BaseDirectory;
-			while (!File.Exists(Path.Combine(root, "Game.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-			string code = File.ReadAllText(Path.Combine(root, "001_QuameVio/src/QuameVio/ServerService/PriorityDownloadManager.cs"));
-			Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", Regex.Match(code, "case \"([^\"]+)\"").Groups[1].Value);
 			var server = new LocalServer();
 			File.Delete(Path.Combine(server.Folder, "MinimapEventDatabase.json"));
 			File.WriteAllText(List(server), Unlisted(server, "MinimapEventDatabase.json"));

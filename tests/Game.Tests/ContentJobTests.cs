@@ -22,7 +22,6 @@ namespace Game.Tests
 				Assert.Contains("inviteFriendsText \"Sign in\"", Player.Program.Screen());
 				EngineHost.Quit();
 			}
-			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
 		}
 
 		[Fact]
@@ -48,7 +47,6 @@ namespace Game.Tests
 					Assert.True(first < File.GetLastWriteTimeUtc(Path.Combine(cache, other)), other);
 				EngineHost.Quit();
 			}
-			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using QuameVio.BubbleShooter;
 using UnityEngine;
@@ -49,7 +48,6 @@ namespace Game.Tests
 					Assert.Equal(44, Board().Length);
 				}
 			}
-			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
 		}
 
 		[Fact]
@@ -65,7 +63,6 @@ namespace Game.Tests
 					EngineHost.Quit();
 				}
 			}
-			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
 		}
 
 		[Fact]
@@ -83,7 +80,6 @@ namespace Game.Tests
 				Assert.Equal(55, played.Length);
 				Assert.Equal(BubbleColorMask.Blue, played[0]);
 			}
-			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", null);
 		}
 
 		// Runs frames until the file is downloaded: downloads take real time, not the frames' time.
@@ -96,14 +92,9 @@ namespace Game.Tests
 			}
 		}
 
-		// Puts a file on the content server and in its content list. The game downloads only under a
-		// bundle id that its download manager knows, so the first one its source lists is taken.
+		// Puts a file on the content server and in its content list.
 		public static void Serve(LocalServer server, string name, byte[] bytes)
 		{
-			string root = System.AppContext.BaseDirectory;
-			while (!File.Exists(Path.Combine(root, "Game.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-			string source = File.ReadAllText(Path.Combine(root, "001_QuameVio", "src", "QuameVio", "ServerService", "PriorityDownloadManager.cs"));
-			System.Environment.SetEnvironmentVariable("GAME_BUNDLE_ID", Regex.Match(source, "case \"([^\"]+)\":").Groups[1].Value);
 			File.WriteAllBytes(Path.Combine(server.Folder, name), bytes);
 			string list = Path.Combine(server.Folder, "TALTETRO.json");
 			JObject content = JObject.Parse(File.ReadAllText(list));

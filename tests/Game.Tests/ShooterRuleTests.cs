@@ -38,7 +38,6 @@ namespace Game.Tests
 
 		static void Quit()
 		{
-			BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 0);
 			EngineHost.Quit();
 		}
 

@@ -57,7 +57,6 @@ namespace Game.Tests
 			Session.Start("Title", () => StopWatch.OnMuckingFound = key => found = key);
 			Assert.Equal("clock", found);
 			Assert.True(StopWatch.Finish("clock").isMucked);
-			StopWatch.OnMuckingFound = null;
 			EngineHost.Quit();
 		}
 	}
