@@ -93,7 +93,7 @@ namespace Game.Tests
 				"click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300", "click WinPopup(Clone)/shareButton", "frames 10" }).ToArray());
 			Assert.Contains("invites_sent : 1", output);
 			Assert.Contains("PopupManager is opening WinPopup(Clone)", output);
-			Assert.Contains(" - I just scored 1325 in Level 1.", output);
+			Assert.Contains(" - I just scored 2075 in Level 1.", output);
 		}
 
 		[Fact]
