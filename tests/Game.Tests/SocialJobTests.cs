@@ -13,8 +13,8 @@ namespace Game.Tests
 				"\"friends\": [{\"id\": \"" + friend + "\", \"name\": \"" + friendName + " Example\", \"first_name\": \"" + friendName + "\", \"installed\": true}], \"requests\": []}" };
 		}
 
-		// The map's settings sign the player in; the sign-in reward is confirmed.
-		static readonly string[] SignIn = { "frames 60", "click settingsButton", "frames 30", "click SettingsPopup(Clone)/facebookButton", "frames 120",
+		// The cruise event's introduction is closed, the map's settings sign the player in; the sign-in reward is confirmed.
+		static readonly string[] SignIn = { "frames 60", "click MinimapMetaFtuePopup(Clone)/closeButton", "frames 30", "click settingsButton", "frames 30", "click SettingsPopup(Clone)/facebookButton", "frames 120",
 			"click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300" };
 
 		static readonly string[] SendLife = { "click settingsButton", "frames 30", "click sendLivesButton", "frames 120", "click m_toggle", "frames 5", "click m_sendButton", "frames 200" };

@@ -49,7 +49,7 @@ namespace Game.Tests
 			using (new LocalServer())
 			{
 				Session.StartFresh("WorldMap");
-				Session.Run("frames 30", "click currencyStoreButton", "frames 10");
+				Session.Run("frames 30", "click MinimapMetaFtuePopup(Clone)/closeButton", "frames 30", "click currencyStoreButton", "frames 10");
 				UnityEngine.Purchasing.StandInStore.DeferNextPurchase();
 				Session.Run("click contractedButtonsContainer/storeItem(Clone)/purchaseButton");
 				// The receipt goes to the backend's check in real time, so the frames go on until its answer is in.
@@ -75,7 +75,7 @@ namespace Game.Tests
 			{
 				string output = Session.Play("WorldMap", "1", new[] { "facebook_users.json", Users, "backend/players/100002.json",
 					"{\"facebookid\": \"100002\", \"highestLevelCompletedIndex\": 3, \"levelResults\": {\"0\": {\"levelIndex\": 0, \"score\": 1200, \"stars\": 3}}}" },
-					LogIn.Concat(new[] { "screen", "click settingsButton", "frames 20", "click sendLivesButton", "frames 60", "screen",
+					new[] { "frames 30", "click MinimapMetaFtuePopup(Clone)/closeButton" }.Concat(LogIn).Concat(new[] { "screen", "click settingsButton", "frames 20", "click sendLivesButton", "frames 60", "screen",
 					"click SendLivesPopup(Clone)/closeButton", "frames 30", "click Level1", "frames 60", "screen" }).ToArray()).Replace("\r", "");
 				Assert.Contains("Level5 <button>\n          regularLockedIcon\n          playerAvatarPlacement", output);
 				Assert.Contains("m_nameText \"Bo\"", output);
