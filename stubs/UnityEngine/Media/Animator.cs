@@ -311,7 +311,6 @@ namespace UnityEngine
                     p.b = false;
                     target = ev;
                 }
-                else if (IsStaleBool(ev)) continue;
                 else target = ev;
                 ChangeState(target);
             }
@@ -319,15 +318,6 @@ namespace UnityEngine
             foreach (var e in m_Behaviours.ToArray())
                 if (e.stateName == null || e.stateName == CurrentState)
                     Call(() => e.behaviour.OnStateUpdate(this, info, 0));
-        }
-
-        // As in Unity, a bool's transition is taken only while the bool holds its value: an event of a bool set
-        // on and off again in one frame is dropped, so a popup switched on and off does not loop intro/outro.
-        bool IsStaleBool(string ev)
-        {
-            int eq = ev.LastIndexOf('=');
-            Param p;
-            return eq > 0 && m_Params.TryGetValue(ev.Substring(0, eq), out p) && p.type == ParamType.Bool && p.b != (ev.Substring(eq + 1) == "true");
         }
 
         void ChangeState(string target)
