@@ -170,7 +170,7 @@ namespace Game.Tests
 				ShootAtItsColour(shooter);
 			}
 			// Won: the answer's last letters are shown (the test ends before the win's popups).
-			for (int i = 0; i < 20 && !Section(Player.Program.Screen(), "WordBoard(Clone)").Contains("letter \"P\""); i++)
+			for (int i = 0; i < 20 && shooter.wordBoard.isRevealingLetters; i++)
 			{
 				Session.Run("frames 10");
 			}
