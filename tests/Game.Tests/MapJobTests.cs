@@ -131,7 +131,7 @@ namespace Game.Tests
 		[Fact]
 		public void MissionsCountProgressFromPlayAndASlotIsSwappedOnceADay()
 		{
-			PlayerData player = WordLevelJobTests.PlayLevel(12);
+			PlayerData player = WordLevelJobTests.PlayLevel(13);
 			int progress = player.UserMissionSaveData.Sum(m => m.Progress);
 			Session.Run("drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240");
 			Assert.True(player.UserMissionSaveData.Sum(m => m.Progress) > progress);
@@ -151,10 +151,10 @@ namespace Game.Tests
 		[Fact]
 		public void AWinFillsTheStarChestWhichOpensItsReward()
 		{
-			PlayerData player = WordLevelJobTests.PlayLevel(12);
+			PlayerData player = WordLevelJobTests.PlayLevel(13);
 			// Stars of earlier wins: one short of the chest.
 			player.currentStarCountForChest = GameConstants.ints["STARCHEST_UNLOCK_QUANTITY"] - 1;
-			Session.Run(new[] { "key X" }.Concat(WordLevelJobTests.Solve("PINE FOREST")).Concat(new[] { "frames 600", "click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300",
+			Session.Run(new[] { "key X" }.Concat(WordLevelJobTests.Solve("ROCK BAND")).Concat(new[] { "frames 600", "click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 300",
 				"click WinPopup(Clone)/confirmButton", "frames 900" }).ToArray());
 			player = SaveService.instance.playerData;
 			Assert.Contains("StarRewardChestPopup(Clone)", Player.Program.Screen());
