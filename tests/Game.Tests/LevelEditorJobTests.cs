@@ -43,5 +43,28 @@ namespace Game.Tests
 			Assert.Equal("LevelEditor", SceneManager.GetActiveScene().name);
 			EngineHost.Quit();
 		}
+
+		// The colours of row 2's first three cells on the editor's board ("-" for an empty cell).
+		static string Row2()
+		{
+			IBoard board = Object.FindObjectOfType<QuameVio.ZallaVan.LevelEditor.ZallaVanLevelEditor>().board;
+			return string.Join(" ", Enumerable.Range(0, 3).Select(col => board.GetCell(col, 2) == null ? "-" : board.GetCell(col, 2).bubbleColorMask.ToString()));
+		}
+
+		[Fact]
+		public void TheSelectionToolCopiesRotatesFlipsAndPastesWithAndWithoutEmptyCells()
+		{
+			Session.StartFresh("LevelEditor");
+			// Red on row 2; blue, an empty cell and green on row 0, selected with a drag.
+			Session.Run("frames 30", "click Red", "touch 71 830", "touch 165 830", "touch 259 830",
+				"click Blue", "touch 71 992", "click Green", "touch 259 992", "key L", "drag 30 1030 300 960");
+			// Three turns of 60 degrees reverse the row; the paste keeps the red under the empty cell.
+			Session.Run("key A", "key A", "click mRotateClockwiseButton", "touch 71 830");
+			Assert.Equal("GREEN BUBBLE_COLOR_RED BLUE", Row2());
+			// A flip turns it back, and with empty cells pasted the red goes.
+			Session.Run("key D", "click mNegSpaceToggle", "touch 71 830");
+			Assert.Equal("BLUE - GREEN", Row2());
+			EngineHost.Quit();
+		}
 	}
 }
