@@ -105,6 +105,8 @@ namespace Player
 				EngineHost.RegisterPrefab(Folder + "AnimatedLetterArt/" + c, () => Art(c, true, typeof(Animator)));
 				EngineHost.RegisterPrefab(Folder + "IngredientArt/" + c, () => Art(c, false, typeof(IngredientBubbleArt)));
 			}
+			EngineHost.RegisterPrefab(Folder + "Art/Random", () => Art("Random", false));
+			EngineHost.RegisterPrefab(Folder + "LetterArt/Random", () => Art("Random", true));
 			EngineHost.RegisterPrefab(Folder + "LetterEffect", LetterEffect);
 			EngineHost.RegisterPrefab(Folder + "LetterPopEffect", () => PopEffect("LetterPopEffect", false));
 			EngineHost.RegisterPrefab(Folder + "WrongLetterEffect", () => PopEffect("WrongLetterEffect", true));
@@ -395,7 +397,7 @@ namespace Player
 			for (int i = 0; i < s_colors.Length; i++)
 				pairs.Add(new ColorGameObjectPlacement(s_colors[i], Load(artFolder + s_colorNames[i]), placement));
 			SceneTable.Set(bubble, "artPrefabPairs", pairs.ToArray());
-			SceneTable.Set(bubble, "randomBubbleArtPrefab", Load(artFolder + s_colorNames[0]));
+			SceneTable.Set(bubble, "randomBubbleArtPrefab", Load(artFolder + "Random"));
 			if (bubble is ZallaVanColoredBubble)
 				SceneTable.Set(bubble, "newPopSfx", new List<AudioClip> { Sounds.Clip("pop") });
 			if (bubble is LetterBubble letterBubble)

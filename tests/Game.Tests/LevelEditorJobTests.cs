@@ -44,11 +44,11 @@ namespace Game.Tests
 			EngineHost.Quit();
 		}
 
-		// The colours of row 2's first three cells on the editor's board ("-" for an empty cell).
-		static string Row2()
+		// The colours of a row's first three cells on the editor's board ("-" for an empty cell).
+		static string Row(int row)
 		{
 			IBoard board = Object.FindObjectOfType<QuameVio.ZallaVan.LevelEditor.ZallaVanLevelEditor>().board;
-			return string.Join(" ", Enumerable.Range(0, 3).Select(col => board.GetCell(col, 2) == null ? "-" : board.GetCell(col, 2).bubbleColorMask.ToString()));
+			return string.Join(" ", Enumerable.Range(0, 3).Select(col => board.GetCell(col, row) == null ? "-" : board.GetCell(col, row).bubbleColorMask.ToString()));
 		}
 
 		[Fact]
@@ -60,10 +60,22 @@ namespace Game.Tests
 				"click Blue", "touch 71 992", "click Green", "touch 259 992", "key L", "drag 30 1030 300 960");
 			// Three turns of 60 degrees reverse the row; the paste keeps the red under the empty cell.
 			Session.Run("key A", "key A", "click mRotateClockwiseButton", "touch 71 830");
-			Assert.Equal("GREEN BUBBLE_COLOR_RED BLUE", Row2());
+			Assert.Equal("GREEN BUBBLE_COLOR_RED BLUE", Row(2));
 			// A flip turns it back, and with empty cells pasted the red goes.
 			Session.Run("key D", "click mNegSpaceToggle", "touch 71 830");
-			Assert.Equal("BLUE - GREEN", Row2());
+			Assert.Equal("BLUE - GREEN", Row(2));
+			EngineHost.Quit();
+		}
+
+		[Fact]
+		public void QGivesTheRandomBubblesAColourByTheirRandomizersWeights()
+		{
+			Session.StartFresh("LevelEditor");
+			Session.Run("frames 30", "click randomsPanelTab", "type RandomA/Blue 0", "type RandomA/Red 0", "type RandomA/Yellow 0",
+				"click RandomA", "touch 71 992", "touch 165 992");
+			Assert.Contains("Random\n          randomBubbleText \"A\"", Player.Program.Screen().Replace("\r", ""));
+			Session.Run("key Q");
+			Assert.Equal("GREEN GREEN -", Row(0));
 			EngineHost.Quit();
 		}
 	}

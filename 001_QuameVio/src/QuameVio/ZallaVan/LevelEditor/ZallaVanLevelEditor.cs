@@ -459,9 +459,8 @@ namespace QuameVio.ZallaVan.LevelEditor
         {
             m_randomLetterIndexes.Clear();
             m_randomLettersForEditor.Clear();
-            // randomLetterBubbles is dereferenced here without a null check, so a level with no
-            // groups assigned must not reach this loop.
-            for (int i = 0; i < levelData.randomLetterBubbles.Length; i++)
+            // A new level has no groups (randomLetterBubbles null) until a letter field is edited.
+            for (int i = 0; levelData.randomLetterBubbles != null && i < levelData.randomLetterBubbles.Length; i++)
             {
                 m_randomLetterIndexes.Add(i,0);
                 List<int> letterBubblesIDs = new List<int>();
