@@ -70,11 +70,13 @@ namespace Game.Tests
 		[Fact]
 		public void QGivesTheRandomBubblesAColourByTheirRandomizersWeights()
 		{
+			// Random A's weights leave only green; two bubbles painted with it show its label until Q.
 			Session.StartFresh("LevelEditor");
 			Session.Run("frames 30", "click randomsPanelTab", "type RandomA/Blue 0", "type RandomA/Red 0", "type RandomA/Yellow 0",
 				"click RandomA", "touch 71 992", "touch 165 992");
-			Assert.Contains("Random\n          randomBubbleText \"A\"", Player.Program.Screen().Replace("\r", ""));
+			Assert.Contains("randomBubbleText \"A\"", Player.Program.Screen());
 			Session.Run("key Q");
+			Assert.DoesNotContain("randomBubbleText \"A\"", Player.Program.Screen());
 			Assert.Equal("GREEN GREEN -", Row(0));
 			EngineHost.Quit();
 		}
