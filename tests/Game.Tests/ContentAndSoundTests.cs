@@ -11,14 +11,6 @@ namespace Game.Tests
 	{
 		static readonly string Cache = Path.Combine(Session.DataDir, "cache");
 
-		// A first start on this machine with the server running: nothing saved but the server's folder.
-		static void StartFresh(string scene)
-		{
-			foreach (string path in Directory.GetFileSystemEntries(Session.DataDir))
-				if (Path.GetFileName(path) != "cdn") { if (Directory.Exists(path)) Directory.Delete(path, true); else File.Delete(path); }
-			Session.Start(scene);
-		}
-
 		// The server without the cruise schedule, whose event would stay loaded in this test process.
 		static LocalServer Server()
 		{
@@ -55,7 +47,7 @@ namespace Game.Tests
 			using (var server = Server())
 			{
 				Publish(server, "level_2.bytes", "level two", 1767225600);
-				StartFresh("Title");
+				Session.StartFresh("Title");
 				Session.Run("frames 400");
 				EngineHost.Quit();
 				Assert.Equal("level two", File.ReadAllText(Path.Combine(Cache, "level_2.bytes")));
@@ -83,7 +75,7 @@ namespace Game.Tests
 			{
 				Publish(server, "level_61.bytes", "level 61", 1767225600);
 				Publish(server, "level_62.bytes", "level 62", 1767225600);
-				StartFresh("Title");
+				Session.StartFresh("Title");
 				Session.Run("frames 300");
 				EngineHost.Quit();
 				DateTime levels = File.GetLastWriteTimeUtc(Path.Combine(Cache, "level_62.bytes"));
@@ -103,7 +95,7 @@ namespace Game.Tests
 
 			using (var server = Server())
 			{
-				StartFresh("Title");
+				Session.StartFresh("Title");
 				Session.Run("frames 120");
 				Assert.Contains("AudioManager ~titleScreenBgm 1.00", Player.Program.Screen());
 				Session.Run("click littlePlayButton", "frames 30");

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -13,7 +12,7 @@ namespace Game.Tests
 	// is a Player process of its own, on a data folder kept from start to start.
 	public class CruiseTests
 	{
-		static readonly string Data = Path.Combine(Session.DataDir, "cruise");
+		static readonly string Data = Path.Combine(Session.DataDir, "play");
 		static readonly string[] WinLevel1 = { "drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240", "drag 540 1000 938 1325", "frames 900" };
 
 		// A start of the Player on the map (or in the given scene), as its own process on the test's data
@@ -25,21 +24,7 @@ namespace Game.Tests
 
 		static string StartIn(string scene, string seed, params string[] lines)
 		{
-			var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" " + scene)
-			{
-				RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
-			};
-			start.Environment["GAME_DATA_DIR"] = Data;
-			start.Environment["GAME_SEED"] = seed;
-			start.Environment["GAME_SERVER"] = Environment.GetEnvironmentVariable("GAME_SERVER");
-			using (Process player = Process.Start(start))
-			{
-				player.StandardInput.Write(string.Join("\n", lines) + "\n");
-				player.StandardInput.Close();
-				string output = player.StandardOutput.ReadToEnd();
-				player.WaitForExit();
-				return output;
-			}
+			return Session.Play(scene, seed, null, lines);
 		}
 
 		static void Fresh()
