@@ -300,6 +300,22 @@ namespace Player
 				faces.rainbowBoosters[i] = Part<Image>(faces.rainbowParent.transform, "booster" + i);
 			}
 			SceneTable.Set(popup, "m_wheelWedgePrefab", wedge);
+			Animator transition = Part<Animator>(popup.transform, "m_transitionAnimator");
+			transition.AddBehaviour(ScriptableObject.CreateInstance<SpinButtonsClip>(), "Spin=false");
+			SceneTable.Set(popup, "m_transitionAnimator", transition);
+		}
+
+		// The daily wheel's transition clip: as "Spin" turns false it shows the spin button again, the
+		// golden one while "Gold" is set.
+		class SpinButtonsClip : StateMachineBehaviour
+		{
+			public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+			{
+				bool gold = animator.GetBool("Gold");
+				DailyWheelPopup popup = animator.GetComponentInParent<DailyWheelPopup>();
+				SceneTable.Get<Button>(popup, "spinButtonGold").gameObject.SetActive(gold);
+				SceneTable.Get<Button>(popup, "spinButton").gameObject.SetActive(!gold);
+			}
 		}
 
 		const int DailyWedgeSlots = 8;

@@ -104,24 +104,20 @@ namespace Game.Tests
 			Assert.Equal("COINS", spin["itemName"]);
 			Assert.Equal(spin["itemAmount"], player.GetCoins());
 			Assert.True(player.nextDailySpin > System.DateTimeOffset.Now.AddHours(23));
-			EngineHost.Quit();
 
-			// The same day, after the next start: the wheel is gold and its spin costs coins.
-			Session.Start("WorldMap");
-			Session.Run("frames 60", "click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
-			player = SaveService.instance.playerData;
+			// The same day, once the prize is confirmed and the wheel closed and opened again: it is gold and its spin costs coins.
+			int coins = player.GetCoins();
+			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 60", "click DailyGiftWheelPopup(Clone)/closeButton", "frames 60",
+				"click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
 			spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal("MAP_PAID", spin["spinType"].ToString());
-			int coins = player.GetCoins();
-			Assert.Equal((spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), coins);
+			coins += (spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0) - GameConstants.ints["DAILYSPIN_SINGLE_BUTTON_COST"];
+			Assert.Equal(coins, player.GetCoins());
 
 			// With a golden spin (as a reward gives it) the next one takes it instead of coins.
 			player.ModifyTrackedBoosterQuantity(TrackedBoosterType.Golden_Spins, 1);
-			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 60", "click DailyGiftWheelPopup(Clone)/closeButton", "frames 60");
-			EngineHost.Quit();
-			Session.Start("WorldMap");
-			Session.Run("frames 60", "click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
-			player = SaveService.instance.playerData;
+			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 60", "click DailyGiftWheelPopup(Clone)/closeButton", "frames 60",
+				"click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
 			spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal(0, player.GetTrackedBoosterQuantity(TrackedBoosterType.Golden_Spins));
 			Assert.Equal(coins + (spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
