@@ -66,6 +66,7 @@ public class IamSaleButton : MonoBehaviour {
 			return;
 		}
 		GetComponentInChildren<Button>().onClick.AddListener(ShowIAM);
+		StartCoroutine(Countdown());
 	}
 
 	IEnumerator Countdown() {

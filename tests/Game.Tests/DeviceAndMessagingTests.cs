@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -79,6 +82,14 @@ namespace Game.Tests
 			Session.Online(true);
 			try
 			{
+				// Its timer counts down to the sale's end, in hours (whole days counted in), minutes and seconds.
+				DateTimeOffset end = (DateTimeOffset)JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "GameConstants.json")))["iamSaleInfo"]["endDate"];
+				TimeSpan before = end - DateTimeOffset.Now;
+				string timer = Session.Play("WorldMap", "1", sale, "frames 30", "screen");
+				TimeSpan after = end - DateTimeOffset.Now;
+				string[] label = Regex.Match(timer, "timerLabel \"(\\d+):(\\d\\d):(\\d\\d)\"").Groups.Cast<Group>().Skip(1).Select(g => g.Value).ToArray();
+				TimeSpan shown = new TimeSpan(int.Parse(label[0]), int.Parse(label[1]), int.Parse(label[2]));
+				Assert.InRange(shown, after - TimeSpan.FromSeconds(1), before);
 				// Billing answers unpaid: nothing is counted and the sale stays.
 				string run = Session.Play("WorldMap", "1", sale, "frames 30", "click iamSaleButton", "frames 5", "click SwrveMessage/buy", "frames 30", "screen");
 				Assert.Contains("PurchaseFailPopup(Clone)", run);
