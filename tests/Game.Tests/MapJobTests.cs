@@ -107,20 +107,21 @@ namespace Game.Tests
 
 			// The same day, once the prize is confirmed and the wheel closed and opened again: it is gold and its spin costs coins.
 			int coins = player.GetCoins();
-			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 60", "click DailyGiftWheelPopup(Clone)/closeButton", "frames 60",
-				"click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
+			string[] reopenAndSpinGold = { "click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 60", "click DailyGiftWheelPopup(Clone)/closeButton", "frames 60",
+				"click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900" };
+			static int CoinsWon(System.Collections.Generic.Dictionary<string, object> spin) => spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0;
+			Session.Run(reopenAndSpinGold);
 			spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal("MAP_PAID", spin["spinType"].ToString());
-			coins += (spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0) - GameConstants.ints["DAILYSPIN_SINGLE_BUTTON_COST"];
+			coins += CoinsWon(spin) - GameConstants.ints["DAILYSPIN_SINGLE_BUTTON_COST"];
 			Assert.Equal(coins, player.GetCoins());
 
 			// With a golden spin (as a reward gives it) the next one takes it instead of coins.
 			player.ModifyTrackedBoosterQuantity(TrackedBoosterType.Golden_Spins, 1);
-			Session.Run("click PurchaseSuccessfulPopup(Clone)/confirmButton", "frames 60", "click DailyGiftWheelPopup(Clone)/closeButton", "frames 60",
-				"click wheelSpinButton", "frames 60", "click spinButtonGold", "frames 900");
+			Session.Run(reopenAndSpinGold);
 			spin = SdkJobTests.LastEvent("spinEvent");
 			Assert.Equal(0, player.GetTrackedBoosterQuantity(TrackedBoosterType.Golden_Spins));
-			Assert.Equal(coins + (spin["itemName"].Equals("COINS") ? (int)spin["itemAmount"] : 0), player.GetCoins());
+			Assert.Equal(coins + CoinsWon(spin), player.GetCoins());
 			EngineHost.Quit();
 		}
 
