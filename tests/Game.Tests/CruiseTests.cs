@@ -44,7 +44,7 @@ namespace Game.Tests
 		}
 
 		// The served schedule with its event changed, encrypted as the game reads it; the content list
-		// dates the files anew, so that a player who has them downloads them again.
+		// dates the files a second past their last date, so that a player who has them downloads them again.
 		static void Schedule(LocalServer server, Action<JObject> change)
 		{
 			string path = Path.Combine(server.Folder, "MinimapEventDatabase.json");
@@ -52,7 +52,7 @@ namespace Game.Tests
 			change((JObject)cohorts[0]["minimapEvents"][0]);
 			File.WriteAllText(path, QuameVio.Encryption.Encrypt(cohorts.ToString()));
 			string list = Path.Combine(server.Folder, "TALTETRO.json");
-			File.WriteAllText(list, Regex.Replace(File.ReadAllText(list), "\"lastModifiedOn\": \"\\d+\"", "\"lastModifiedOn\": \"" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "\""));
+			File.WriteAllText(list, Regex.Replace(File.ReadAllText(list), "\"lastModifiedOn\": \"(\\d+)\"", m => "\"lastModifiedOn\": \"" + (long.Parse(m.Groups[1].Value) + 1) + "\""));
 		}
 
 		static string Date(double hours)
@@ -157,14 +157,14 @@ namespace Game.Tests
 				Schedule(server, e => e["endDateTime"] = Date(2));
 				string output = Start("1", "frames 600", "screen", "click MinimapMetaFtuePopup(Clone)/closeButton", "frames 60", "screen",
 					"click MinimapMetaTimeRunningOutPopup(Clone)/closeButton", "frames 60");
-				Assert.Contains("MinimapMetaFtuePopup(Clone)", output);
+				Assert.Matches("\n +MinimapMetaFtuePopup\\(Clone\\)\n", output);
 				Assert.Matches("MinimapMetaTimeRunningOutPopup\\(Clone\\)\\s+m_playButton <button>\\s+m_timeRemainingText \"1:5\\d:\\d\\d\"", LastScreen(output));
 
 				// The event has ended: the next start downloads that schedule, the one after reads it.
 				Schedule(server, e => e["endDateTime"] = Date(-1));
 				Start("1", "frames 300");
 				output = Start("1", "frames 600", "screen", "click MinimapMetaEventEnded(Clone)/closeButton", "frames 60", "screen");
-				Assert.Contains("MinimapMetaEventEnded(Clone)", output);
+				Assert.Matches("\n +MinimapMetaEventEnded\\(Clone\\)\n", output);
 				Assert.DoesNotContain("m_minimapHudButtonParent", LastScreen(output));
 				Assert.Contains("Cruise_Event_639028224000000000", Save()["MinimapCompletedEventIds"].ToString());
 			}

@@ -69,7 +69,7 @@ namespace Game.Tests
 			run = Session.Play("WorldMap", "1", Campaign("iam.worldMap", "buy", "iap-{\"sku\": \"coinspack3\", \"coins\": 500}"),
 				Push("reward-{\"coins\": 50, \"Ingame_Solve\": 3}"), "frames 30", "click acceptButton", "frames 30", "screen",
 				"click MultiRewardPopup(Clone)/confirmButton", "frames 60", "click SwrveMessage/buy", "frames 30", "screen");
-			Assert.Contains("MultiRewardPopup(Clone)", run);
+			Assert.Matches("\n +MultiRewardPopup\\(Clone\\)\n", run);
 			Assert.Contains("PurchaseFailPopup(Clone)", run);
 			Assert.Contains("\"freeCoinsReceived\": 50,", File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json")));
 		}

@@ -91,11 +91,11 @@ namespace Game.Tests
 		{
 			// Missions open at level 10; the map's first-time popups were seen; mission 1 (3 missions done) is complete.
 			string output = Session.Play("Title", "1", Save("\"highestLevelCompletedIndex\": 9, \"hasSeenFTUEForStarChest\": true, \"hasSeenFTUEForEventTab\": true, "
-				+ "\"hasShownMegaSpinPopup\": true, \"hasSeenDailySpin\": true, \"WhenActiveMissionsExpire\": " + System.DateTime.Now.AddDays(1).Ticks + ", "
+				+ "\"hasShownMegaSpinPopup\": true, \"hasSeenDailySpin\": true, \"WhenActiveMissionsExpire\": " + System.DateTime.Now.AddHours(6).Ticks + ", "
 				+ "\"UserMissionSaveData\": [ { \"MissionId\": 1, \"Progress\": 3, \"RewardType\": 1, \"RewardQuantity\": 500, \"CollectedReward\": false } ]"),
 				"frames 120", "click littlePlayButton", "frames 300", "click LevelInfoPopup(Clone)/cancelButton", "frames 60", "click m_openButton", "frames 300", "screen",
 				"click RewardPopup(Clone)/chestButton", "frames 60");
-			Assert.Contains("RewardPopup(Clone)", output);
+			Assert.Matches("\n +RewardPopup\\(Clone\\)\n", output);
 			string saved = File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json"));
 			Assert.Contains("\"freeCoinsReceived\": 500", saved);
 			Assert.DoesNotContain("\"MissionId\": 1,", saved);
@@ -116,16 +116,16 @@ namespace Game.Tests
 				+ "\"hasSeenFTUEForEventTab\": true, \"hasShownMegaSpinPopup\": true, \"hasShownVowelPopup\": true, \"hasShownSolvePopup\": true, \"hasSeenDailySpin\": true, "
 				+ "\"treasuresEarned\": [ \"treasure_world1\", \"treasure_world1_2\", \"treasure_world1_3\", \"treasure_world1_4\", \"treasure_world2\" ]"),
 				"frames 300", "click LevelInfoPopup(Clone)/cancelButton", "frames 60", "click collectionButton", "frames 60", "screen", "scene",
-				"click page1/collectButton", "frames 60", "click RewardPopup(Clone)/chestButton", "frames 120", "click RewardPopup(Clone)/confirmButton", "frames 60", "screen");
+				"click page1/collectButton", "frames 60", "screen", "scene", "click RewardPopup(Clone)/chestButton", "frames 120", "click RewardPopup(Clone)/confirmButton", "frames 60", "screen");
 			string[] parts = output.Replace("\r", "").Split("\nWorldMap\n");
 			Assert.Contains("titleText \"World 1\"", Page(parts[0], 1));
 			Assert.Contains("collectButton", Page(parts[0], 1));
 			Assert.Contains("titleText \"World 2\"", Page(parts[0], 2));
 			Assert.Contains("progressText \"1/4\"", Page(parts[0], 2));
 			Assert.Contains("titleText \"????\"", Page(parts[0], 3));
-			Assert.Contains("RewardPopup(Clone)", parts[1]);
-			Assert.DoesNotContain("collectButton", Page(parts[1], 1));
-			Assert.Contains("completeGO", Page(parts[1], 1));
+			Assert.Matches("\n +RewardPopup\\(Clone\\)\n", parts[1]);
+			Assert.DoesNotContain("collectButton", Page(parts[2], 1));
+			Assert.Contains("completeGO", Page(parts[2], 1));
 			string saved = File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json"));
 			Assert.Matches("\"collectedTreasureReward\": \\[\\s*0\\s*\\]", saved);
 			Assert.DoesNotContain("\"freeCoinsReceived\": 0,", saved);
