@@ -194,6 +194,7 @@ public class AudioManager : MonoBehaviour {
     private AudioSource activeBgm;
     private Coroutine fadeInCoroutine;
     private bool bgmTransitioningIn;
+    private float activeBgmConfigVolume = 1.0f;
 
     private HashSet<AudioSource> m_stoppingBgms;
     private HashSet<AudioSource> m_stingsPlaying;
@@ -423,6 +424,7 @@ public class AudioManager : MonoBehaviour {
 
         // activeBgm switches at once, even though the new source is still silent during the delay.
         activeBgm = newSource;
+        activeBgmConfigVolume = config == null ? 1.0f : config.volume;
     }
 
     /// <summary>
@@ -441,8 +443,8 @@ public class AudioManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// The passed volume is multiplied by bgmVolume after bgmVolume is set to it, so the applied
-    /// level is the square; for example 0.5 gives 0.25 before ducking.
+    /// The passed volume becomes bgmVolume and is applied times the active track's configured
+    /// volume; for example 0.5 with a config volume of 1.0 gives 0.5 before ducking.
     /// </summary>
     public void SetBackgroundMusicVolume(float volume) {
         try {
@@ -452,7 +454,7 @@ public class AudioManager : MonoBehaviour {
             if (!bgmTransitioningIn && activeBgm != null && activeBgm.gameObject != null) {
                 // Skipped during a fade-in; StartBackgroundMusic applies the final level when it
                 // ends.
-                float v = volume * bgmVolume * (stingPlaying ? stingVolumeMultiplier : 1.0f);
+                float v = activeBgmConfigVolume * bgmVolume * (stingPlaying ? stingVolumeMultiplier : 1.0f);
                 activeBgm.volume = v;
             }
         }

@@ -103,9 +103,9 @@ namespace Game.Tests
 				Session.Run("frames 370");
 				Assert.Contains("AudioManager ~BackgroundMusic_World1 0.80", Player.Program.Screen());
 				Session.Run("drag 540 1000 212 1325", "frames 240", "drag 540 1000 610 1325", "frames 240", "drag 540 1000 938 1325", "frames 200");
-				Assert.Contains("AudioManager ~BackgroundMusic_World1 0.30 ~winSfx 1.00", Player.Program.Screen());
+				Assert.Contains("AudioManager ~BackgroundMusic_World1 0.24 ~winSfx 1.00", Player.Program.Screen());
 				Session.Run("frames 160");
-				Assert.Contains("AudioManager ~BackgroundMusic_World1 1.00", Player.Program.Screen());
+				Assert.Contains("AudioManager ~BackgroundMusic_World1 0.80", Player.Program.Screen());
 				Assert.DoesNotContain("winSfx", Player.Program.Screen());
 				EngineHost.Quit();
 
