@@ -38,7 +38,10 @@ public class CircleGestureDetector : MonoBehaviour
         // Release closes the stroke, adds one last sample and evaluates it.
         if (Input.GetMouseButtonUp(0))
         {
-            m_touchLocations.Add(new Vector2(Input.touches[0].position.x, Input.touches[0].position.y));
+            if (Input.touchCount > 0)
+            {
+                m_touchLocations.Add(new Vector2(Input.touches[0].position.x, Input.touches[0].position.y));
+            }
             m_active = false;
             DoCalculation();
         }
@@ -117,8 +120,10 @@ public class CircleGestureDetector : MonoBehaviour
                 if (distanceToCenterToPointOne >= minRadius && distanceToCenterToPointOne <= maxRadius && distanceToCenterToPointTwo >= minRadius && distanceToCenterToPointTwo <= maxRadius)
                 {
                     // Cosine of the angle between the two positions, taken as vectors from the
-                    // screen origin.
-                    float dotCalc = Vector2.Dot(pointOne, pointTwo) / (pointOne.magnitude * pointTwo.magnitude);
+                    // circle center.
+                    Vector2 fromCenterOne = pointOne - center;
+                    Vector2 fromCenterTwo = pointTwo - center;
+                    float dotCalc = Vector2.Dot(fromCenterOne, fromCenterTwo) / (fromCenterOne.magnitude * fromCenterTwo.magnitude);
                     // Skips values of 1 or more, where Acos gives zero or NaN.
                     if (dotCalc < 1f)
                     {

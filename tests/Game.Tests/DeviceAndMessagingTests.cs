@@ -107,7 +107,7 @@ namespace Game.Tests
 			Session.StartFresh("Gameplay");
 			Session.Run("frames 30", "drag 100 100 900 1700", "drag 540 960 560 980");
 			Assert.False(SaveService.instance.playerData.isTester);
-			// The code sums the turn of each step as seen from the screen's corner, so the stroke circles near it, three times.
+			// The turn of each step is summed around the stroke's centre; the stroke circles three times.
 			string circle = "drag";
 			for (int step = 0; step <= 36; step++)
 				circle += " " + (int)(300 + 280 * System.Math.Cos(step * System.Math.PI / 6)) + " " + (int)(300 + 280 * System.Math.Sin(step * System.Math.PI / 6));
