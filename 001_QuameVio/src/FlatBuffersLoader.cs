@@ -420,11 +420,14 @@ public class FlatBuffersLoader : ILevelLoader
                     Flat.BubbleData.AddLives(builder, ReadShort(entry.Value, null));
                     break;
                 // The firework flag shares the Direction field, stored as 1 for true and 0 for
-                // false. When a dictionary holds both "direction" and this key, the later
-                // AddDirection call wins.
+                // false. When a dictionary holds both "direction" and this key, "direction" is
+                // written and this key is skipped.
                 case "zallavan_fireworkDirection":
                     bool fireworkDirection = (bool)entry.Value;
-                    Flat.BubbleData.AddDirection(builder, fireworkDirection ? (short)1 : (short)0);
+                    if (!bubDataBubbleData.ContainsKey("direction"))
+                    {
+                        Flat.BubbleData.AddDirection(builder, fireworkDirection ? (short)1 : (short)0);
+                    }
                     break;
                 // Unknown keys are only logged, so the rest of the bubble still serialises.
                 default:
