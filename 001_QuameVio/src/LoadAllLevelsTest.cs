@@ -49,6 +49,7 @@ public class LoadAllLevelsTest : MonoBehaviour
                 continue;
 
             LogIt.Garth(this, "Loading " + filePath);
+            levelEditor = Object.FindObjectOfType<QuameVio.BubbleShooter.LevelEditor.LevelEditor>();
             levelEditor.Load(filePath);
 
             // Lets the load finish over a few frames before testing.
