@@ -31,7 +31,7 @@ public static class MD5CheckSumGenerator
 		{
 			// Opens with the default FileShare.None, so the call throws if another handle holds
 			// the file.
-			FileStream readIn = File.Open(path, FileMode.Open);
+			FileStream readIn = File.Open(path, FileMode.Open, FileAccess.Read);
  
 			if (readIn != null && readIn.CanRead)
 			{
