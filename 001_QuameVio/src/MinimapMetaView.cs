@@ -16,13 +16,16 @@ public class MinimapMetaView : QuameVio.Windowing.BaseView<IMinimapMetaViewModel
 
 	#region Unity Life Cycle Methods
 
+	private bool m_hasStarted;
+
 	/// <summary>
 	/// Polls the view model every 0.2 s instead of waiting for property notifications, so the
 	/// countdown text keeps ticking. Unity stops a Start coroutine when the object is deactivated,
-	/// and it does not restart on re-enable.
+	/// so OnEnable starts it again on re-enable.
 	/// </summary>
 	private IEnumerator Start()
 	{
+		m_hasStarted = true;
 		while (gameObject != null && gameObject.activeInHierarchy)
 		{
 			RefreshView();
@@ -33,6 +36,10 @@ public class MinimapMetaView : QuameVio.Windowing.BaseView<IMinimapMetaViewModel
 	private void OnEnable()
 	{
 		m_goToMinimapButton.onClick.AddListener(HandleGoToMinimapButtonClicked);
+		if (m_hasStarted)
+		{
+			StartCoroutine(Start());
+		}
 	}
 
 	private void HandleGoToMinimapButtonClicked()
