@@ -39,6 +39,7 @@ public class PushNotificationPopup : AnimatorPopup
 
         onNotificationEnded = onEnded;
         onClosePopup = onClose;
+        closeButton.onClick.RemoveListener(CloseClicked);
         closeButton.onClick.AddListener(CloseClicked);
 
         // Missing optional keys fall back to built-in texts here and for the title and content
@@ -106,6 +107,7 @@ public class PushNotificationPopup : AnimatorPopup
         // Only the accept listener is removed; the close button keeps its listener until it is
         // removed elsewhere.
         acceptButton.onClick.RemoveListener(CloseClicked);
+        acceptButton.onClick.RemoveListener(AcceptClicked);
     }
 
     private void Reset()

@@ -72,6 +72,11 @@ namespace Game.Tests
 			Assert.Matches("\n +MultiRewardPopup\\(Clone\\)\n", run);
 			Assert.Contains("PurchaseFailPopup(Clone)", run);
 			Assert.Contains("\"freeCoinsReceived\": 50,", File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json")));
+
+			// A deeplink push closed unaccepted; back on the map after a level, a coins push's accept grants those coins alone.
+			Session.Play("WorldMap", "1", new string[0], Push("reward-{\"coins\": 50}"), "frames 30", "click closeButton", "frames 60", "click Level1", "frames 30",
+				"click LevelInfoPopup(Clone)/confirmButton", "frames 400", "click pauseButton", "frames 30", "click quitButton", "push {\"coins\": 20}", "frames 120", "click acceptButton", "frames 60");
+			Assert.Contains("\"totalPurchased\": 20,", File.ReadAllText(Path.Combine(Session.DataDir, "play", "saves", "save_local.json")));
 		}
 
 		[Fact]
