@@ -168,7 +168,10 @@ namespace QuameVio.BubbleShooter
 		{
 			isTransitioningOut = false;
 
-			Hide();
+			if(!m_isOn)
+			{
+				Hide();
+			}
 		}
 
 		private List<Graphic> m_hiddenGraphics;
