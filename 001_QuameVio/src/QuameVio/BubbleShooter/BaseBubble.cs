@@ -535,6 +535,10 @@ namespace QuameVio.BubbleShooter
 
         protected virtual IEnumerator DropSequenceRoutine()
         {
+            if (m_layerBeforeDrop < 0)
+            {
+                m_layerBeforeDrop = this.gameObject.layer;
+            }
             this.gameObject.layer = 10; // drops are handled in layer 10
             Rigidbody2D rb2d = this.gameObject.AddComponent<Rigidbody2D>();
             rb2d.isKinematic = false;
@@ -722,6 +726,7 @@ namespace QuameVio.BubbleShooter
         //------------------------------------------------------------------------------------------------------------------
         #region inherited methods
         protected static int lastId = 0;
+        private int m_layerBeforeDrop = -1;
 
         private void Awake()
         {
@@ -738,6 +743,12 @@ namespace QuameVio.BubbleShooter
             m_lockCount = 0;
             row = -1;
             col = -1;
+
+            if (m_layerBeforeDrop >= 0)
+            {
+                this.gameObject.layer = m_layerBeforeDrop;
+                m_layerBeforeDrop = -1;
+            }
 
             if (collider2d != null)
             {
@@ -757,6 +768,9 @@ namespace QuameVio.BubbleShooter
             PopEndEvent = null;
             DropEvent = null;
             DropEndEvent = null;
+            ActivateEvent = null;
+            LockEvent = null;
+            UnlockEvent = null;
 
             // we want to remove any existing art
             SetArt(null, artPlacement);
