@@ -435,6 +435,10 @@ namespace QuameVio.BubbleShooter
 					// bubble or only brushes it near a wall. If the thin cast reaches a wall
 					// first, the path bounces instead of stopping.
 					RaycastHit2D smallHit = Physics2D.CircleCast(currentPosition, bubbleSmallRadius, direction, float.PositiveInfinity, mask);
+					if (!smallHit.collider)
+					{
+						return false;
+					}
 					if (smallHit.collider.gameObject.layer == wallLayer)
 					{
 						RaycastHit2D smallHitRebound = Physics2D.CircleCast(currentPosition + direction * 0.1f, bubbleRadius, direction, float.PositiveInfinity, 1 << wallLayer);
