@@ -85,11 +85,11 @@ namespace QuameVio.BubbleShooter
 		public void OnTurnStart()
 		{
 			this.turnCount++;
-			// turnCount is per instance but lastUpdated is static, so the shared colour cache is
-			// rebuilt whenever this instance's count differs from the last one written.
-			if (this.turnCount != lastUpdated) {
+			// lastUpdated is static and holds the frame the shared colour cache was last rebuilt
+			// in, so the cache is rebuilt once per frame for all morph bubbles.
+			if (Time.frameCount != lastUpdated) {
 				cachedBubbleColorsOnBoard = this.GetBubbleColorsOnBoard().Split();
-				lastUpdated = this.turnCount;
+				lastUpdated = Time.frameCount;
 			}
 			this.NextColor();
 		}
@@ -98,8 +98,8 @@ namespace QuameVio.BubbleShooter
 
 		private void SetSequence()
 		{
-			// The order is fixed the first time and then kept; colours that show up later are
-			// never added to it.
+			// The order is kept until none of its colours are left on the board; then it is built
+			// again from the colours on the board.
 			this.colorSequence = new List<BubbleColorMask>(this.GetBubbleColorsOnBoard().Split());
 
 			// Shuffle
@@ -124,11 +124,14 @@ namespace QuameVio.BubbleShooter
 				return this.bubbleColorMask;
 			}
 
+			if (!this.colorSequence.Exists(c => tmp.Contains(c))) {
+				this.SetSequence();
+			}
+
 			// Jump to the next color on the color sequence that is still on the board
 			// this gives up the appearance of sequenced colored transformation
 			do {
-				// This can loop forever if none of the colours in the sequence are still on the
-				// board.
+				// The sequence holds at least one colour that is still on the board here.
 				this.currentColorIndex = (this.currentColorIndex + 1) % this.colorSequence.Count;
 			}
 			while (!tmp.Contains(this.colorSequence[this.currentColorIndex]));
