@@ -105,6 +105,7 @@ namespace QuameVio.BubbleShooter
 			{
 				InitPopupManager();
 			}
+			instance = this;
 			
 			CachePopups();
 			AttachPopupsToAttachPoint();
@@ -186,10 +187,10 @@ namespace QuameVio.BubbleShooter
 
 		protected virtual void OnPopupIntroStarted(IPopup popup)
 		{
-			if(s_dimPopup != null)
+			if(s_dimPopup != null && popupKeyTable.ContainsKey(popup))
 			{
-				// Throws if the popup was not made by this service; each popup sets the dim state
-				// for itself.
+				// Popups not made by this service leave the dim as it is; each popup sets the dim
+				// state for itself.
 				s_dimPopup.isOn = !popupConfigTable[popupKeyTable[popup]].hideDim;
 			}
 			if(PopupIntroStartEvent != null)
@@ -208,13 +209,12 @@ namespace QuameVio.BubbleShooter
 
 		protected virtual void OnPopupOutroStarted(IPopup popup)
 		{
-			// The dim goes off when the stack is empty or the popup hides it; if s_dimPopup is
-			// null the second branch throws.
+			// The dim goes off when the stack is empty or the popup hides it.
 			if(s_dimPopup != null && s_popupManager.activePopup == null)
 			{
 				s_dimPopup.isOn = false;
 			}
-			else if(popupConfigTable[popupKeyTable[popup]].hideDim)
+			else if(s_dimPopup != null && popupKeyTable.ContainsKey(popup) && popupConfigTable[popupKeyTable[popup]].hideDim)
 			{
 				s_dimPopup.isOn = false;
 			}
