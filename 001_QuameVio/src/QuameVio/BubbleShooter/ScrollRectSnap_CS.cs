@@ -65,6 +65,7 @@ namespace QuameVio.BubbleShooter
         }
 
         private Vector2 touchPositionStart = new Vector2(0.0f, 0.0f);   // for limiting one button press per swipe
+        private int dragStartIndex; // index selected when the drag began
 
         public bool isMoving { get; private set; }
 
@@ -102,7 +103,7 @@ namespace QuameVio.BubbleShooter
             for (int index = 0; index < gridElements.Length; ++index)
             {
                 // move the previous world and the world you want to go to, to the left side of the list, and all that in-between worlds will go to the right
-                int newIndex = (index + previousWorldIndex - worldToStartOn) % gridElements.Length;
+                int newIndex = (index + previousWorldIndex - worldToStartOn + gridElements.Length) % gridElements.Length;
                 float positionInPx = bttnDistance * newIndex - halfScreenWidthInPx;
                 gridElements[index].anchoredPosition = new Vector2(positionInPx, gridElements[index].anchoredPosition.y);
             }
@@ -211,7 +212,7 @@ namespace QuameVio.BubbleShooter
             }
 
             // Scrolling to the left
-            if (newIndex > m_currentButtonIndex)
+            if ((newIndex > m_currentButtonIndex) != (gridElements.Length > 2 && Mathf.Abs(newIndex - m_currentButtonIndex) == gridElements.Length - 1))
             {
                 // Need to move objects which are positioned to the left over to the right
                 RectTransform minRect = gridElements[0];
@@ -297,15 +298,16 @@ namespace QuameVio.BubbleShooter
             buttonPressed = false; //tells us we are no longer using bttns to move
             // Start position for deciding the swipe direction in EndDrag.
             touchPositionStart = Input.touches[0].position; 
+            dragStartIndex = m_currentButtonIndex;
         }
 
         void EndDrag() //Used by our event trigger component
         {
             isDragging = false;
             float currentScrollDistance = 0.0f;
-            currentScrollDistance = touchPositionStart.x - Input.touches[0].position.x;
+            currentScrollDistance = m_currentButtonIndex == dragStartIndex ? touchPositionStart.x - Input.touches[0].position.x : 0.0f;
 
-            // Any nonzero swipe moves exactly one slot, whatever its length. A rightward finger
+            // A nonzero swipe that has not already changed the index moves exactly one slot. A rightward finger
             // move goes to the previous index.
             if (currentScrollDistance < 0.0f)
             {
