@@ -177,9 +177,17 @@ namespace QuameVio.BubbleShooter
             }
             else
             {
-                // Unlike the branch above, a failure to decompress here is not caught and
-                // propagates to the caller.
-                unzippedString = StringCompression.Unzip(decryptedBytes);
+                // As in the branch above, a failure to decompress here returns false.
+                try
+                {
+                    unzippedString = StringCompression.Unzip(decryptedBytes);
+                }
+                catch (Exception e)
+                {
+                    LogWriter.Error("LocalLevelLoader", "Error decompressing. Received " + e + ": " + e.Message);
+                    levelData = null;
+                    return false;
+                }
             }
 
             if (!string.IsNullOrEmpty(unzippedString))
