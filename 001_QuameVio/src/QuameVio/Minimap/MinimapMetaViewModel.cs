@@ -178,6 +178,11 @@ namespace QuameVio.Minimap
 				{
 					return false;
 				}
+				else if (Model == null)
+				{
+					LogIt.Error(this, "Missing a model. ShouldShowEventHasEndedPopup is returning false.");
+					return false;
+				}
 
 				// A stored ID that differs from the active event means the player's tracked event
 				// ended, even if the new one is still running.
