@@ -655,7 +655,7 @@ namespace QuameVio.Minimap
 
                 if (shouldSendLife == true)
                 {
-                    MissionManager.Instance.ReportHeartsSent(userIds.Length);
+                    MissionManager.Instance.ReportHeartsSent(1);
                     m_giftingService.SendGift(userIds[i], null);
 
                     // For swrve events
