@@ -468,13 +468,18 @@ namespace QuameVio.Purchasing
         {
             try
             {
-                if (InitializationCallback == null)
+                var callback = InitializationCallback;
+                if (!success)
+                {
+                    InitializationCallback = null;
+                }
+                if (callback == null)
                 {
                     LogIt.Error(this, "Initialized but no one is listening");
                 }
                 else
                 {
-                    InitializationCallback(success);
+                    callback(success);
                 }
             }
             catch (Exception exc)
