@@ -564,14 +564,19 @@ namespace QuameVio.ServerService
 						FileInfoDictionary[fileNameWithExt] = FileInfoDictionary[fileNameWithExt].SetState(FileStateEnum.Queued);
 					}
 
+					string previousUri = FileInfoDictionary[fileNameWithExt].DownloadUri;
 					FallbackToUnversioned(fileNameWithExt);
 
-					DownloadQueue.Add(new DownloadRequest(fileNameWithExt, callback));
-					try
+					if (FileInfoDictionary[fileNameWithExt].DownloadUri != previousUri)
+					{
+						DownloadQueue.Add(new DownloadRequest(fileNameWithExt, callback));
+					}
+					else try
 					{
 						if (callback != null)
 						{
-							CdnResult result = new CdnResult(FileInfoDictionary[fileNameWithExt].LocalPath);
+							string localPath = FileInfoDictionary[fileNameWithExt].LocalPath;
+							CdnResult result = File.Exists(localPath) ? new CdnResult(localPath) : new CdnResult(null, errorText);
 							callback(result);
 						}
 					}
