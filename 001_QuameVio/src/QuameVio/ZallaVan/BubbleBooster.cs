@@ -75,6 +75,13 @@ namespace QuameVio.ZallaVan
 			}
 			
 			bubble.localPosition = originalPosition;
+			foreach (KeyValuePair<Renderer, string> entry in oldLayers)
+			{
+				if (entry.Key != null)
+				{
+					entry.Key.sortingLayerName = entry.Value;
+				}
+			}
 			
 			
 			bubbleShooter.bubbleShooter.inputEnabled = true;
