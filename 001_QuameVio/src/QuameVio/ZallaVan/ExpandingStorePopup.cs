@@ -81,6 +81,8 @@ namespace QuameVio.ZallaVan
             {
                 storeData = ScriptableObject.CreateInstance<StoreDatabase>();
                 storeData.LoadFromJson(filePath);
+                storeData.SetStoreCohort(GameConstants.strings["STORE_PRODUCTS_COHORT"]);
+                storeData.SetBonusCohort(GameConstants.strings["STORE_PRODUCTS_COHORT"]);
             }
 
             activePurchaseCover.SetActive(false);
