@@ -72,8 +72,8 @@ namespace QuameVio.ZallaVan
 
         public static string GenerateVersionCode(string bundleVersion)
         {
-            // bundleVersion is echoed as a bare PHP expression, not quoted.
-            string text = "<?php\necho " + bundleVersion + ";\n?>";
+            // bundleVersion is echoed as a quoted PHP string literal.
+            string text = "<?php\necho '" + bundleVersion.Replace("\\", "\\\\").Replace("'", "\\'") + "';\n?>";
             return text;
         }
 
@@ -81,7 +81,7 @@ namespace QuameVio.ZallaVan
         {
             // Builds the base URL from the host and script folder, so the product pages work
             // wherever they are deployed.
-            string text = "<?php\n$itemsUrl = 'https://'. $_SERVER['HTTP_HOST']. dirname($_SERVER['PHP_SELF']);\n?>";
+            string text = "<?php\n$itemsUrl = htmlspecialchars('https://'. $_SERVER['HTTP_HOST']. dirname($_SERVER['SCRIPT_NAME']), ENT_QUOTES);\n?>";
             return text;
         }
     }
