@@ -435,6 +435,7 @@ namespace QuameVio.ZallaVan
 				var wheelModel = new WheelMinimapModel();
 				wheelModel.LastLevelOutcome = "LOSE";
 				wheelModel.LastLevelOutcomeTime = (DateTimeOffset)ServerTime.GetCurrentServerDateTime();
+				wheelModel.Save();
 			}
 		}
 	    
@@ -2243,7 +2244,7 @@ namespace QuameVio.ZallaVan
 			
 			UserLevelStats.FinishTracking(LevelOutcome.WON, true);
 			
-			this.CloseLosePopup();
+			this.CloseWinPopup();
 			this.Replay();
 		}
 
@@ -2335,6 +2336,7 @@ namespace QuameVio.ZallaVan
 			popup.CancelEvent -= OnWinPopupCancelClicked;
 			popup.ShareClickEvent -= OnWinPopupShareClicked;
 			popup.FacebookClickEvent -= OnWinPopupFacebookButtonClicked;
+			popup.RetryClickEvent -= OnWinPopupReplayClicked;
 
 			this.popupService.ClosePopup(popup);
 		}
