@@ -102,7 +102,7 @@ namespace QuameVio.ZallaVan
                         game = treasureScrollingHuntGame;
 
                         break;
-                    // The plain treasure hunt game never calls tutorial.Init, unlike every other
+                    // The plain treasure hunt game calls tutorial.Init, like every other
                     // variant.
                     case GameMode.regular:
                     case GameMode.treasureHunt:
@@ -113,6 +113,11 @@ namespace QuameVio.ZallaVan
                             saveService, popupService, socialService, purchaseService, heartTimer,
                             levelManager, uiCamera, connectingPopup, adLoadingPopup, treasureItemDatabase, tutorial);
                         game = regularTreasureHuntGame;
+                        if (!isTesting)
+                        {
+                            tutorial.Init(regularTreasureHuntGame);
+                        }
+
                         break;
                 }
 
