@@ -56,14 +56,14 @@ namespace QuameVio.ZallaVan
         /// </summary>
         public short BubbleCount
         {
-            get { return levelSettings.bubbleCount; }
-            set { levelSettings.bubbleCount = value; }
+            get { SyncBubbleCountRelay(); return levelSettings.bubbleCount; }
+            set { SyncBubbleCountRelay(); levelSettings.bubbleCount = value; }
         }
 
         public short bubbleCount
         {
-            get { return levelSettings.bubbleCount; }
-            set { levelSettings.bubbleCount = value; }
+            get { SyncBubbleCountRelay(); return levelSettings.bubbleCount; }
+            set { SyncBubbleCountRelay(); levelSettings.bubbleCount = value; }
         }
 
         /// <summary>
@@ -84,6 +84,16 @@ namespace QuameVio.ZallaVan
         {
             get { return levelSettings.colorWeights.ToArray(); }
             set { levelSettings.colorWeights = new List<ColorWeightPair>(value); }
+        }
+
+        private LevelSettings m_relaySettings;
+
+        private void SyncBubbleCountRelay()
+        {
+            if (m_relaySettings == levelSettings) return;
+            if (null != m_relaySettings) m_relaySettings.BubbleCountChangedEvent -= OnBubbleCountChanged;
+            m_relaySettings = levelSettings;
+            if (null != m_relaySettings) m_relaySettings.BubbleCountChangedEvent += OnBubbleCountChanged;
         }
 
         /// <summary>
@@ -218,9 +228,9 @@ namespace QuameVio.ZallaVan
                 new ColorRandomizer(RandomType.O),
             };
             // The subscription is made on the settings object held at this point. If levelSettings
-            // is later replaced, as ConvertToNewLevelData's initializer does, count changes on the
-            // new object are not relayed here.
-            levelSettings.BubbleCountChangedEvent += OnBubbleCountChanged;
+            // is later replaced, as ConvertToNewLevelData's initializer does, the subscription moves
+            // to the new object the next time BubbleCount or bubbleCount is used.
+            SyncBubbleCountRelay();
         }
 
         /// <summary>
