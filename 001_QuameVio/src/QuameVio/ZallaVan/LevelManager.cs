@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using QuameVio.BubbleShooter;
 using UnityEngine;
@@ -234,6 +235,8 @@ namespace QuameVio.ZallaVan
 					GetVersionInfoFromFile(fileNameWithExtension: "level_1_" + majorVersion + "." + minorVersion + ".txt", majorVersion: out targetMajorVersion, minorVersion: out targetMinorVersion, versionAsFloat: out targetVersionAsFloat);
 					var bestSoFarVersionInfo = -1.0f;
 					var bestSoFarName = string.Empty;
+					var bestSoFarMajor = "0";
+					var bestSoFarMinor = "0";
 
 					for (var i = 0; i < matchedFiles.Count; i++)
 					{
@@ -248,11 +251,14 @@ namespace QuameVio.ZallaVan
 						// if two versions are the same, they won't show up here, so don't worry about needing to check for that
 						if (fileMajorVersion != targetMajorVersion || fileMinorVersion != targetMinorVersion)
 						{
-							// Version order is compared as floats, so minor versions run like
-							// decimals: 1.10 parses as 1.1 and ranks below 1.9.
-							if (fileABTestSuffix == ABTestGroup && targetVersionAsFloat >= fileVersionAsFloat && fileVersionAsFloat > bestSoFarVersionInfo)
+							// Version order is compared part by part as integers, so 1.10 ranks
+							// above 1.9.
+							if (fileABTestSuffix == ABTestGroup && CompareVersion(majorA: targetMajorVersion, minorA: targetMinorVersion, majorB: fileMajorVersion, minorB: fileMinorVersion) >= 0 &&
+								(string.IsNullOrEmpty(value: bestSoFarName) || CompareVersion(majorA: fileMajorVersion, minorA: fileMinorVersion, majorB: bestSoFarMajor, minorB: bestSoFarMinor) > 0))
 							{
 								bestSoFarVersionInfo = fileVersionAsFloat; // we like this version more than the others.
+								bestSoFarMajor = fileMajorVersion;
+								bestSoFarMinor = fileMinorVersion;
 								bestSoFarName = matchedFiles[index: i].Name;
 							}
 						}
@@ -354,6 +360,20 @@ namespace QuameVio.ZallaVan
 				// These can come back as null, so that if there is no version info, default to 0
 				float.TryParse(s: majorVersion + "." + minorVersion, result: out versionAsFloat);
 			}
+		}
+
+		/// <summary>
+		/// Compares two major.minor versions numerically, major part first.
+		/// </summary>
+		static int CompareVersion(string majorA, string minorA, string majorB, string minorB)
+		{
+			int a, b;
+			int.TryParse(s: majorA, result: out a);
+			int.TryParse(s: majorB, result: out b);
+			if (a != b) return a.CompareTo(b);
+			int.TryParse(s: minorA, result: out a);
+			int.TryParse(s: minorB, result: out b);
+			return a.CompareTo(b);
 		}
 
 		/// <summary>
@@ -744,14 +764,13 @@ namespace QuameVio.ZallaVan
 				var columns = row.Split(splitter);
 				if (columns.Length != types.Length)
 				{
-					// Ragged rows are still read, but a row with more cells than type columns
-					// throws when types[c] is read.
+					// Ragged rows are still read; cells beyond the type columns are ignored.
 					LogIt.Warn(sender: this, text: "Level data does not appear to be valid.  Trying to load it anyway.");
 				}
 
 				var item = new SpreadsheetLevelData();
 
-				for (var c = 0; c < columns.Length; ++c)
+				for (var c = 0; c < columns.Length && c < types.Length; ++c)
 				{
 					// Process all columns
 					var column = columns[c].Trim();
@@ -826,7 +845,7 @@ namespace QuameVio.ZallaVan
 					else if (type == "Fill Rate")
 					{
 						float floatResult;
-						if (float.TryParse(s: column, result: out floatResult))
+						if (float.TryParse(s: column, style: NumberStyles.Float, provider: CultureInfo.InvariantCulture, result: out floatResult))
 						{
 							item.fillRate = floatResult;
 						}
@@ -839,7 +858,7 @@ namespace QuameVio.ZallaVan
 					else if (type == "Drain Rate")
 					{
 						float floatResult;
-						if (float.TryParse(s: column, result: out floatResult))
+						if (float.TryParse(s: column, style: NumberStyles.Float, provider: CultureInfo.InvariantCulture, result: out floatResult))
 						{
 							item.drainRate = floatResult;
 						}
@@ -853,7 +872,7 @@ namespace QuameVio.ZallaVan
 					{
 						// Intro value
 						float floatResult;
-						if (float.TryParse(s: column, result: out floatResult))
+						if (float.TryParse(s: column, style: NumberStyles.Float, provider: CultureInfo.InvariantCulture, result: out floatResult))
 						{
 							// Slot is the column position minus the first column for its wheel, so
 							// intro data starts at column 7.
@@ -870,7 +889,7 @@ namespace QuameVio.ZallaVan
 					{
 						// Supply value
 						float floatResult;
-						if (float.TryParse(s: column, result: out floatResult))
+						if (float.TryParse(s: column, style: NumberStyles.Float, provider: CultureInfo.InvariantCulture, result: out floatResult))
 						{
 							var index = c - overrideBoosterFirstIndex;
 							item.SetBoosterValue(index: index, val: floatResult);
@@ -885,7 +904,7 @@ namespace QuameVio.ZallaVan
 					{
 						// IAP value
 						float floatResult;
-						if (float.TryParse(s: column, result: out floatResult))
+						if (float.TryParse(s: column, style: NumberStyles.Float, provider: CultureInfo.InvariantCulture, result: out floatResult))
 						{
 							var index = c - overrideIAPFirstIndex;
 							item.SetIAPValue(index: index, val: floatResult);
