@@ -235,8 +235,21 @@ namespace QuameVio.ZallaVan
 
 			// Regular, bonus and scrolling modes share the regular icons; any other mode shows
 			// none of them.
-			regularLockedIcon.SetActive(locked && (gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling));
-			regularUnlockedIcon.SetActive(!locked && (gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling));
+			regularLockedIcon.SetActive(locked && !isHardLevel && (gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling));
+			regularUnlockedIcon.SetActive(!locked && !isHardLevel && (gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling));
+			bool showHard = isHardLevel && (gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling);
+			if(hardLevelLockedIcon)
+			{
+				hardLevelLockedIcon.SetActive(showHard && locked);
+			}
+			if(hardLevelUnlockedIcon)
+			{
+				hardLevelUnlockedIcon.SetActive(showHard && !locked && starCount <= 0);
+			}
+			if(hardLevelCompletedIcon)
+			{
+				hardLevelCompletedIcon.SetActive(showHard && !locked && starCount > 0);
+			}
 			treasureHuntLockedIcon.SetActive(locked && gameMode == GameMode.treasureHunt);
 			treasureHuntUnlockedIcon.SetActive(!locked && !isCollected && gameMode == GameMode.treasureHunt);
 
