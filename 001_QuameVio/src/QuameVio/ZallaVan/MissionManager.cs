@@ -322,8 +322,8 @@ namespace QuameVio.ZallaVan {
             
                 System.TimeSpan t = expiry - now;
             
-                // With a reset hour of 4, missions picked at 02:00 expire at 04:00 the next day.
-                // That is 26 hours away, which is over the 24-hour limit here.
+                // With a reset hour of 4, missions picked at 02:00 expire at 04:00 the same day.
+                // That is 2 hours away, which is within the 24-hour limit here.
                 if (t > new System.TimeSpan (24, 0, 0) || now > expiry) {
                     if (IsRunning == true) {
                         PickNewMissions ();
@@ -408,7 +408,7 @@ namespace QuameVio.ZallaVan {
                 do {
                     int randomNum = Random.Range (0, totalRandomWeight);
                     for (int index = 0; index < listOfRange.Count; index++) {
-                        if (randomNum <= listOfRange [index]) {
+                        if (randomNum < listOfRange [index]) {
                             m_slotConfigIndex = index;
                             index = listOfRange.Count + 1;
                         }
@@ -923,7 +923,7 @@ namespace QuameVio.ZallaVan {
                                             foundMatchingCategory = true;
                                         }
                                     }
-                                    if (foundMatchingCategory == false) {
+                                    if (foundMatchingCategory == false && m_missionsDict.ContainsKey (possibleMissionIds [index])) {
                                         LogIt.Jones (GetMissionData (possibleMissionIds [index]).ToString (),null);
                                         MissionSaveData missionSaveData = MissionSaveData.GetDefault ();
                                         missionSaveData.AssignAsNewSave (m_missionsDict [possibleMissionIds [index]].MissionId, true);
@@ -1277,8 +1277,8 @@ namespace QuameVio.ZallaVan {
 
             System.DateTime current = ServerTime.GetCurrentServerDateTime ();
 
-            // we make the active mission reset the next day at the configured reset hour
-            System.DateTime local = current.AddDays (1);
+            // we make the active mission reset at the next occurrence of the configured reset hour
+            System.DateTime local = current.Hour < GameConstants.ints["MISSION_SYSTEM_RESET_HOUR"] ? current : current.AddDays (1);
 
             // Create a DateTime object for the miussion reset time
             return new System.DateTime (local.Year, local.Month, local.Day, GameConstants.ints["MISSION_SYSTEM_RESET_HOUR"], 0, 0).Ticks;
