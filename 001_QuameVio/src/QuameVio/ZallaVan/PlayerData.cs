@@ -421,7 +421,8 @@ namespace QuameVio.ZallaVan
 			}
 			
 			// Missions are told about the gain before the star chest gate below zeroes it.
-			MissionManager.Instance.ReportNewStarsWon(starsAboutToBeShown);
+			if (false == syncingValues)
+				MissionManager.Instance.ReportNewStarsWon(starsAboutToBeShown);
 			
 			// Stars feed the chest only once the player is within 2 levels of
 			// STARCHEST_UNLOCK_LEVEL and the chest is enabled. For example, with an unlock level
@@ -663,8 +664,8 @@ namespace QuameVio.ZallaVan
 				}
 			}
 			
-			// Starts at 1 because slot 0 is None. The list grows by one zero per missing slot, so
-			// the other save's value for a newly created slot is not taken.
+			// Starts at 1 because slot 0 is None. A missing slot is created from the other save's
+			// value, padding earlier slots with zeros.
 			for (int i = 1; i < 8; ++i)
 			{
 				int other = 0;
@@ -679,7 +680,9 @@ namespace QuameVio.ZallaVan
 				}
 				else
 				{
-					this.m_trackedBoosterInventory.Add(0);
+					while (this.m_trackedBoosterInventory.Count < i)
+						this.m_trackedBoosterInventory.Add(0);
+					this.m_trackedBoosterInventory.Add(other);
 				}
 			}
 		    
