@@ -35,8 +35,11 @@ namespace QuameVio.ZallaVan{
 		}
 
 		protected override void OnOutroStart(){
-			// Needs OnIntroEnd to have run first, since autoDismissCoroutine is null until then.
-			StopCoroutine (autoDismissCoroutine);
+			// autoDismissCoroutine is null until OnIntroEnd has run.
+			if (autoDismissCoroutine != null) {
+				StopCoroutine (autoDismissCoroutine);
+				autoDismissCoroutine = null;
+			}
 			base.OnOutroStart ();
 		}
 
