@@ -84,6 +84,7 @@ public class VannaShooter : MonoBehaviour {
     private BoneAnimation boneAnimation;
     private bool hasPlayedLoseAnimation = false;
     private List<string> animationQueue;
+    private Dictionary<AnimationStateSM, float> savedAnimationSpeeds = new Dictionary<AnimationStateSM, float>();
 
 
     // MonoBehaviour ==============================================
@@ -109,9 +110,8 @@ public class VannaShooter : MonoBehaviour {
         animationQueue = new List<string>();
         
         
-        // Only a null list gets the default; an empty serialized list stays empty, and
-        // PlayLoseAnimation would then fail.
-        if (loseClipNames == null)
+        // A null or empty list gets the default, so PlayLoseAnimation always has a clip.
+        if (loseClipNames == null || loseClipNames.Count == 0)
         {
             loseClipNames = new List<string>();
             loseClipNames.Add("Lose");
@@ -308,8 +308,19 @@ public class VannaShooter : MonoBehaviour {
 		if (anime)
 		{
 			foreach(AnimationStateSM state in boneAnimation.mAnimationStates)
-				state.speed = 1.0f / Time.timeScale;
+			{
+				if (!savedAnimationSpeeds.ContainsKey(state))
+					savedAnimationSpeeds[state] = state.speed;
+				state.speed = 1.0f / Mathf.Max(Time.timeScale, 0.0001f);
+			}
 		}
+	}
+
+	private void RestoreAnimationSpeed()
+	{
+		foreach (KeyValuePair<AnimationStateSM, float> saved in savedAnimationSpeeds)
+			saved.Key.speed = saved.Value;
+		savedAnimationSpeeds.Clear();
 	}
 
     /// <summary>
@@ -320,6 +331,8 @@ public class VannaShooter : MonoBehaviour {
     void Update() {
 		if (Time.timeScale < 0.01f && useUnscaledTIme)
 			NormalizeAnimationSpeed();
+		else if (savedAnimationSpeeds.Count > 0)
+			RestoreAnimationSpeed();
 		
         if (boneAnimation.isPlaying == false) {
             if (PlayNextAnimationInQueue() == false && !hasPlayedLoseAnimation) {
