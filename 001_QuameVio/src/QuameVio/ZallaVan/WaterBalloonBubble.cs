@@ -154,9 +154,14 @@ namespace QuameVio.ZallaVan {
         if(neighborBubble != null && balloonBubble == null)
         { // if there is no bubble, it will not return a ColoredBubble type obj
           neighborBubble.bubbleColorMask = potentialMask;
-          // This goes through the balloon's own guard, so once it is set only the first neighbour
-          // found gets scheduled.
-          ScheduleActivate(neighborBubble,m_startDelay + m_intervalDelay);
+          // Every neighbour found is scheduled; the balloon's guard and lock are taken once.
+          if (!m_scheduled)
+          {
+            m_scheduled = true;
+            m_hasLock = true;
+            LockBoard();
+          }
+          StartCoroutine(DoScheduleActivate(neighborBubble, m_startDelay + m_intervalDelay));
         }
       }
       // Holds the board lock until the neighbours have activated, and pops the balloon 0.1 s after
