@@ -58,6 +58,11 @@ namespace Game.Tests
 			string output = Session.Play("Gameplay", "3", new string[0], "frames 400", "drag 540 1000 212 1325", "frames 240", "click m_superButton/button", "frames 330", "screen", "frames 330", "screen");
 			Assert.Matches("wedgeTitle \"\\+4 Bubbles\"[\\s\\S]*countText \"8\"[\\s\\S]*countText \"12\"", output);
 
+			// Two stored mega spins in a row: the second lands on "+4 Bubbles" and grants them once.
+			string spin = "click m_superButton/button\nframes 30\nclick BuySpinComfirmPopup(Clone)/confirmButton\nframes 900";
+			output = Session.Play("Gameplay", "3", Save("\"m_trackedBoosterInventory\": [0, 0, 0, 0, 3, 0, 0, 0]"), "frames 400", spin, spin, "screen");
+			Assert.Contains("countText \"13\"", output);
+
 			Session.StartFresh("Gameplay");
 			Session.Run("frames 400");
 			int basic = AimLineCircles();

@@ -365,10 +365,10 @@ namespace QuameVio.ZallaVan
 				// on the target wedge.
 				if (Input.GetMouseButtonDown(0))
 				{
-					if ((bool)spinSfx)
+					if (spinSFXId.HasValue)
 					{
-						// spinSFXId.Value throws if spinSfx was set but PlaySoundEffect reported
-						// failure, since the id stays null.
+						// The id stays null if spinSfx is unset or PlaySoundEffect reported
+						// failure, so there is nothing to stop then.
 						AudioManager.instance.StopSoundEffect(spinSFXId.Value);
 					}
 					elapsedTime = spinDuration;
@@ -434,10 +434,19 @@ namespace QuameVio.ZallaVan
 			}
 			flyTo.curveMod = (Vector3)(Random.insideUnitCircle * curveIntensity);
 			flyTo.speed = 150f;
-			// Adds the handler every time a prize is shown, so repeated showings on the same flyTo
-			// add the handler again.
-			flyTo.OnReachEnd += this.RewardEndedEvent;
+			// The handler is removed before it is added, so repeated showings on the same flyTo
+			// keep a single subscription.
+			flyTo.OnReachEnd -= OnFlyToReachEnd;
+			flyTo.OnReachEnd += OnFlyToReachEnd;
 			flyTo.StartFlySequence();
+		}
+
+		private void OnFlyToReachEnd(Vector3 position)
+		{
+			if (RewardEndedEvent != null)
+			{
+				RewardEndedEvent(position);
+			}
 		}
 
 		private void UpdateWheelMarker(bool withSfx = true)
