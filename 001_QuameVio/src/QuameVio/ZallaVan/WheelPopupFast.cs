@@ -238,7 +238,7 @@ namespace QuameVio.ZallaVan
 
 				for (var i = 0; i < m_wheelWedgeDatabase.specialWedgeData.Length; i++)
 				{
-					raffle.Add(m_wheelWedgeDatabase.specialWedgeData[i], m_wheelWedgeDatabase.specialWedgeData[0].weightIndex );
+					raffle.Add(m_wheelWedgeDatabase.specialWedgeData[i], m_wheelWedgeDatabase.specialWedgeData[i].weightIndex );
 				}
 				finalWedge = raffle.Roll();
 			}
@@ -440,10 +440,19 @@ namespace QuameVio.ZallaVan
 
 			flyTo.curveMod = (Vector3)(Random.insideUnitCircle * curveIntensity);
 			flyTo.speed = 150;
-			// The handler is added on every prize sequence and never removed here, so repeated
-			// spins stack subscriptions on flyTo.
-			flyTo.OnReachEnd += RewardEndedEvent;
+			// The handler is removed before it is added, so repeated spins keep one
+			// subscription on flyTo.
+			flyTo.OnReachEnd -= OnFlyToReachEnd;
+			flyTo.OnReachEnd += OnFlyToReachEnd;
 			flyTo.StartFlySequence();
+		}
+
+		private void OnFlyToReachEnd(Vector3 position)
+		{
+			if (RewardEndedEvent != null)
+			{
+				RewardEndedEvent(position);
+			}
 		}
 
 		private void UpdateWheelMarker(bool withSfx = true)
