@@ -617,14 +617,17 @@ namespace QuameVio.ZallaVan
 
         /// <summary>
         /// A good letter is recorded before its reveal starts, so IsBoardCleared can become true
-        /// while animations are still running. Repeat calls with the same letter add duplicates to
-        /// the list, and those duplicates count toward letterCount.
+        /// while animations are still running. Repeat calls with the same letter are recorded only
+        /// once, so each distinct letter counts once toward letterCount.
         /// </summary>
         public void MatchUpLetter(char letter)
         {
             if (answerPhrase.Contains(letter.ToString()))
             {
-                m_revealedLetters.Add(letter);
+                if (!m_revealedLetters.Contains(letter))
+                {
+                    m_revealedLetters.Add(letter);
+                }
                 RevealLetter(letter);
                 if (GoodLetterRevealEvent != null)
                 {
