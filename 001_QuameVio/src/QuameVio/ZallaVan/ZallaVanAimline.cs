@@ -98,7 +98,7 @@ namespace QuameVio.ZallaVan
             }
 
             //If different from last frame
-            if (points[points.Length - 1].x != m_lastPoint.x && points[points.Length - 1].y != m_lastPoint.y)
+            if (points[points.Length - 1].x != m_lastPoint.x || points[points.Length - 1].y != m_lastPoint.y)
             {
                 m_hasLastPoint = true;
                 m_lastPoint = new Vector2(points[points.Length - 1].x, points[points.Length - 1].y);
