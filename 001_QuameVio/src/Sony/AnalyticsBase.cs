@@ -137,7 +137,11 @@ namespace Sony {
       }
 
 
-      string cost = localizedPrice.ToString().Replace(".", string.Empty);
+      // The amount in the currency's minor unit: none for zero-decimal currencies, thousandths for three-decimal ones.
+      string[] noMinor = { "BIF", "CLP", "DJF", "GNF", "ISK", "JPY", "KMF", "KRW", "PYG", "RWF", "UGX", "VND", "VUV", "XAF", "XOF", "XPF" };
+      string[] threeMinor = { "BHD", "IQD", "JOD", "KWD", "LYD", "OMR", "TND" };
+      decimal scale = System.Array.IndexOf(noMinor, localizedCurrency) >= 0 ? 1m : System.Array.IndexOf(threeMinor, localizedCurrency) >= 0 ? 1000m : 100m;
+      string cost = System.Math.Round(localizedPrice * scale).ToString("0", System.Globalization.CultureInfo.InvariantCulture);
 
       Transaction t = new Transaction(itemPackageId, "PURCHASE", new Product().AddVirtualCurrency(rewardName, "PREMIUM", rewardAmount), new Product().SetRealCurrency(localizedCurrency, System.Convert.ToInt32(cost)));
       t.SetProductId(itemPackageId);
