@@ -58,8 +58,8 @@ namespace Utils
                     return;
                 }
             
-            // Range(0, n) never returns n, so every element moves on each pass. Two passes are
-            // run.
+            // Range's int upper bound is exclusive, so n + 1 lets an element stay where it is.
+            // Two passes are run.
             for (int j = 0; j < 2; ++j)
             {
                 int n = list.Count;
@@ -67,7 +67,7 @@ namespace Utils
                 {
                     n--;
 
-                    int k = UnityEngine.Random.Range(0, n);
+                    int k = UnityEngine.Random.Range(0, n + 1);
                     object tempValue = list[n];
                     list[n] = list[k];
                     list[k] = tempValue;
