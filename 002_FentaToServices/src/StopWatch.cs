@@ -94,7 +94,7 @@ namespace FentaTo.Services
 				m_autoUpdate = value;
 				// Only one loop runs at a time. Reassigning autoUpdate to itself restarts the loop
 				// after it has stopped for lack of timers.
-				if (!m_autoUpdating) monoWatch.StartCoroutine(AutoUpdateRoutine());
+				if (!m_autoUpdating && monoWatch != null) monoWatch.StartCoroutine(AutoUpdateRoutine());
 			}
 		}
 		private static LoadingFunction m_loadAction = DefaultLoadAction;
