@@ -31,6 +31,7 @@ namespace QuameVio.ZallaVan {
 
     public override void OnSpawn() {
       m_hasActivated = false;
+      m_scheduled = false;
       SetArt(m_artPrefab, artPlacement);
       base.OnSpawn();
     }
