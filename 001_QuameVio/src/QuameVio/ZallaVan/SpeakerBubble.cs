@@ -56,6 +56,7 @@ namespace QuameVio.ZallaVan {
       SetArt(m_artPrefab,artPlacement);
       UpdateTheArt();
       m_hasActivated = false;
+      m_scheduled = false;
       base.OnSpawn();
     }
 

@@ -36,6 +36,7 @@ namespace QuameVio.ZallaVan {
     public override void OnSpawn() {
       potentialMask = BubbleColorMask.BUBBLE_COLOR_NONE;
       m_hasActivated = false;
+      m_scheduled = false;
       SetArt(m_artPrefab, artPlacement);
       base.OnSpawn();
     }
