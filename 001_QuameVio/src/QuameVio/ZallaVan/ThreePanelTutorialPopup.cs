@@ -46,7 +46,7 @@ namespace QuameVio.ZallaVan
 
         protected override void OnOutroStart()
         {
-            StopCoroutine(autoDismissCoroutine);
+            if (autoDismissCoroutine != null) StopCoroutine(autoDismissCoroutine);
             base.OnOutroStart();
         }
 
