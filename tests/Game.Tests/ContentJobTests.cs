@@ -48,5 +48,24 @@ namespace Game.Tests
 				EngineHost.Quit();
 			}
 		}
+
+		[Fact]
+		public void AListedFileMissingOnTheServerEndsItsRequestWithAnErrorAndNoPath()
+		{
+			using (var server = new LocalServer())
+			{
+				File.Delete(Path.Combine(server.Folder, "CruiseShip1_Level5.bytes"));
+				Session.StartFresh("WorldMap");
+				var request = new CdnRequest("CruiseShip1_Level5.bytes", Priority.High);
+				for (int i = 0; i < 300 && request.keepWaiting; i++)
+				{
+					Session.Run("frames 1");
+					System.Threading.Thread.Sleep(10);
+				}
+				Assert.Null(request.LocalPath);
+				Assert.NotNull(request.Error);
+				EngineHost.Quit();
+			}
+		}
 	}
 }
