@@ -21,7 +21,7 @@ namespace Player
 		const int BorderLayer = 8, QueueLayer = 9, WallLayer = 11, BubbleLayer = 12;
 
 		// Bubble type ids the code names: BubbleTypes.NORMAL and the shooters' RANDOM_LETTER_BUBBLE.
-		public const int NormalBubble = 1;
+		public const int NormalBubble = (int)BubbleTypes.NORMAL;
 		public const int RandomLetterBubble = 1009;
 
 		// The special bubbles' type ids in the level files (the level designer's choice; the code
@@ -98,12 +98,11 @@ namespace Player
 			s_boosters = null;
 			foreach (string color in s_colorNames)
 			{
-				string c = color;
-				EngineHost.RegisterPrefab(Folder + "Art/" + c, () => Art(c, false));
-				EngineHost.RegisterPrefab(Folder + "LetterArt/" + c, () => Art(c, true));
-				EngineHost.RegisterPrefab(Folder + "AnimatedArt/" + c, () => Art(c, false, typeof(Animator)));
-				EngineHost.RegisterPrefab(Folder + "AnimatedLetterArt/" + c, () => Art(c, true, typeof(Animator)));
-				EngineHost.RegisterPrefab(Folder + "IngredientArt/" + c, () => Art(c, false, typeof(IngredientBubbleArt)));
+				EngineHost.RegisterPrefab(Folder + "Art/" + color, () => Art(color, false));
+				EngineHost.RegisterPrefab(Folder + "LetterArt/" + color, () => Art(color, true));
+				EngineHost.RegisterPrefab(Folder + "AnimatedArt/" + color, () => Art(color, false, typeof(Animator)));
+				EngineHost.RegisterPrefab(Folder + "AnimatedLetterArt/" + color, () => Art(color, true, typeof(Animator)));
+				EngineHost.RegisterPrefab(Folder + "IngredientArt/" + color, () => Art(color, false, typeof(IngredientBubbleArt)));
 			}
 			EngineHost.RegisterPrefab(Folder + "Art/Random", () => Art("Random", false));
 			EngineHost.RegisterPrefab(Folder + "LetterArt/Random", () => Art("Random", true));
@@ -135,8 +134,7 @@ namespace Player
 			EngineHost.RegisterPrefab(Folder + "GameplayHud", Hud);
 			foreach (BoosterType type in s_boosterTypes)
 			{
-				BoosterType t = type;
-				EngineHost.RegisterPrefab(Folder + "Boosters/" + t, () => Booster(t));
+				EngineHost.RegisterPrefab(Folder + "Boosters/" + type, () => Booster(type));
 			}
 			EngineHost.RegisterPrefab(Folder + "BubbleEffect", () => PopEffect("BubbleEffect", false));
 			EngineHost.RegisterPrefab(Folder + "SuperSwapEffect", () => new GameObject("SuperSwapEffect", typeof(ParticleSystem), typeof(ParticleEffectPoolable)));

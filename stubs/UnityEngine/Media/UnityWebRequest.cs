@@ -204,8 +204,7 @@ namespace UnityEngine.Networking
             if (uploadHandler != null && uploadHandler.contentType != null && !headers.ContainsKey("Content-Type"))
                 headers["Content-Type"] = uploadHandler.contentType;
             m_Task = WebStandIn.Send(method, url, body, headers, timeout);
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
-            return op;
+            return new UnityWebRequestAsyncOperation { webRequest = this };
         }
 
         [Obsolete("Use SendWebRequest.")]

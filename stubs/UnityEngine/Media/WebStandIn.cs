@@ -110,8 +110,7 @@ namespace UnityEngine
             string path = FilePath(url);
             try
             {
-                var r = new WebResult { data = File.ReadAllBytes(path), status = 0 };
-                return r;
+                return new WebResult { data = File.ReadAllBytes(path), status = 0 };
             }
             catch (Exception)
             {
