@@ -99,14 +99,14 @@ public class StarChestHudIcon : MonoBehaviour
     public bool ShouldOpenChest()
     {
         // Counts as one pending animation until ActuallyOpenPopup brings it back down.
-        bool flag = SaveService.instance.playerData.currentStarCountForChest >= GameConstants.ints["STARCHEST_UNLOCK_QUANTITY"];
+        bool shouldOpen = SaveService.instance.playerData.currentStarCountForChest >= GameConstants.ints["STARCHEST_UNLOCK_QUANTITY"];
 
-        if(flag)
+        if(shouldOpen)
         {
             flyingStars++;
         }
 
-        return flag;
+        return shouldOpen;
     }
 
     public void OpenStarChestInfoPopup()
@@ -158,13 +158,13 @@ public class StarChestHudIcon : MonoBehaviour
         
         Sony.Analytics.StarChest_Event(SaveService.instance.playerData.totalCollectedStarChests, gold, boosters);
 
-        StarChestRewardPopup popupTotesiste = PopupService.instance.GetPopup<StarChestRewardPopup>("StarRewardChestPopup");
-        popupTotesiste.SetRewards(gold, boosters[0], boosters[1]);
+        StarChestRewardPopup rewardPopup = PopupService.instance.GetPopup<StarChestRewardPopup>("StarRewardChestPopup");
+        rewardPopup.SetRewards(gold, boosters[0], boosters[1]);
 
-        popupTotesiste.CloseEvent += CloseStarChestRewardPopup;
+        rewardPopup.CloseEvent += CloseStarChestRewardPopup;
 
         // Hidden until the chest tween finishes, and ActuallyOpenPopup opens it then.
-        popupTotesiste.gameObject.SetActive(false);
+        rewardPopup.gameObject.SetActive(false);
 
         // The move tween's completion opens the popup; the scale tween runs alongside it for the
         // same time.
@@ -174,8 +174,8 @@ public class StarChestHudIcon : MonoBehaviour
 
     void ActuallyOpenPopup()
     {
-        StarChestRewardPopup popupTotesiste = PopupService.instance.GetPopup<StarChestRewardPopup>("StarRewardChestPopup");
-        PopupService.instance.OpenPopup(popupTotesiste);
+        StarChestRewardPopup rewardPopup = PopupService.instance.GetPopup<StarChestRewardPopup>("StarRewardChestPopup");
+        PopupService.instance.OpenPopup(rewardPopup);
         poof.SetActive(false);
         chest.gameObject.SetActive(false);
 
@@ -184,10 +184,10 @@ public class StarChestHudIcon : MonoBehaviour
 
     void CloseStarChestRewardPopup()
     {
-        StarChestRewardPopup popupTotesiste = PopupService.instance.GetPopup<StarChestRewardPopup>("StarRewardChestPopup");
-        popupTotesiste.CloseEvent -= CloseStarChestRewardPopup;
+        StarChestRewardPopup rewardPopup = PopupService.instance.GetPopup<StarChestRewardPopup>("StarRewardChestPopup");
+        rewardPopup.CloseEvent -= CloseStarChestRewardPopup;
 
-        PopupService.instance.ClosePopup(popupTotesiste);
+        PopupService.instance.ClosePopup(rewardPopup);
 
         // Puts the chest back in its resting state for the next opening.
         chest.SetParent(chestParent);

@@ -116,9 +116,9 @@ namespace QuameVio.ZallaVan
 
             rewards = grgiL.ToArray();
 
-            int totalText = rewards.Length;
-            string[] strArr = new string[totalText];
-            for (int i = 0; i < totalText; ++i)
+            int rewardCount = rewards.Length;
+            string[] strArr = new string[rewardCount];
+            for (int i = 0; i < rewardCount; ++i)
             {
                 // The plural template is used only for amounts above 1, so an amount of 0 or less
                 // reads as singular.
