@@ -88,11 +88,11 @@ namespace QuameVio.ZallaVan
 			tutorial.tutorialTooltip.isOn = true;
 			// The arrow is shared by all lessons, so its parent, position and rotation are reset
 			// each time it is shown.
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.centerAnchor);
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.centerAnchor);
 			// -210 matches STEP_1_ARROW_Y_POS, which is likewise not read.
-			component.anchoredPosition = new Vector2(0f, -210f);
-			component.localRotation = Quaternion.Euler(0f, 0f, 0f);
+			arrow.anchoredPosition = new Vector2(0f, -210f);
+			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 		}
 
@@ -129,10 +129,10 @@ namespace QuameVio.ZallaVan
 			tutorial.tutorialTooltip.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 463f);
 			tutorial.tutorialTooltip.localizationKey = speechBubbleText2;
 			tutorial.tutorialTooltip.isOn = true;
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.centerAnchor);
-			component.anchoredPosition = arrowPosition;
-			component.localRotation = Quaternion.Euler(0f, 0f, 0f);
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.centerAnchor);
+			arrow.anchoredPosition = arrowPosition;
+			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 		}
 

@@ -30,10 +30,10 @@ namespace QuameVio.ZallaVan
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.bottomAnchor);
-			component.anchoredPosition = new Vector2(0f, 255f);
-			component.localRotation = Quaternion.Euler(0f, 0f, 90f);
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.bottomAnchor);
+			arrow.anchoredPosition = new Vector2(0f, 255f);
+			arrow.localRotation = Quaternion.Euler(0f, 0f, 90f);
 			tutorial.tutorialArrow.isOn = true;
 			// The hint ends on a super button click or a tap, whichever comes first.
 			tutorial.game.zallaVanGameplayHud.SuperButtonClickEvent += OnSuperButtonClicked;

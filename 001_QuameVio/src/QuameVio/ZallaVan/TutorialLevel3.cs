@@ -39,10 +39,10 @@ namespace QuameVio.ZallaVan
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.centerAnchor);
-			component.anchoredPosition = arrowPos;
-			component.localRotation = Quaternion.Euler(0f, 0f, 0f);
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.centerAnchor);
+			arrow.anchoredPosition = arrowPos;
+			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 		}
 

@@ -30,10 +30,10 @@ namespace QuameVio.ZallaVan
 			{
 				return;
 			}
-			Image componentInChildren = tutorial.dim.gameObject.GetComponentInChildren<Image>();
-			if (componentInChildren != null)
+			Image dimImage = tutorial.dim.gameObject.GetComponentInChildren<Image>();
+			if (dimImage != null)
 			{
-				componentInChildren.raycastTarget = true;
+				dimImage.raycastTarget = true;
 			}
 		}
 
@@ -76,19 +76,19 @@ namespace QuameVio.ZallaVan
 			launcherFake.blockerButton.onClick.RemoveListener(bubbleQueue.SwapGeneric);
 			launcherFake.blockerButton.onClick.RemoveListener(HideStep1Elements);
 			launcherFake.blockerButton.interactable = false;
-			Image componentInChildren = launcherFake.blockerButton.gameObject.GetComponentInChildren<Image>();
-			if (componentInChildren != null)
+			Image blockerImage = launcherFake.blockerButton.gameObject.GetComponentInChildren<Image>();
+			if (blockerImage != null)
 			{
-				componentInChildren.raycastTarget = false;
+				blockerImage.raycastTarget = false;
 			}
 			launcherFake.blockerButton.gameObject.SetActive(false);
 			launcherFake.swapAnimationObject.SetActive(false);
 			launcherFake.arrowObject.SetActive(false);
 			// Lets taps pass through the dim to the board for the step 2 shot.
-			Image componentInChildren2 = tutorial.dim.gameObject.GetComponentInChildren<Image>();
-			if (componentInChildren2 != null)
+			Image dimImage = tutorial.dim.gameObject.GetComponentInChildren<Image>();
+			if (dimImage != null)
 			{
-				componentInChildren2.raycastTarget = false;
+				dimImage.raycastTarget = false;
 			}
 			ShowStep2Elements();
 		}
@@ -97,10 +97,10 @@ namespace QuameVio.ZallaVan
 		{
 			// Input stays off until the next tap start, which ends step 2.
 			tutorial.game.zallavanBubbleShooter.bubbleShooter.inputEnabled = false;
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.centerAnchor);
-			component.anchoredPosition = new Vector2(0f, -20f);
-			component.localRotation = Quaternion.Euler(0f, 0f, 0f);
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.centerAnchor);
+			arrow.anchoredPosition = new Vector2(0f, -20f);
+			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 			m_step2Shown = true;
 		}

@@ -29,10 +29,10 @@ namespace QuameVio.ZallaVan
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.bottomAnchor);
-			component.anchoredPosition = new Vector2(-365f, 75f);
-			component.localRotation = Quaternion.Euler(0f, 0f, 0f);
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.bottomAnchor);
+			arrow.anchoredPosition = new Vector2(-365f, 75f);
+			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 			// The hint ends on a super button click or when aiming starts.
 			tutorial.game.zallaVanGameplayHud.SuperButtonClickEvent += OnSuperButtonClicked;

@@ -27,10 +27,10 @@ namespace QuameVio.ZallaVan
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.bottomAnchor);
-			component.anchoredPosition = new Vector2(350f, 100f);
-			component.localRotation = Quaternion.Euler(0f, 0f, 0f);
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.bottomAnchor);
+			arrow.anchoredPosition = new Vector2(350f, 100f);
+			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 			tutorial.game.zallaVanGameplayHud.VowelButtonClickEvent += OnVowelButtonClicked;
 		}

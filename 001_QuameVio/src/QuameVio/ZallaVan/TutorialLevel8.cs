@@ -29,10 +29,10 @@ namespace QuameVio.ZallaVan
 			tutorial.tutorialTooltip.localizationKey = m_speechBubbleText1;
 			tutorial.tutorialTooltip.showButton = false;
 			tutorial.tutorialTooltip.isOn = true;
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.bottomAnchor);
-			component.anchoredPosition = new Vector2(-350f, 100f);
-			component.localRotation = Quaternion.Euler(0f, 0f, 0f);
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.bottomAnchor);
+			arrow.anchoredPosition = new Vector2(-350f, 100f);
+			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 			// Locks are re-applied every frame, so other code cannot unlock them while the hint
 			// shows.

@@ -53,10 +53,10 @@ namespace QuameVio.ZallaVan
 			tutorial.tutorialTooltip.showButton = false;
 			tutorial.tutorialTooltip.isOn = true;
 			tutorial.dim.isOn = true;
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
-			component.SetParent(tutorial.bottomAnchor);
-			component.localPosition = arrowPosition1;
-			component.localEulerAngles = arrowRotation1;
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			arrow.SetParent(tutorial.bottomAnchor);
+			arrow.localPosition = arrowPosition1;
+			arrow.localEulerAngles = arrowRotation1;
 			tutorial.tutorialArrow.isOn = true;
 			Button vowelButton = tutorial.game.zallaVanGameplayHud.vowelButton;
 			// The copy sits above the dim under centerAnchor, so only it can be tapped while the
@@ -71,12 +71,12 @@ namespace QuameVio.ZallaVan
 
 		private void ShowStep2Elements()
 		{
-			RectTransform component = tutorial.tutorialArrow.GetComponent<RectTransform>();
+			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
 			// Needs an active popup, opened by the forwarded vowel click; the arrow then points
 			// inside it.
-			component.SetParent(QuameVio.BubbleShooter.PopupService.instance.activePopup.gameObject.transform);
-			component.localPosition = arrowPosition2;
-			component.localEulerAngles = arrowRotation2;
+			arrow.SetParent(QuameVio.BubbleShooter.PopupService.instance.activePopup.gameObject.transform);
+			arrow.localPosition = arrowPosition2;
+			arrow.localEulerAngles = arrowRotation2;
 			tutorial.tutorialArrow.isOn = true;
 			// Added each time step 2 is shown and never removed.
 			tutorial.game.zallaVanGameplayHud.vowelButton.onClick.AddListener(HideVowelArrow);
