@@ -871,7 +871,7 @@ namespace QuameVio.ZallaVan {
                 } else {
 
                     // find out how many missions we need to add.
-                    int remainingMissions = 4 - SaveService.instance.playerData.UserMissionSaveData.Count;
+                    int remainingMissions = MAX_ACTIVE_MISSIONS - SaveService.instance.playerData.UserMissionSaveData.Count;
                     if( remainingMissions > 0 ) {
 
                         bool foundStompDuty = false;

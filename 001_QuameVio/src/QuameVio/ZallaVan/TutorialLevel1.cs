@@ -80,9 +80,7 @@ namespace QuameVio.ZallaVan
 			// Step 1 turns off the solid scrim, so the dimmed board stays visible behind the hint.
 			tutorial.scrimSolid = false;
 			ShowPrefab(prefab1);
-			// 463 matches TOOLTIP_Y_POS; the constant itself is not read here, so editing it
-			// changes nothing.
-			tutorial.tutorialTooltip.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 463f);
+			tutorial.tutorialTooltip.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, TOOLTIP_Y_POS);
 			tutorial.tutorialTooltip.localizationKey = speechBubbleText1;
 			tutorial.tutorialTooltip.showButton = false;
 			tutorial.tutorialTooltip.isOn = true;
@@ -90,8 +88,7 @@ namespace QuameVio.ZallaVan
 			// each time it is shown.
 			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
 			arrow.SetParent(tutorial.centerAnchor);
-			// -210 matches STEP_1_ARROW_Y_POS, which is likewise not read.
-			arrow.anchoredPosition = new Vector2(0f, -210f);
+			arrow.anchoredPosition = new Vector2(0f, STEP_1_ARROW_Y_POS);
 			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 		}
@@ -126,7 +123,7 @@ namespace QuameVio.ZallaVan
 			// Input stays off while the step 2 hint shows and comes back only in HideStep2, on the
 			// next tap.
 			tutorial.game.zallavanBubbleShooter.bubbleShooter.inputEnabled = false;
-			tutorial.tutorialTooltip.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, 463f);
+			tutorial.tutorialTooltip.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, TOOLTIP_Y_POS);
 			tutorial.tutorialTooltip.localizationKey = speechBubbleText2;
 			tutorial.tutorialTooltip.isOn = true;
 			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();

@@ -31,7 +31,7 @@ namespace QuameVio.ZallaVan
 			tutorial.tutorialTooltip.isOn = true;
 			RectTransform arrow = tutorial.tutorialArrow.GetComponent<RectTransform>();
 			arrow.SetParent(tutorial.bottomAnchor);
-			arrow.anchoredPosition = new Vector2(-350f, 100f);
+			arrow.anchoredPosition = new Vector2(ARROW_POS_X, ARROW_POS_Y);
 			arrow.localRotation = Quaternion.Euler(0f, 0f, 0f);
 			tutorial.tutorialArrow.isOn = true;
 			// Locks are re-applied every frame, so other code cannot unlock them while the hint
