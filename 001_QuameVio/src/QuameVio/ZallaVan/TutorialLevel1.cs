@@ -44,7 +44,7 @@ namespace QuameVio.ZallaVan
 		{
 			// A missing clip is allowed; the Unity bool conversion skips playback when none is
 			// assigned.
-			if ((bool)welcomeVO)
+			if (welcomeVO)
 			{
 				AudioManager.instance.PlaySoundEffect(welcomeVO);
 			}
@@ -72,7 +72,7 @@ namespace QuameVio.ZallaVan
 		private void ShowStep1()
 		{
 			Sony.Analytics.Tutorial_Event(TutorialNames.tapToThrow1);
-			if ((bool)step1VO)
+			if (step1VO)
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}
@@ -114,7 +114,7 @@ namespace QuameVio.ZallaVan
 		private void ShowStep2()
 		{
 			Sony.Analytics.Tutorial_Event(TutorialNames.matchThreeToPop);
-			if ((bool)step2VO)
+			if (step2VO)
 			{
 				AudioManager.instance.PlaySoundEffect(step2VO);
 			}

@@ -26,7 +26,7 @@ namespace QuameVio.ZallaVan
 			tutorial.tutorialTooltip.localizationKey = speechBubbleText1;
 			tutorial.tutorialTooltip.showButton = false;
 			tutorial.tutorialTooltip.isOn = true;
-			if ((bool)step1VO)
+			if (step1VO)
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}

@@ -35,7 +35,7 @@ namespace QuameVio.ZallaVan
 			// The scrim is set transparent, so the board stays visible under the dim.
 			tutorial.scrimSolid = false;
 			ShowPrefab(prefab1);
-			if ((bool)step1VO)
+			if (step1VO)
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}

@@ -22,7 +22,7 @@ namespace QuameVio.ZallaVan
 		private void ShowStep1Elements()
 		{
 			Sony.Analytics.Tutorial_Event(TutorialNames.drainSpinMeter);
-			if ((bool)step1VO)
+			if (step1VO)
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}

@@ -25,7 +25,7 @@ namespace QuameVio.ZallaVan
 			Sony.Analytics.Tutorial_Event(TutorialNames.buySpin);
 			tutorial.tutorialTooltip.localizationKey = speechBubbleText1;
 			tutorial.tutorialTooltip.isOn = true;
-			if ((bool)step1VO)
+			if (step1VO)
 			{
 				AudioManager.instance.PlaySoundEffect(step1VO);
 			}

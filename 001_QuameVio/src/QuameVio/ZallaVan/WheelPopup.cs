@@ -155,15 +155,15 @@ namespace QuameVio.ZallaVan
 
 		protected virtual void OnEnable()
 		{
-			if ((bool)spinButton)
+			if (spinButton)
 			{
 				spinButton.onClick.AddListener(OnSpinClicked);
 			}
-			if ((bool)m_prizeDescriptionPopup)
+			if (m_prizeDescriptionPopup)
 			{
 				m_prizeDescriptionPopup.CloseEvent += OnConfirmButtonClicked;
 			}
-			if ((bool)flyTo)
+			if (flyTo)
 			{
 				flyTo.gameObject.SetActive(false);
 			}
@@ -171,11 +171,11 @@ namespace QuameVio.ZallaVan
 
 		protected virtual void OnDisable()
 		{
-			if ((bool)spinButton)
+			if (spinButton)
 			{
 				spinButton.onClick.RemoveListener(OnSpinClicked);
 			}
-			if ((bool)m_prizeDescriptionPopup)
+			if (m_prizeDescriptionPopup)
 			{
 				m_prizeDescriptionPopup.CloseEvent -= OnConfirmButtonClicked;
 			}
@@ -280,7 +280,7 @@ namespace QuameVio.ZallaVan
 			flyTo.GetComponent<Image>().sprite = boosterInfo.boosterImage;
 			wedgeTitle.id = boosterInfo.nameId;
 			wedgeDescription.id = boosterInfo.descriptionId;
-			if ((bool)startSequenceBgm)
+			if (startSequenceBgm)
 			{
 				BackgroundSetup.stopMusic = true;
 				AudioManager.instance.PlayBackgroundMusic(startSequenceBgm);
@@ -307,7 +307,7 @@ namespace QuameVio.ZallaVan
 			{
 				AudioManager.instance.StopSoundEffect(clapSfxId.Value);
 			}
-			if ((bool)BackgroundSetup.backgroundMusic)
+			if (BackgroundSetup.backgroundMusic)
 			{
 				BackgroundSetup.stopMusic = false;
 				AudioManager.instance.PlayBackgroundMusic(BackgroundSetup.backgroundMusic, BackgroundSetup.backgroundMusigVolume);
@@ -343,13 +343,13 @@ namespace QuameVio.ZallaVan
 			float totalAngle = (float)(numberOfRevolutions * 360) - (float)m_targetWedge * segmentArcLength;
 			float elapsedTime = 0f;
 			float t = 0f;
-			if ((bool)clapSfx && AudioManager.instance.PlaySoundEffect(clapSfx, 1f, true, out int sfxId))
+			if (clapSfx && AudioManager.instance.PlaySoundEffect(clapSfx, 1f, true, out int sfxId))
 			{
 				clapSfxId = sfxId;
 			}
 			AudioManager.instance.StopBackgroundMusic();
 			int? spinSFXId = null;
-			if ((bool)spinSfx && AudioManager.instance.PlaySoundEffect(spinSfx, out int sfxId2))
+			if (spinSfx && AudioManager.instance.PlaySoundEffect(spinSfx, out int sfxId2))
 			{
 				spinSFXId = sfxId2;
 			}
@@ -400,7 +400,7 @@ namespace QuameVio.ZallaVan
 
 		private IEnumerator PrizeSequence()
 		{
-			if ((bool)prizeStingerSfx)
+			if (prizeStingerSfx)
 			{
 				AudioManager.instance.PlaySoundEffect(prizeStingerSfx);
 			}
@@ -460,7 +460,7 @@ namespace QuameVio.ZallaVan
 			// spins skip ticks instead of stacking them.
 			if (withSfx && lastSegmentTick != currentSegmentIndex && Time.realtimeSinceStartup - lastTickTime >= minTickInterval)
 			{
-				if ((bool)wheelTickSfx)
+				if (wheelTickSfx)
 				{
 					AudioManager.instance.PlaySoundEffect(wheelTickSfx);
 				}

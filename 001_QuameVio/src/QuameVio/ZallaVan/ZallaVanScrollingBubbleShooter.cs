@@ -1207,10 +1207,10 @@ namespace QuameVio.ZallaVan {
                
             }
             else{
-                board.RemoveCell((int)existingBubble.col, (int)existingBubble.row, (int)existingBubble.layer);
+                board.RemoveCell(existingBubble.col, existingBubble.row, existingBubble.layer);
                 PoolManager.PoolObject(existingBubble.gameObject);
                 //add the new bubble to the board
-                board.SetCell((int)bubble.col, (int)bubble.row, bubble, (int)bubble.layer);         
+                board.SetCell(bubble.col, bubble.row, bubble, bubble.layer);         
             }
 
             return bubble;
@@ -1226,10 +1226,10 @@ namespace QuameVio.ZallaVan {
            
 
         
-           board.RemoveCell((int)existingBubble.col, (int)existingBubble.row, (int)existingBubble.layer);
+           board.RemoveCell(existingBubble.col, existingBubble.row, existingBubble.layer);
            PoolManager.PoolObject(existingBubble.gameObject);
             yield return new WaitForSeconds(.1f);
-           board.SetCell((int)newBubble.col, (int)newBubble.row, newBubble, (int)newBubble.layer);
+           board.SetCell(newBubble.col, newBubble.row, newBubble, newBubble.layer);
 
            yield return new WaitForSeconds(waitTime);
 
