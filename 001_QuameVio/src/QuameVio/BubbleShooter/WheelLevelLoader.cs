@@ -162,32 +162,17 @@ namespace QuameVio.BubbleShooter
             }
 
             string unzippedString;
-            if (decryptedBytes == null)
+            try
             {
-                try
-                {
-                    unzippedString = StringCompression.Unzip(binary);
-                }
-                catch (Exception e)
-                {
-                    LogWriter.Error("LocalLevelLoader", "Error decompressing. Received " + e + ": " + e.Message);
-                    levelData = null;
-                    return false;
-                }
+                // The decrypted bytes if decryption worked, else the raw ones; a failure to
+                // decompress either returns false.
+                unzippedString = StringCompression.Unzip(decryptedBytes ?? binary);
             }
-            else
+            catch (Exception e)
             {
-                // As in the branch above, a failure to decompress here returns false.
-                try
-                {
-                    unzippedString = StringCompression.Unzip(decryptedBytes);
-                }
-                catch (Exception e)
-                {
-                    LogWriter.Error("LocalLevelLoader", "Error decompressing. Received " + e + ": " + e.Message);
-                    levelData = null;
-                    return false;
-                }
+                LogWriter.Error("LocalLevelLoader", "Error decompressing. Received " + e + ": " + e.Message);
+                levelData = null;
+                return false;
             }
 
             if (!string.IsNullOrEmpty(unzippedString))
