@@ -233,7 +233,6 @@ namespace QuameVio.ZallaVan
 					// Parses the app's own version through a fake filename: level_1_1.3.txt yields
 					// major 1, minor 3 and 1.3f.
 					GetVersionInfoFromFile(fileNameWithExtension: "level_1_" + majorVersion + "." + minorVersion + ".txt", majorVersion: out targetMajorVersion, minorVersion: out targetMinorVersion, versionAsFloat: out targetVersionAsFloat);
-					var bestSoFarVersionInfo = -1.0f;
 					var bestSoFarName = string.Empty;
 					var bestSoFarMajor = "0";
 					var bestSoFarMinor = "0";
@@ -256,8 +255,7 @@ namespace QuameVio.ZallaVan
 							if (fileABTestSuffix == ABTestGroup && CompareVersion(majorA: targetMajorVersion, minorA: targetMinorVersion, majorB: fileMajorVersion, minorB: fileMinorVersion) >= 0 &&
 								(string.IsNullOrEmpty(value: bestSoFarName) || CompareVersion(majorA: fileMajorVersion, minorA: fileMinorVersion, majorB: bestSoFarMajor, minorB: bestSoFarMinor) > 0))
 							{
-								bestSoFarVersionInfo = fileVersionAsFloat; // we like this version more than the others.
-								bestSoFarMajor = fileMajorVersion;
+								bestSoFarMajor = fileMajorVersion; // we like this version more than the others.
 								bestSoFarMinor = fileMinorVersion;
 								bestSoFarName = matchedFiles[index: i].Name;
 							}

@@ -235,9 +235,10 @@ namespace QuameVio.ZallaVan
 
 			// Regular, bonus and scrolling modes share the regular icons; any other mode shows
 			// none of them.
-			regularLockedIcon.SetActive(locked && !isHardLevel && (gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling));
-			regularUnlockedIcon.SetActive(!locked && !isHardLevel && (gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling));
-			bool showHard = isHardLevel && (gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling);
+			bool regularModes = gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling;
+			regularLockedIcon.SetActive(locked && !isHardLevel && regularModes);
+			regularUnlockedIcon.SetActive(!locked && !isHardLevel && regularModes);
+			bool showHard = isHardLevel && regularModes;
 			if(hardLevelLockedIcon)
 			{
 				hardLevelLockedIcon.SetActive(showHard && locked);
