@@ -104,8 +104,8 @@ public class PushNotificationPopup : AnimatorPopup
         {
             onClosePopup();
         }
-        // Only the accept listener is removed; the close button keeps its listener until it is
-        // removed elsewhere.
+        // Both accept listeners are removed; the close button keeps its listener, which
+        // ShowPushRewards removes before adding it again.
         acceptButton.onClick.RemoveListener(CloseClicked);
         acceptButton.onClick.RemoveListener(AcceptClicked);
     }

@@ -102,8 +102,6 @@ namespace QuameVio.ZallaVan
                         game = treasureScrollingHuntGame;
 
                         break;
-                    // The plain treasure hunt game calls tutorial.Init, like every other
-                    // variant.
                     case GameMode.regular:
                     case GameMode.treasureHunt:
 

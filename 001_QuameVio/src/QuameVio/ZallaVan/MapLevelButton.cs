@@ -233,12 +233,12 @@ namespace QuameVio.ZallaVan
 			GetComponent<Button>().interactable = !locked;
 			m_levelTextObject.SetActive(!locked);
 
-			// Regular, bonus and scrolling modes share the regular icons; any other mode shows
-			// none of them.
-			bool regularModes = gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling;
-			regularLockedIcon.SetActive(locked && !isHardLevel && regularModes);
-			regularUnlockedIcon.SetActive(!locked && !isHardLevel && regularModes);
-			bool showHard = isHardLevel && regularModes;
+			// Regular, bonus and scrolling modes share the regular icons, or the hard-level icons on
+			// a hard level; any other mode shows none of them.
+			bool isRegularMode = gameMode == GameMode.regular || gameMode == GameMode.bonusMode || gameMode == GameMode.scrolling;
+			regularLockedIcon.SetActive(locked && !isHardLevel && isRegularMode);
+			regularUnlockedIcon.SetActive(!locked && !isHardLevel && isRegularMode);
+			bool showHard = isHardLevel && isRegularMode;
 			if(hardLevelLockedIcon)
 			{
 				hardLevelLockedIcon.SetActive(showHard && locked);

@@ -1270,8 +1270,9 @@ namespace QuameVio.ZallaVan {
 
 
         /// <summary>
-        /// The expiry is tomorrow's date at the configured reset hour. For example, at 22:00 with a
-        /// reset hour of 4, missions expire at 04:00 the next day, 6 hours later.
+        /// The expiry is the next occurrence of the configured reset hour: today's if it is still
+        /// ahead, else tomorrow's. For example, at 22:00 with a reset hour of 4, missions expire at
+        /// 04:00 the next day, 6 hours later.
         /// </summary>
         long GenerateActiveMissionExpireTime() {
 
