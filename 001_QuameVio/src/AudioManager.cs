@@ -454,8 +454,7 @@ public class AudioManager : MonoBehaviour {
             if (!bgmTransitioningIn && activeBgm != null && activeBgm.gameObject != null) {
                 // Skipped during a fade-in; StartBackgroundMusic applies the final level when it
                 // ends.
-                float v = activeBgmConfigVolume * bgmVolume * (stingPlaying ? stingVolumeMultiplier : 1.0f);
-                activeBgm.volume = v;
+                activeBgm.volume = activeBgmConfigVolume * bgmVolume * (stingPlaying ? stingVolumeMultiplier : 1.0f);
             }
         }
         catch (System.Exception e) {

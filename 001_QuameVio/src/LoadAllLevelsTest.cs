@@ -39,9 +39,6 @@ public class LoadAllLevelsTest : MonoBehaviour
 
         var filePaths = Directory.GetFiles(pathToLevelDataFolder);
 
-        // A LevelEditor must be in the scene; otherwise the first Load call throws.
-        var levelEditor = Object.FindObjectOfType<QuameVio.BubbleShooter.LevelEditor.LevelEditor>();
-        
         foreach (var filePath in filePaths)
         {
             // Skips files without the level extension, such as Unity's .meta files.
@@ -49,7 +46,9 @@ public class LoadAllLevelsTest : MonoBehaviour
                 continue;
 
             LogIt.Garth(this, "Loading " + filePath);
-            levelEditor = Object.FindObjectOfType<QuameVio.BubbleShooter.LevelEditor.LevelEditor>();
+            // A LevelEditor must be in the scene, found again after each reload; otherwise Load
+            // throws.
+            var levelEditor = Object.FindObjectOfType<QuameVio.BubbleShooter.LevelEditor.LevelEditor>();
             levelEditor.Load(filePath);
 
             // Lets the load finish over a few frames before testing.

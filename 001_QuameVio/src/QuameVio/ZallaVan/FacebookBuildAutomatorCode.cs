@@ -73,16 +73,14 @@ namespace QuameVio.ZallaVan
         public static string GenerateVersionCode(string bundleVersion)
         {
             // bundleVersion is echoed as a quoted PHP string literal.
-            string text = "<?php\necho '" + bundleVersion.Replace("\\", "\\\\").Replace("'", "\\'") + "';\n?>";
-            return text;
+            return "<?php\necho '" + bundleVersion.Replace("\\", "\\\\").Replace("'", "\\'") + "';\n?>";
         }
 
         public static string GenerateConfigCode()
         {
             // Builds the base URL from the host and script folder, so the product pages work
             // wherever they are deployed.
-            string text = "<?php\n$itemsUrl = htmlspecialchars('https://'. $_SERVER['HTTP_HOST']. dirname($_SERVER['SCRIPT_NAME']), ENT_QUOTES);\n?>";
-            return text;
+            return "<?php\n$itemsUrl = htmlspecialchars('https://'. $_SERVER['HTTP_HOST']. dirname($_SERVER['SCRIPT_NAME']), ENT_QUOTES);\n?>";
         }
     }
 }
