@@ -571,18 +571,21 @@ namespace QuameVio.ServerService
 					{
 						DownloadQueue.Add(new DownloadRequest(fileNameWithExt, callback));
 					}
-					else try
+					else
 					{
-						if (callback != null)
+						try
 						{
-							string localPath = FileInfoDictionary[fileNameWithExt].LocalPath;
-							CdnResult result = File.Exists(localPath) ? new CdnResult(localPath) : new CdnResult(null, errorText);
-							callback(result);
+							if (callback != null)
+							{
+								string localPath = FileInfoDictionary[fileNameWithExt].LocalPath;
+								CdnResult result = File.Exists(localPath) ? new CdnResult(localPath) : new CdnResult(null, errorText);
+								callback(result);
+							}
 						}
-					}
-					catch (Exception e)
-					{
-						LogIt.Error(this, "cachedException " + e + ": " + e.Message);
+						catch (Exception e)
+						{
+							LogIt.Error(this, "cachedException " + e + ": " + e.Message);
+						}
 					}
 				}
 

@@ -46,7 +46,10 @@ namespace QuameVio.ZallaVan
 
         protected override void OnOutroStart()
         {
-            if (autoDismissCoroutine != null) StopCoroutine(autoDismissCoroutine);
+            if (autoDismissCoroutine != null)
+            {
+                StopCoroutine(autoDismissCoroutine);
+            }
             base.OnOutroStart();
         }
 

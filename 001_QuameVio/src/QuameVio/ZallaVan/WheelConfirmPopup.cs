@@ -25,7 +25,10 @@ namespace QuameVio.ZallaVan
         {
             // Stopping the timer as the outro starts keeps a pending auto-tap from firing on a
             // popup that is already closing.
-            if (autoDismissCoroutine != null) StopCoroutine(autoDismissCoroutine);
+            if (autoDismissCoroutine != null)
+            {
+                StopCoroutine(autoDismissCoroutine);
+            }
             base.OnOutroStart();
         }
 

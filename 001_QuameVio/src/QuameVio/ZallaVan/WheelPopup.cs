@@ -443,9 +443,9 @@ namespace QuameVio.ZallaVan
 
 		private void OnFlyToReachEnd(Vector3 position)
 		{
-			if (RewardEndedEvent != null)
+			if (this.RewardEndedEvent != null)
 			{
-				RewardEndedEvent(position);
+				this.RewardEndedEvent(position);
 			}
 		}
 
