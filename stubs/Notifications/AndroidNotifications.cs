@@ -18,24 +18,24 @@ namespace Area730.Notifications
 
     public class NotificationBuilder
     {
-        readonly Notification m_n;
+        readonly Notification m_notification;
 
         public NotificationBuilder(int id, string title, string body)
         {
-            m_n = new Notification { ID = id, Title = title, Body = body };
+            m_notification = new Notification { ID = id, Title = title, Body = body };
         }
 
-        public NotificationBuilder setDelay(TimeSpan delay) { m_n.Delay = delay; return this; }
-        public NotificationBuilder setSmallIcon(string smallIcon) { m_n.SmallIcon = smallIcon; return this; }
-        public NotificationBuilder setAutoCancel(bool autoCancel) { m_n.AutoCancel = autoCancel; return this; }
-        public NotificationBuilder setId(int id) { m_n.ID = id; return this; }
+        public NotificationBuilder setDelay(TimeSpan delay) { m_notification.Delay = delay; return this; }
+        public NotificationBuilder setSmallIcon(string smallIcon) { m_notification.SmallIcon = smallIcon; return this; }
+        public NotificationBuilder setAutoCancel(bool autoCancel) { m_notification.AutoCancel = autoCancel; return this; }
+        public NotificationBuilder setId(int id) { m_notification.ID = id; return this; }
 
         public Notification build()
         {
             return new Notification
             {
-                ID = m_n.ID, Title = m_n.Title, Body = m_n.Body, SmallIcon = m_n.SmallIcon,
-                AutoCancel = m_n.AutoCancel, Delay = m_n.Delay,
+                ID = m_notification.ID, Title = m_notification.Title, Body = m_notification.Body, SmallIcon = m_notification.SmallIcon,
+                AutoCancel = m_notification.AutoCancel, Delay = m_notification.Delay,
             };
         }
     }

@@ -27,10 +27,10 @@ namespace UnityEngine
         {
             m_goName = name ?? "";
             Engine.RegisterGameObject(this);
-            Type tt = typeof(Transform);
+            Type transformType = typeof(Transform);
             if (components != null)
-                foreach (var t in components) if (t != null && typeof(RectTransform).IsAssignableFrom(t)) tt = typeof(RectTransform);
-            Engine.CreateComponent(this, tt);
+                foreach (var t in components) if (t != null && typeof(RectTransform).IsAssignableFrom(t)) transformType = typeof(RectTransform);
+            Engine.CreateComponent(this, transformType);
             if (components != null)
                 foreach (var t in components)
                     if (t != null && !typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
