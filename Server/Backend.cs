@@ -67,8 +67,7 @@ namespace Server
 			var messages = new JsonArray();
 			foreach (Message m in Box(isInbox ? m_inbox : m_outbox, playerId))
 			{
-				var item = new JsonObject { ["idMessage"] = m.Id, ["idFrom"] = m.From, ["idTo"] = m.To, ["message"] = m.Text };
-				messages.Add(item.ToJsonString(s_json));
+				messages.Add(new JsonObject { ["idMessage"] = m.Id, ["idFrom"] = m.From, ["idTo"] = m.To, ["message"] = m.Text }.ToJsonString(s_json));
 			}
 			string time = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
 			var response = new JsonObject { ["signature"] = Sign(playerId, time), ["time"] = time, ["playerId"] = playerId, ["messages"] = messages };

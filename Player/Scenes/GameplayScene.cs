@@ -21,8 +21,7 @@ namespace Player
 			camera.GetComponent<Camera>().orthographicSize = Bubbles.CameraSize;
 
 			GameInitializer initializer = roots[1].GetComponent<GameInitializer>();
-			LevelManager levelManager = SceneTable.Get<LevelManager>(initializer, "levelManager");
-			levelManager.localLevelDatabase = LocalLevelDatabase.instance;
+			SceneTable.Get<LevelManager>(initializer, "levelManager").localLevelDatabase = LocalLevelDatabase.instance;
 			SceneTable.Set(initializer, "treasureItemDatabase", Resources.Load<TreasureHuntItemDatabase>("TreasureHuntItemDatabase"));
 
 			SetUpTutorial(initializer, SceneTable.Get<Tutorial>(initializer, "tutorial"));

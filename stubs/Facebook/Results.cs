@@ -61,8 +61,7 @@ namespace Facebook.Unity
 
         public static StandInResult Failed(string error)
         {
-            var data = new Dictionary<string, object> { { "error", error } };
-            var r = Ok(data);
+            var r = Ok(new Dictionary<string, object> { { "error", error } });
             r.Error = error;
             return r;
         }

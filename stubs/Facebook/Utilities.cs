@@ -10,8 +10,7 @@ namespace Facebook.Unity
     {
         public static long TotalSeconds(this DateTime dateTime)
         {
-            TimeSpan t = dateTime - new DateTime(1970, 1, 1);
-            return (long)t.TotalSeconds;
+            return (long)(dateTime - new DateTime(1970, 1, 1)).TotalSeconds;
         }
 
         public static bool TryGetValue<T>(this IDictionary<string, object> dictionary, string key, out T value)

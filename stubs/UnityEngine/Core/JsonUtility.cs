@@ -43,8 +43,7 @@ namespace UnityEngine
             if (obj == null) return "";
             if (obj is Object o && !(o is MonoBehaviour) && !(o is ScriptableObject))
                 throw new ArgumentException("JsonUtility.ToJson does not support engine types.");
-            var t = obj.GetType();
-            if (t.IsPrimitive || obj is string || obj is IEnumerable) return "{}";
+            if (obj.GetType().IsPrimitive || obj is string || obj is IEnumerable) return "{}";
             var sw = new StringWriter(CultureInfo.InvariantCulture);
             using (var w = new JsonTextWriter(sw) { Formatting = prettyPrint ? Formatting.Indented : Formatting.None, Indentation = 4 })
                 Strict.Serialize(w, obj);

@@ -28,8 +28,7 @@ namespace UnityEngine
                 {
                     if (File.Exists(FilePath))
                     {
-                        var o = JObject.Parse(File.ReadAllText(FilePath));
-                        foreach (var p in o.Properties())
+                        foreach (var p in JObject.Parse(File.ReadAllText(FilePath)).Properties())
                         {
                             switch (p.Value.Type)
                             {

@@ -47,8 +47,7 @@ namespace UnityEngine
 
         public static float Range(float minInclusive, float maxInclusive)
         {
-            float t = value;
-            return minInclusive + (maxInclusive - minInclusive) * t;
+            return minInclusive + (maxInclusive - minInclusive) * value;
         }
 
         public static int Range(int minInclusive, int maxExclusive)

@@ -179,8 +179,7 @@ namespace UnityEngine
         {
             if (planes == null) throw new ArgumentNullException("planes");
             if (planes.Length != 6) throw new ArgumentException("Planes array must be of length 6.", "planes");
-            Plane[] p = CalculateFrustumPlanes(camera);
-            Array.Copy(p, planes, 6);
+            Array.Copy(CalculateFrustumPlanes(camera), planes, 6);
         }
 
         // The box is outside when it lies wholly behind any one plane.

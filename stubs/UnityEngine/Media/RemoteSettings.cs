@@ -33,8 +33,7 @@ namespace UnityEngine
                 string file = Path.Combine(Application.persistentDataPath, "remotesettings.json");
                 if (File.Exists(file))
                 {
-                    var obj = JObject.Parse(File.ReadAllText(file));
-                    foreach (var p in obj.Properties()) values[p.Name] = p.Value;
+                    foreach (var p in JObject.Parse(File.ReadAllText(file)).Properties()) values[p.Name] = p.Value;
                 }
             }
             catch (Exception e)
