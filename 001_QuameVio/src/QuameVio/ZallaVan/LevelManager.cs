@@ -229,10 +229,9 @@ namespace QuameVio.ZallaVan
 					// since ABTEST group did not line up, now look for the "maxx version update for the ABTest group"
 					var targetMajorVersion = "0";
 					var targetMinorVersion = "0";
-					var targetVersionAsFloat = 0.0f;
 					// Parses the app's own version through a fake filename: level_1_1.3.txt yields
-					// major 1, minor 3 and 1.3f.
-					GetVersionInfoFromFile(fileNameWithExtension: "level_1_" + majorVersion + "." + minorVersion + ".txt", majorVersion: out targetMajorVersion, minorVersion: out targetMinorVersion, versionAsFloat: out targetVersionAsFloat);
+					// major 1 and minor 3.
+					GetVersionInfoFromFile(fileNameWithExtension: "level_1_" + majorVersion + "." + minorVersion + ".txt", majorVersion: out targetMajorVersion, minorVersion: out targetMinorVersion);
 					var bestSoFarName = string.Empty;
 					var bestSoFarMajor = "0";
 					var bestSoFarMinor = "0";
@@ -242,9 +241,7 @@ namespace QuameVio.ZallaVan
 						var fileABTestSuffix = GetABTestValue(fileNameWithExtension: matchedFiles[index: i].Name);
 						var fileMajorVersion = "0";
 						var fileMinorVersion = "0";
-						var fileVersionAsFloat = 0.0f;
-						GetVersionInfoFromFile(fileNameWithExtension: matchedFiles[index: i].Name, majorVersion: out fileMajorVersion, minorVersion: out fileMinorVersion,
-							versionAsFloat: out fileVersionAsFloat);
+						GetVersionInfoFromFile(fileNameWithExtension: matchedFiles[index: i].Name, majorVersion: out fileMajorVersion, minorVersion: out fileMinorVersion);
 
 						// we need the version parts to not be the same as the original search that failed, but after that, we need the next highest version that matches the ABTest
 						// if two versions are the same, they won't show up here, so don't worry about needing to check for that
@@ -332,14 +329,13 @@ namespace QuameVio.ZallaVan
 		/// <summary>
 		/// Gets version data from a filename
 		/// </summary>
-		void GetVersionInfoFromFile(string fileNameWithExtension, out string majorVersion, out string minorVersion, out float versionAsFloat)
+		void GetVersionInfoFromFile(string fileNameWithExtension, out string majorVersion, out string minorVersion)
 		{
 			majorVersion = "0";
 			minorVersion = "0";
-			versionAsFloat = 0.0f;
 			var fileVersionInfo = fileNameWithExtension.Split('.');
 			// Only names with exactly two dots count, e.g. level_5_1.3B.txt; anything else keeps
-			// version 0, 0, 0.0.
+			// version 0, 0.
 			if (fileVersionInfo.Length == 3)
 			{
 				// the file is in version info
@@ -354,9 +350,6 @@ namespace QuameVio.ZallaVan
 
 				// Digits after the first dot, e.g. "3B" gives minor "3".
 				minorVersion = NumbersOnly(stringToUse: fileVersionInfo[1]); // abc.7.txt
-
-				// These can come back as null, so that if there is no version info, default to 0
-				float.TryParse(s: majorVersion + "." + minorVersion, result: out versionAsFloat);
 			}
 		}
 
