@@ -43,6 +43,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheAimDotsFollowAPathWhoseEndAloneMovesAndAPathShorterThanEveryDot()
+		{
+			Session.StartFresh("Gameplay");
+			Session.Run("frames 400");
+			AimLine aimLine = Object.FindObjectOfType<AimLine>();
+			// The pointer rests above the launcher, unpressed: the launcher leaves the line as it is drawn.
+			InputFeed.PointerMove(new Vector2(540, 1000));
+			// A bank shot whose second leg turns from up-right to straight up; the drawn line ends one unit short.
+			aimLine.SetWorldSpacePoints(new[] { new Vector2(0f, -5f), new Vector2(-4f, 0f), new Vector2(-2f, 4f) });
+			Session.Run("frames 30");
+			aimLine.SetWorldSpacePoints(new[] { new Vector2(0f, -5f), new Vector2(-4f, 0f), new Vector2(-4f, 4f) });
+			Session.Run("frames 30");
+			AimLineCircle[] dots = Object.FindObjectsOfType<AimLineCircle>();
+			Assert.Contains(dots, d => d.transform.position.y > 2.5f);
+			Assert.All(dots.Where(d => d.transform.position.y > 0.01f), d => Assert.Equal(-4f, d.transform.position.x, 3));
+			// Aimed at a bubble right before the launcher, the drawn line has no length.
+			aimLine.SetWorldSpacePoints(new[] { new Vector2(0f, -5f), new Vector2(0f, -4f) });
+			Assert.DoesNotContain("Exception", Session.Run("frames 3"));
+			EngineHost.Quit();
+		}
+
+		[Fact]
 		public void TheNextColoursFollowTheLevelScriptThenNeverThreeAlikeAndOnlyColoursOnTheBoard()
 		{
 			Session.StartFresh("Gameplay");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace QuameVio.BubbleShooter
@@ -106,12 +107,10 @@ namespace QuameVio.BubbleShooter
                     return;
                 }
 
-                // For arrays of the same length, only points[0].x and points[1].y are compared to
-                // decide whether to rebuild; other changes are ignored.
+                // For arrays of the same length, the path is rebuilt only when a point differs.
                 if (m_points != null && m_points.Length == value.Length)
                 {
-                    if (Mathf.Abs(m_points[0].x - value[0].x) > float.Epsilon ||
-                        Mathf.Abs(m_points[1].y - value[1].y) > float.Epsilon)
+                    if (!m_points.SequenceEqual(value))
                     {
                         m_points = value;
                         UpdateCaches();
@@ -355,8 +354,9 @@ namespace QuameVio.BubbleShooter
                 }
             }
 
-            // The loop runs until the first dot is less than one spacing from the origin.
-            while (this.firstCircle.distanceFromOrigin - this.distanceBetweenCircles >= 0)
+            // The loop runs until the first dot is less than one spacing from the origin. With no
+            // dot left, the next frame lays them out anew.
+            while (this.firstCircle != null && this.firstCircle.distanceFromOrigin - this.distanceBetweenCircles >= 0)
             {
                 var circle = this.GetCircle();
                 circle.distanceFromOrigin = this.firstCircle.distanceFromOrigin - this.distanceBetweenCircles;
