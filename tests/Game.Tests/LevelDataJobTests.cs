@@ -12,14 +12,14 @@ namespace Game.Tests
 	{
 		static readonly string LevelFolder = Path.Combine(System.AppContext.BaseDirectory, "Resources", "LevelData");
 
-		// A new player waits on the map until the server's files are downloaded, then plays the first level.
-		static void PlayLevel1Downloading(string name)
+		// A new player waits on the map until the server's files are downloaded, then plays a level (the first).
+		static void PlayLevelDownloading(string name, int number = 1)
 		{
 			Session.StartFresh("WorldMap");
 			AwaitDownload(name);
 			Session.Run("frames 360");
 			EngineHost.Quit();
-			Session.Start("Gameplay");
+			Session.Start("Gameplay", () => BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, number - 1));
 			Session.Run("frames 60");
 		}
 
@@ -37,14 +37,14 @@ namespace Game.Tests
 			using (var server = new LocalServer())
 			{
 				Serve(server, "level_1_1.0.bytes", File.ReadAllBytes(Path.Combine(LevelFolder, "level_2.bytes")));
-				PlayLevel1Downloading("level_1_1.0.bytes");
+				PlayLevelDownloading("level_1_1.0.bytes");
 				BubbleColorMask[] played = Board();
 				Assert.Equal(55, played.Length);
 				Assert.Equal(BubbleColorMask.Blue, played[0]);
 				foreach (byte[] bad in new[] { new byte[0], System.Text.Encoding.UTF8.GetBytes("not a level") })
 				{
 					Serve(server, "level_1_1.0.bytes", bad);
-					PlayLevel1Downloading("level_1_1.0.bytes");
+					PlayLevelDownloading("level_1_1.0.bytes");
 					Assert.Equal(44, Board().Length);
 				}
 			}
@@ -58,7 +58,7 @@ namespace Game.Tests
 				foreach (var sheet in new[] { ("1.3", "20"), ("1.2", "9") })
 				{
 					Serve(server, "SpreadsheetLevelData_1.3.csv", System.Text.Encoding.UTF8.GetBytes("Version," + sheet.Item1 + "\nLevel,Bubble Count,Star 1,Star 2,Star 3,,,,,,,,\n1,20,,,,,,,,,,,\n"));
-					PlayLevel1Downloading("SpreadsheetLevelData_1.3.csv");
+					PlayLevelDownloading("SpreadsheetLevelData_1.3.csv");
 					Assert.Equal(sheet.Item2, Object.FindObjectOfType<BubbleCounterLabel>().GetComponentInChildren<UnityEngine.UI.Text>().text);
 					EngineHost.Quit();
 				}
@@ -75,11 +75,45 @@ namespace Game.Tests
 			using (var server = new LocalServer())
 			{
 				Serve(server, "level_1_1.0.txt", System.Text.Encoding.UTF8.GetBytes(old.ToString()));
-				PlayLevel1Downloading("level_1_1.0.txt");
+				PlayLevelDownloading("level_1_1.0.txt");
 				BubbleColorMask[] played = Board();
 				Assert.Equal(55, played.Length);
 				Assert.Equal(BubbleColorMask.Blue, played[0]);
 			}
+		}
+
+		[Fact]
+		public void ARandomLetterGroupAfterOneWithoutLettersDealsItsLettersInEachGameMode()
+		{
+			using (var server = new LocalServer())
+			{
+				foreach (int number in new[] { 6, 5, 7 })
+				{
+					// The level in the old format with three groups: the letters of its letter bubbles, which name group 0,
+					// one without letters, and a "Q", which its first other bubble, made a letter bubble, names.
+					var level = (QuameVio.ZallaVan.LevelData)new FlatBuffersLoader().LoadFromResources("level_" + number);
+					var groups = new JArray(Group(level.bubbles.Where(b => b.bubbleType == 1009).Select(b => Letter(System.Convert.ToInt32(b.bubbleData["zallavan_Letter"])))), Group(), Group(new[] { Letter(81) }));
+					int made = level.bubbles.FindIndex(b => b.bubbleType != 1009);
+					var bubbleData = new System.Collections.Generic.Dictionary<string, object>(level.bubbles[made].bubbleData) { ["zallavan_randomletterindex"] = 2, ["zallavan_Letter"] = 65, ["zallavan_wrongLetter"] = false };
+					var old = new JObject { ["version"] = "0.0.2", ["rowCount"] = level.rowCount, ["gameMode"] = (int)level.gameMode, ["levelSettings"] = JObject.FromObject(level.levelSettings), ["randomLetterBubbles"] = groups,
+						["bubbles"] = new JArray(level.bubbles.Select((b, i) => new JObject { ["bubbleType"] = i == made ? 1009 : b.bubbleType, ["bubbleData"] = Newtonsoft.Json.JsonConvert.SerializeObject(i == made ? bubbleData : b.bubbleData) })) };
+					string name = "level_" + number + "_1.0.txt";
+					Serve(server, name, System.Text.Encoding.UTF8.GetBytes(old.ToString()));
+					PlayLevelDownloading(name, number);
+					Assert.Contains(Object.FindObjectOfType<Board>().cells.OfType<QuameVio.ZallaVan.RandomLetterBubble>(), b => b.letter == 81 && b.wrongLetter);
+					EngineHost.Quit();
+				}
+			}
+		}
+
+		static JObject Letter(int id)
+		{
+			return new JObject { ["LetterBubbleId"] = id, ["LetterValueString"] = ((char)id).ToString() };
+		}
+
+		static JObject Group(System.Collections.Generic.IEnumerable<JObject> letters = null)
+		{
+			return new JObject { ["LetterList"] = new JArray(letters ?? new JObject[0]) };
 		}
 
 		// Runs frames until the file is downloaded: downloads take real time, not the frames' time.

@@ -1322,12 +1322,10 @@ namespace QuameVio.ZallaVan
                         // random; bubbles still consume them in list order.
                         Utils.MiscUtils.ShuffleList(tempRandomLetterList);
                         randomLetterBubblesDictionary.Add(j, tempRandomLetterList);
-                        // One cursor per kept group, starting at -1 so the first pre-increment
-                        // reads entry 0. The cursor list is indexed by group index, so the two
-                        // stay aligned only while every group up to the highest used one is kept;
-                        // a group skipped for an empty LetterList shifts the later cursors.
-                        listOfIndexes.Add(-1);
                     }
+                    // One cursor per group, kept or not, starting at -1 so the first pre-increment
+                    // reads entry 0. The cursor list is indexed by group index.
+                    listOfIndexes.Add(-1);
                 }
             }
 

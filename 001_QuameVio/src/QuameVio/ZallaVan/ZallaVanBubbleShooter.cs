@@ -1597,10 +1597,10 @@ namespace QuameVio.ZallaVan
 
 						// Put that bucket of letters in the master dictionary of letter buckets
 						randomLetterInfoBuckets.Add(i, randomLetters);
-
-						// Create a counter to keep track of the current active letter index
-						randomLetterInfoBucketCounts.Add(-1);
 					}
+
+					// Create a counter to keep track of the current active letter index
+					randomLetterInfoBucketCounts.Add(-1);
 				}
 
 				// Next, find all the RandomLetterBubbles in the level, and replace their stats with good ones from the pool

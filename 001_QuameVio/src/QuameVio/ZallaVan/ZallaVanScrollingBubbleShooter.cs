@@ -1321,7 +1321,7 @@ namespace QuameVio.ZallaVan {
 		/// <summary>
 		/// Gives each random-letter group its own shuffled copy of the letters, so the shared lists
 		/// in the level data are never shuffled in place. Entries with an empty value or "?" are
-		/// skipped. A group with a null or empty list gets no dictionary entry and no index slot.
+		/// skipped. A group with a null or empty list gets no dictionary entry, but an index slot.
 		/// </summary>
 		private LevelData SetupRandomLetters(LevelData zallavanLevelData) {
 			//use a dictionary to hold our shuffled letter lists
@@ -1349,10 +1349,10 @@ namespace QuameVio.ZallaVan {
 						Utils.MiscUtils.ShuffleList(shuffledLetters);
 						//add to the dictionary
 						shuffledLetterLists.Add(i, shuffledLetters);
-						//initialize this dictionary of ints to be used to keep track of 
-						//which random letters we're using
-						letterIndex.Add(-1);
 					}
+					//initialize this dictionary of ints to be used to keep track of 
+					//which random letters we're using
+					letterIndex.Add(-1);
 				}
 			}
 
@@ -1367,9 +1367,7 @@ namespace QuameVio.ZallaVan {
 							//get its bubbleData
 							var bubbleData = zallavanLevelData.bubbles[i].bubbleData;
 							// The group index comes from the bubble data and is used directly as a
-							// key and as a position in letterIndex. That only lines up when every
-							// group before it had letters, because empty groups add neither a key
-							// nor a slot.
+							// key and as a position in letterIndex.
 							if (bubbleData.ContainsKey("zallavan_randomletterindex")) {
 								//which shuffled random letter list should it use
 								var randomLetterID = Convert.ToInt32(bubbleData["zallavan_randomletterindex"]);
