@@ -92,11 +92,11 @@ namespace Game.Tests
 					// The level in the old format with three groups: the letters of its letter bubbles, which name group 0,
 					// one without letters, and a "Q", which its first other bubble, made a letter bubble, names.
 					var level = (QuameVio.ZallaVan.LevelData)new FlatBuffersLoader().LoadFromResources("level_" + number);
-					var groups = new JArray(Group(level.bubbles.Where(b => b.bubbleType == 1009).Select(b => Letter(System.Convert.ToInt32(b.bubbleData["zallavan_Letter"])))), Group(), Group(new[] { Letter(81) }));
-					int made = level.bubbles.FindIndex(b => b.bubbleType != 1009);
+					var groups = new JArray(Group(level.bubbles.Where(b => b.bubbleType == Player.Bubbles.RandomLetterBubble).Select(b => Letter(System.Convert.ToInt32(b.bubbleData["zallavan_Letter"]))).ToArray()), Group(), Group(Letter(81)));
+					int made = level.bubbles.FindIndex(b => b.bubbleType != Player.Bubbles.RandomLetterBubble);
 					var bubbleData = new System.Collections.Generic.Dictionary<string, object>(level.bubbles[made].bubbleData) { ["zallavan_randomletterindex"] = 2, ["zallavan_Letter"] = 65, ["zallavan_wrongLetter"] = false };
 					var old = new JObject { ["version"] = "0.0.2", ["rowCount"] = level.rowCount, ["gameMode"] = (int)level.gameMode, ["levelSettings"] = JObject.FromObject(level.levelSettings), ["randomLetterBubbles"] = groups,
-						["bubbles"] = new JArray(level.bubbles.Select((b, i) => new JObject { ["bubbleType"] = i == made ? 1009 : b.bubbleType, ["bubbleData"] = Newtonsoft.Json.JsonConvert.SerializeObject(i == made ? bubbleData : b.bubbleData) })) };
+						["bubbles"] = new JArray(level.bubbles.Select((b, i) => new JObject { ["bubbleType"] = i == made ? Player.Bubbles.RandomLetterBubble : b.bubbleType, ["bubbleData"] = Newtonsoft.Json.JsonConvert.SerializeObject(i == made ? bubbleData : b.bubbleData) })) };
 					string name = "level_" + number + "_1.0.txt";
 					Serve(server, name, System.Text.Encoding.UTF8.GetBytes(old.ToString()));
 					PlayLevelDownloading(name, number);
@@ -111,9 +111,9 @@ namespace Game.Tests
 			return new JObject { ["LetterBubbleId"] = id, ["LetterValueString"] = ((char)id).ToString() };
 		}
 
-		static JObject Group(System.Collections.Generic.IEnumerable<JObject> letters = null)
+		static JObject Group(params JObject[] letters)
 		{
-			return new JObject { ["LetterList"] = new JArray(letters ?? new JObject[0]) };
+			return new JObject { ["LetterList"] = new JArray(letters) };
 		}
 
 		// Runs frames until the file is downloaded: downloads take real time, not the frames' time.
